@@ -1,0 +1,18 @@
+namespace ralnoTia.Models.Report
+{
+    /// <summary>
+    /// Report filters in string form; the time parts are separate from the date parts.
+    /// </summary>
+    public class ReportSummaryModel
+    {
+        public string startDate;
+        public string endDate;
+        public string startTime;
+        public string endTime;
+        public string OperatorId;
+        public string typeFilter;
+        public string blockFilter;
+        public string paymentMethod;
+        public int stationId;
+    }
+}

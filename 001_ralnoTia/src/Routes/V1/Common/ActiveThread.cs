@@ -1,0 +1,38 @@
+using SimpleHttp;
+using System;
+using System.Net;
+using ralnoTia.GlobalCache.SystemCache;
+using ralnoTia.SocketServer;
+using static SimpleHttp.Route;
+
+namespace ralnoTia.Routes.V1.Common {
+    public class ActiveThread : BaseRoute
+    {
+        private string route;
+        public ActiveThread()
+        {
+            route = GetRoutePath(this);
+            Add(route, new HttpAction((myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    ServiceSetup.InitOnlineOrder();
+                    ServiceSetup.InitKdsServer();
+                    ServiceSetup.InitServer();
+
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.OK);
+                    GZipResponse("true", myRequest, myResponse);
+                }
+                catch (Exception e) 
+                {
+                    myResponse.WithContentType("application/json");
+                    myResponse.WithCORS();
+                    myResponse.WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+            }), ((SimpleHTTP.Common.HttpMethods.Method)SimpleHTTP.Common.HttpMethods.Method.POST).ToString());
+        }
+    }
+}

@@ -1,0 +1,115 @@
+using FreeSql;
+using FreeSql.Internal.Model;
+using MySql.Data.MySqlClient;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Shared.Utils.Common.HAL;
+using SimpleHttp;
+using SimpleHTTP;
+using SimpleHTTP.Common.HttpMethods;
+using SimpleHTTP.Responses;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Web;
+using ralnoTia.Common;
+using ralnoTia.Controls;
+using ralnoTia.Entity.Member;
+using ralnoTia.Entity.Order;
+using ralnoTia.Helper;
+
+namespace ralnoTia.Routes.V1.Reports
+{
+    public class ReportDailyItemSell : BaseRoute
+    {
+        private string route;
+        public ReportDailyItemSell()
+        {
+            route = GetRoutePath(this);
+            Route.Add($"{route}/filter?{{query}}", (myRequest, myResponse, data) =>
+            {
+                try
+                {
+                    var data1 = new Dictionary<string, List<KeyValuePair<string, int>>>();
+                    string query = myRequest.Url.Query.Remove(0, 1).ToLower();
+                    var dict = HttpUtility.ParseQueryString(query);
+                    Dictionary<string, string> pair = dict.Cast<string>().ToDictionary(k => k.Trim(), v => dict[v].Trim());
+                    var startDate = DateTime.Now.Date;
+                    var endDate = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
+
+                    var newJson = new JObject();
+                    newJson.Add("Logic", "And");
+                    var arrayJson = new JArray();
+                    foreach (var itm in pair)
+                    {
+                        if (itm.Key.ToLower() == "startDate".ToLower())
+                        {
+                            startDate = DateTime.Parse(itm.Value);
+                        }
+                        else if (itm.Key.ToLower() == "endDate".ToLower())
+                        {
+                            if (DateTime.Parse(itm.Value).TimeOfDay == TimeSpan.Parse("00:00:00"))
+                            {
+                                endDate = DateTime.Parse(itm.Value).AddDays(1).AddSeconds(-1);
+                            }
+                            else
+                            {
+                                endDate = DateTime.Parse(itm.Value);
+                            }
+                        }
+                        else
+                        {
+                            var filterFields = new JObject { { "Field", itm.Key }, { "Operator", "EQ" }, { "Value", itm.Value } };
+                            arrayJson.Add(filterFields);
+                        }
+                    }
+
+                    var arrDay = DateHelper.GetAllDays(startDate, endDate);
+                    newJson.Add("Filters", arrayJson);
+                    var dynamicFilter = JsonConvert.DeserializeObject<DynamicFilterInfo>(newJson.ToString());
+
+                    foreach (var day in arrDay)
+                    {
+                        var MyListOfItemCount = new List<KeyValuePair<string, int>>();
+                        var startDate1 = day;
+                        var endDate1 = day.AddDays(1).AddSeconds(-1);
+                        var MyOrderItemQuery = MySqlORM.DB.Select<OrderItems>();
+                        MyOrderItemQuery.Where(d => d.CreatedAt.Between(startDate1, endDate1));
+                        if (dynamicFilter.Filters.Count > 0)
+                        {
+                            MyOrderItemQuery.WhereDynamicFilter(dynamicFilter);
+                        }
+                        MyOrderItemQuery.Where(o => o.Status == 1);
+                        var MyOrderItems = MyOrderItemQuery.ToList();
+
+                        foreach (var item in GlobalCache.MenuListCache.MenuItems)
+                        {
+                            var itemCount = 0;
+                            var MyOrderItemsList = MyOrderItems.FindAll(o => o.ItemId == item.Id).ToList();
+                            if (MyOrderItemsList.Any())
+                            {
+                                foreach (var it in MyOrderItemsList)
+                                {
+                                    itemCount += it.Quantity;
+                                }
+                            }
+                            var retInfo = new KeyValuePair<string, int>(item.Name, itemCount);
+                            MyListOfItemCount.Add(retInfo);
+                        }
+                        data1.Add(day.ToString("MM/dd/yyyy"), MyListOfItemCount);
+                    }
+                    var d1 = SerializeData(data1);
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
+                    GZipResponse(d1, myRequest, myResponse);
+                }
+                catch (Exception e)
+                {
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.BadRequest);
+                    GZipResponse(e.Message, myRequest, myResponse);
+                }
+            }, Method.GET.ToString());
+        }
+    }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using ralnoTia.Entity.Order;
+using ralnoTia.Entity.Sync;
+using ralnoTia.Entity.SystemSetting;
+using ralnoTia.Sync.Models;
+
+namespace ralnoTia.Sync.Clients
+{
+    /// <summary>
+    /// Sends loyalty rewards to the cloud loyalty/reward endpoint; the flow matches the rule
+    /// client.
+    /// </summary>
+    public class LoyaltyRewardCloudClient : BaseCloudClient<LoyaltyRules, CloudLoyaltyRewardModel>
+    {
+        public LoyaltyRewardCloudClient(HttpClient httpClient = null, SystemCloudSettings cloudSettings = null) 
+            : base(httpClient, cloudSettings)
+        {
+        }
+
+        public override async Task<(bool Success, string CloudId)> SyncAsync(string entityId, CloudLoyaltyRewardModel model, SyncOperation operation, string idempotencyKey = null)
+        {
+            try
+            {
+                var BaseUrl = System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"];
+                var url = $"{BaseUrl}/loyalty/reward";
+                
+                // Only Update appends an id, so Delete targets the collection URL with no record
+                // id.
+                if (operation == SyncOperation.Update)
+                {
+                    // Use model.Id if available, otherwise fall back to entityId
+                    var idForUrl = model.Id ?? entityId;
+                    url += $"/{idForUrl}";
+                }
+
+                var method = operation switch
+                {
+                    SyncOperation.Create => HttpMethod.Post,
+                    SyncOperation.Update => HttpMethod.Put,
+                    SyncOperation.Delete => HttpMethod.Delete,
+                    _ => throw new ArgumentException($"Unsupported operation: {operation}")
+                };
+
+                var request = new HttpRequestMessage(method, url);
+                request.Headers.Add("Authorization", $"Bearer {_cloudSettings.AccessToken}");
+                request.Headers.Add("merchant-id", _cloudSettings.MerchantId);
+                
+                // The key is added only when non-empty, so retries without a key are not
+                // deduplicated by this header.
+                if (!string.IsNullOrEmpty(idempotencyKey))
+                {
+                    AddIdempotencyKey(request, idempotencyKey);
+                    melraVia.Utils.Logger.Info($"LoyaltyReward sync with idempotency key: {idempotencyKey}");
+                }
+
+                if (operation != SyncOperation.Delete)
+                {
+                    var json = JsonConvert.SerializeObject(model);
+                    request.Content = new StringContent(json, Encoding.UTF8, "application/json");
+                }
+
+                var response = await _httpClient.SendAsync(request);
+                var responseContent = await response.Content.ReadAsStringAsync();
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    // A 409 returns success with a null CloudId; the caller must keep any existing
+                    // cloud id itself.
+                    if (response.StatusCode == System.Net.HttpStatusCode.Conflict)
+                    {
+                        melraVia.Utils.Logger.Info("Received 409 Conflict, treating as success");
+                        return (true, null);
+                    }
+                    melraVia.Utils.Logger.Info($"Failed to sync loyalty reward with operation {operation}. Status: {response.StatusCode}, Error: {responseContent}");
+                    throw new Exception($"API returned {response.StatusCode}: {responseContent}");
+                }
+
+                // Delete skips body parsing and always reports a null CloudId.
+                if (operation == SyncOperation.Delete)
+                {
+                    return (true, null);
+                }
+
+                // Extract cloud ID from response for Create operations
+                string cloudId = null;
+                // An empty body on success is accepted and reported as "Not provided".
+                if (!string.IsNullOrEmpty(responseContent))
+                {
+                    // A response code in the body is not checked here, unlike the account and
+                    // customer clients.
+                    LoyaltyRewardCloudResponse cloudResponse = JsonConvert.DeserializeObject<LoyaltyRewardCloudResponse>(responseContent);
+                    if (cloudResponse?.Data?.Id != null)
+                    {
+                        cloudId = cloudResponse.Data.Id;
+                    }
+                }
+                melraVia.Utils.Logger.Info($"Successfully synced loyalty reward with operation {operation}. Cloud ID: {cloudId ?? "Not provided"}");
+                return (true, cloudId);
+            }
+            catch (Exception ex)
+            {
+                melraVia.Utils.Logger.Exception(ex);
+                throw;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Shape of the reward response body; only Data.Id is used.
+    /// </summary>
+    public class LoyaltyRewardCloudResponse
+    {
+        public string Message { get; set; }
+        public string Code { get; set; }
+        public CloudLoyaltyRewardModel Data { get; set; }
+    }
+}
