@@ -4,7 +4,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Printing;
 using System.Threading.Tasks;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;

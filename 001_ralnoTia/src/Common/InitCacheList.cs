@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.Linq;
 using System.Windows;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.GlobalCache;
 using ralnoTia.Entity.Operator;
 using ralnoTia.Entity.User;

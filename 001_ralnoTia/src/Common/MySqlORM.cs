@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using System.Configuration;
 using ralnoTia.Entity.Common;
 using System.Linq;
-using melraVia.Utils;
+using uServe.Utils;
 using System.Collections.Generic;
 using System;
 

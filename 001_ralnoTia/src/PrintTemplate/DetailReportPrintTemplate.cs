@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Drawing;
 using System.Linq;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Entity.Order;
 using ralnoTia.Enum;
 using ralnoTia.Extensions;

@@ -9,7 +9,7 @@ using System.Linq;
 using System.Collections.Generic;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.Order;
-using melraViaRetail.Models.Report;
+using uServeRetail.Models.Report;
 namespace ralnoTia.PrintTemplate
 {
     public class SummaryReportForShiftPrintTemplate : BaseTemplate

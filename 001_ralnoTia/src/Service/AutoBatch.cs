@@ -3,7 +3,7 @@ using System.Configuration;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.BLL;
 using ralnoTia.Common;
 using ralnoTia.Common.Models;

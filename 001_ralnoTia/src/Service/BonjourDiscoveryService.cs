@@ -3,7 +3,7 @@ using System;
 using System.Configuration;
 using System.Net;
 using System.Net.Sockets;
-using melraVia.Utils;
+using uServe.Utils;
 
 namespace ralnoTia.Service
 {

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.API;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;

@@ -24,7 +24,7 @@ using ralnoTia.Entity.User;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.PrintTemplate;
-using Logger = melraVia.Utils.Logger;
+using Logger = uServe.Utils.Logger;
 
 namespace ralnoTia.Service
 {

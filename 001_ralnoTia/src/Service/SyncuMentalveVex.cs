@@ -2,7 +2,7 @@ using Cuture.Http;
 using FreeSql;
 using FreeSql.DataAnnotations;
 using Newtonsoft.Json;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;

@@ -10,7 +10,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.DB;
 using ralnoTia.Dispatchers;

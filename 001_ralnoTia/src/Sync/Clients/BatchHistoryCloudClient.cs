@@ -65,14 +65,14 @@ namespace ralnoTia.Sync.Clients
                 if (operation != SyncOperation.Delete)
                 {
                     var json = JsonConvert.SerializeObject(model);
-                    melraVia.Utils.Logger.Info($"BatchHistory sync request to {url}: {json}");
+                    uServe.Utils.Logger.Info($"BatchHistory sync request to {url}: {json}");
                     request.Content = new StringContent(json, Encoding.UTF8, "application/json");
                 }
 
                 var response = await _httpClient.SendAsync(request);
                 var responseContent = await response.Content.ReadAsStringAsync();
                 
-                melraVia.Utils.Logger.Info($"BatchHistory sync response: {response.StatusCode} - {responseContent}");
+                uServe.Utils.Logger.Info($"BatchHistory sync response: {response.StatusCode} - {responseContent}");
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -80,7 +80,7 @@ namespace ralnoTia.Sync.Clients
                     // from a conflict.
                     if (response.StatusCode == System.Net.HttpStatusCode.Conflict)
                     {
-                        melraVia.Utils.Logger.Info("Received 409 Conflict, treating as success");
+                        uServe.Utils.Logger.Info("Received 409 Conflict, treating as success");
                         return (true, null);
                     }
                     throw new Exception($"API returned {response.StatusCode}: {responseContent}");
@@ -102,7 +102,7 @@ namespace ralnoTia.Sync.Clients
             {
                 // Every failure is logged once here and rethrown, so callers must still handle the
                 // exception.
-                melraVia.Utils.Logger.Exception(ex);
+                uServe.Utils.Logger.Exception(ex);
                 throw;
             }
         }

@@ -51,7 +51,7 @@ namespace ralnoTia.Sync.Clients
                 if (!string.IsNullOrEmpty(idempotencyKey))
                 {
                     AddIdempotencyKey(request, idempotencyKey);
-                    melraVia.Utils.Logger.Info($"Using idempotency key: {idempotencyKey}");
+                    uServe.Utils.Logger.Info($"Using idempotency key: {idempotencyKey}");
                 }
 
                 if (operation != SyncOperation.Delete)
@@ -68,10 +68,10 @@ namespace ralnoTia.Sync.Clients
                     // A 409 returns success with a null CloudId before any body code check runs.
                     if (response.StatusCode == System.Net.HttpStatusCode.Conflict)
                     {
-                        melraVia.Utils.Logger.Info("Received 409 Conflict, treating as success");
+                        uServe.Utils.Logger.Info("Received 409 Conflict, treating as success");
                         return (true, null);
                     }
-                    melraVia.Utils.Logger.Info($"Failed to sync loyalty account. Status: {response.StatusCode}, Error: {responseContent}");
+                    uServe.Utils.Logger.Info($"Failed to sync loyalty account. Status: {response.StatusCode}, Error: {responseContent}");
                     throw new Exception($"API returned {response.StatusCode}: {responseContent}");
                 }
 
@@ -91,7 +91,7 @@ namespace ralnoTia.Sync.Clients
                     // Check for API error code even with success HTTP status
                     if (cloudResponse?.Code != null && cloudResponse.Code != "0")
                     {
-                        melraVia.Utils.Logger.Error($"API returned success HTTP status but error code in body: {cloudResponse.Code}, Message: {cloudResponse.Message}");
+                        uServe.Utils.Logger.Error($"API returned success HTTP status but error code in body: {cloudResponse.Code}, Message: {cloudResponse.Message}");
                         throw new Exception($"API returned error code {cloudResponse.Code}: {cloudResponse.Message}");
                     }
                     
@@ -101,12 +101,12 @@ namespace ralnoTia.Sync.Clients
                         cloudId = cloudResponse.Data.Id;
                     }
                 }
-                melraVia.Utils.Logger.Info($"Successfully synced loyalty account. Cloud ID: {cloudId ?? "Not provided"}");
+                uServe.Utils.Logger.Info($"Successfully synced loyalty account. Cloud ID: {cloudId ?? "Not provided"}");
                 return (true, cloudId);
             }
             catch (Exception ex)
             {
-                melraVia.Utils.Logger.Exception(ex);
+                uServe.Utils.Logger.Exception(ex);
                 throw;
             }
         }

@@ -25,13 +25,13 @@ namespace ralnoTia.Sync.Clients
         {
             try
             {
-                melraVia.Utils.Logger.Info($"Starting loyalty customer sync for customer ID {entityId}, operation: {operation}");
+                uServe.Utils.Logger.Info($"Starting loyalty customer sync for customer ID {entityId}, operation: {operation}");
                 
                 // When sync or the loyalty component is off, it returns false without throwing and
                 // sends nothing. This check runs before _cloudSettings is dereferenced below.
                 if (_cloudSettings == null || !_cloudSettings.CloudSyncEnabled || !_cloudSettings.IsComponentEnabled("loyalty"))
                 {
-                    melraVia.Utils.Logger.Error("Cloud sync is disabled or loyalty component is not enabled");
+                    uServe.Utils.Logger.Error("Cloud sync is disabled or loyalty component is not enabled");
                     return (false, null);
                 }
 
@@ -45,11 +45,11 @@ namespace ralnoTia.Sync.Clients
                     // Use model.Id if available, otherwise fall back to entityId
                     var idForUrl = model.Id ?? entityId;
                     url += $"/{idForUrl}";
-		    melraVia.Utils.Logger.Info($"UPDATE operation - URL: {url}, ID: {idForUrl}");
+		    uServe.Utils.Logger.Info($"UPDATE operation - URL: {url}, ID: {idForUrl}");
                 }
                 else
                 {
-                    melraVia.Utils.Logger.Info($"CREATE operation - URL: {url}");
+                    uServe.Utils.Logger.Info($"CREATE operation - URL: {url}");
                 }
 
                 var method = operation switch
@@ -67,7 +67,7 @@ namespace ralnoTia.Sync.Clients
                 if (!string.IsNullOrEmpty(idempotencyKey))
                 {
                     AddIdempotencyKey(request, idempotencyKey);
-                    melraVia.Utils.Logger.Info($"Using idempotency key: {idempotencyKey}");
+                    uServe.Utils.Logger.Info($"Using idempotency key: {idempotencyKey}");
                 }
 
                 if (operation != SyncOperation.Delete)
@@ -76,22 +76,22 @@ namespace ralnoTia.Sync.Clients
                     request.Content = new StringContent(json, Encoding.UTF8, "application/json");
                 }
 
-                melraVia.Utils.Logger.Info($"Sending {method} request to {url}");
+                uServe.Utils.Logger.Info($"Sending {method} request to {url}");
                 
                 var response = await _httpClient.SendAsync(request);
                 var responseContent = await response.Content.ReadAsStringAsync();
 
-                melraVia.Utils.Logger.Info($"API response status: {(int)response.StatusCode} {response.StatusCode}");
+                uServe.Utils.Logger.Info($"API response status: {(int)response.StatusCode} {response.StatusCode}");
                 
                 if (!response.IsSuccessStatusCode)
                 {
                     // A 409 returns success with a null CloudId, before any body check.
                     if (response.StatusCode == System.Net.HttpStatusCode.Conflict)
                     {
-                        melraVia.Utils.Logger.Info("Received 409 Conflict, treating as success");
+                        uServe.Utils.Logger.Info("Received 409 Conflict, treating as success");
                         return (true, null);
                     }
-                    melraVia.Utils.Logger.Error($"Failed to sync loyalty customer. Status: {response.StatusCode}, Error: {responseContent}");
+                    uServe.Utils.Logger.Error($"Failed to sync loyalty customer. Status: {response.StatusCode}, Error: {responseContent}");
                     throw new Exception($"API returned {response.StatusCode}: {responseContent}");
                 }
 
@@ -113,7 +113,7 @@ namespace ralnoTia.Sync.Clients
                     // Check for API error code even with success HTTP status
                     if (cloudResponse?.Code != null && cloudResponse.Code != "0")
                     {
-                        melraVia.Utils.Logger.Error($"API returned success HTTP status but error code in body: {cloudResponse.Code}, Message: {cloudResponse.Message}");
+                        uServe.Utils.Logger.Error($"API returned success HTTP status but error code in body: {cloudResponse.Code}, Message: {cloudResponse.Message}");
                         success = false;
                         throw new Exception($"API returned error code {cloudResponse.Code}: {cloudResponse.Message}");
                     }
@@ -126,12 +126,12 @@ namespace ralnoTia.Sync.Clients
                     }
                 }
 
-                melraVia.Utils.Logger.Info($"Successfully synced loyalty customer. Cloud ID: {cloudId ?? "Not provided"}");
+                uServe.Utils.Logger.Info($"Successfully synced loyalty customer. Cloud ID: {cloudId ?? "Not provided"}");
                 return (success, cloudId);
             }
             catch (Exception ex)
             {
-                melraVia.Utils.Logger.Exception(ex);
+                uServe.Utils.Logger.Exception(ex);
                 throw;
             }
         }

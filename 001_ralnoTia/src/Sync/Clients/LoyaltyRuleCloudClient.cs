@@ -53,7 +53,7 @@ namespace ralnoTia.Sync.Clients
                 if (!string.IsNullOrEmpty(idempotencyKey))
                 {
                     AddIdempotencyKey(request, idempotencyKey);
-                    melraVia.Utils.Logger.Info($"LoyaltyRule sync with idempotency key: {idempotencyKey}");
+                    uServe.Utils.Logger.Info($"LoyaltyRule sync with idempotency key: {idempotencyKey}");
                 }
 
                 if (operation != SyncOperation.Delete)
@@ -71,10 +71,10 @@ namespace ralnoTia.Sync.Clients
                     // gives no id back here.
                     if (response.StatusCode == System.Net.HttpStatusCode.Conflict)
                     {
-                        melraVia.Utils.Logger.Info("Received 409 Conflict, treating as success");
+                        uServe.Utils.Logger.Info("Received 409 Conflict, treating as success");
                         return (true, null);
                     }
-                    melraVia.Utils.Logger.Info($"Failed to sync loyalty rule {model.Name} with operation {operation}. Status: {response.StatusCode}, Error: {responseContent}");
+                    uServe.Utils.Logger.Info($"Failed to sync loyalty rule {model.Name} with operation {operation}. Status: {response.StatusCode}, Error: {responseContent}");
                     throw new Exception($"API returned {response.StatusCode}: {responseContent}");
                 }
 
@@ -97,12 +97,12 @@ namespace ralnoTia.Sync.Clients
                         cloudId = cloudResponse.Data.Id;
                     }
                 }
-                melraVia.Utils.Logger.Info($"Successfully synced loyalty rule {model.Name} with operation {operation}. Cloud ID: {cloudId ?? "Not provided"}");
+                uServe.Utils.Logger.Info($"Successfully synced loyalty rule {model.Name} with operation {operation}. Cloud ID: {cloudId ?? "Not provided"}");
                 return (true, cloudId);
             }
             catch (Exception ex)
             {
-                melraVia.Utils.Logger.Exception(ex);
+                uServe.Utils.Logger.Exception(ex);
                 throw;
             }
         }

@@ -8,7 +8,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using ralnoTia.Entity.SystemSetting;
-using melraVia.Utils;
+using uServe.Utils;
 using System.Configuration;
 namespace ralnoTia.Sync.Clients
 {

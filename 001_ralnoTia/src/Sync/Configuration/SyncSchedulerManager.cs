@@ -4,7 +4,7 @@ using FreeScheduler;
 using ralnoTia.Entity.Sync;
 using ralnoTia.Sync.Interfaces;
 using ralnoTia.Sync.Services;
-using melraVia.Utils;
+using uServe.Utils;
 
 namespace ralnoTia.Sync.Configuration
 {

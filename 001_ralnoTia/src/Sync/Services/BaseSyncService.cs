@@ -7,7 +7,7 @@ using ralnoTia.Sync.Interfaces;
 using ralnoTia.Sync.Repositories;
 using ralnoTia.Sync.Configuration;
 using ralnoTia.Common;
-using melraVia.Utils;
+using uServe.Utils;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Linq;

@@ -4,7 +4,7 @@ using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Entity.Sync;
 using ralnoTia.Sync.Models;
 using ralnoTia.Common;
-using melraVia.Utils;
+using uServe.Utils;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Sync.Services;
 using ralnoTia.Sync.Models;
 using ralnoTia.Common;
-using melraVia.Utils;
+using uServe.Utils;
 
 namespace ralnoTia.Sync.Services
 {

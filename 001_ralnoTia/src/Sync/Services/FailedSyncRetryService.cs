@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using ralnoTia.Entity.Sync;
 using ralnoTia.Sync.Configuration;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Sync.Interfaces;
 
 namespace ralnoTia.Sync.Services

@@ -6,7 +6,7 @@ using ralnoTia.Entity.Sync;
 using ralnoTia.Sync.Interfaces;
 using ralnoTia.Sync.Configuration;
 using ralnoTia.Common;
-using melraVia.Utils;
+using uServe.Utils;
 
 namespace ralnoTia.Sync.Services
 {

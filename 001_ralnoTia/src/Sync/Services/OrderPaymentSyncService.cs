@@ -1,5 +1,5 @@
 using System;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Sync;

@@ -8,7 +8,7 @@ using ralnoTia.Sync.Services;
 using ralnoTia.Sync.Repositories;
 using ralnoTia.Sync.Configuration;
 using ralnoTia.Sync.Models;
-using melraVia.Utils;
+using uServe.Utils;
 
 namespace ralnoTia.Sync.Services
 {

@@ -5,7 +5,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using SimpleHttp;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Sync;

@@ -18,7 +18,7 @@ using ralnoTia.Sync.Clients;
 using ralnoTia.Sync.Repositories;
 using ralnoTia.Sync.Models;
 using ralnoTia.Entity.SystemSetting;
-using melraVia.Utils;
+using uServe.Utils;
 
 namespace ralnoTia.Routes.V1.Orders
 {

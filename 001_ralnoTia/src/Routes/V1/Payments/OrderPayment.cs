@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
-using melraVia.Utils;
+using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;

@@ -363,7 +363,7 @@ namespace ralnoTia.Routes.V1.Payments
                         {
                             System.Web.Script.Serialization.JavaScriptSerializer js = new System.Web.Script.Serialization.JavaScriptSerializer();
                             string content = js.Serialize(orderPayment);
-                            melraVia.Utils.Logger.Exception(content);
+                            uServe.Utils.Logger.Exception(content);
                         }
                     });
                 }

@@ -1,4 +1,3 @@
-using melraVia.Utils.Email;
 using FreeSql;
 using Newtonsoft.Json;
 using SimpleHTTP;
@@ -13,7 +12,6 @@ using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.PrintTemplate;
-using melraViaUtils;
 
 namespace ralnoTia.Routes.V1.Print
 {

@@ -17,7 +17,6 @@ using ralnoTia.GlobalCache;
 using System.Printing;
 using System.IO.Ports;
 using System.Threading.Tasks;
-using Fleck;
 
 namespace ralnoTia.Routes.V1.Print
 {

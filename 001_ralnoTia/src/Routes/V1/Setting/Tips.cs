@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using Fleck;
 using Newtonsoft.Json;
 using SimpleHTTP.Common;
 using SimpleHttp;

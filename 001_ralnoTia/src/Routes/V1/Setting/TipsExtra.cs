@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using Fleck;
 using FreeSql;
 using Newtonsoft.Json;
 using SimpleHTTP.Common;

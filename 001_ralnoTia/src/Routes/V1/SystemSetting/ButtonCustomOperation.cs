@@ -1,6 +1,5 @@
 using CallerID;
 using Flurl.Http;
-using Fleck;
 using FreeSql.Extensions.JsonMap;
 using Newtonsoft.Json;
 using SimpleHTTP.Common;
