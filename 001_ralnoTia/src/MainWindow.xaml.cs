@@ -5,12 +5,10 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using ralnoTia.ActionModule;
 using ralnoTia.Common;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Common;
 using ralnoTia.GlobalCache;
-using ralnoTia.Model;
 using ralnoTia.Service;
 
 namespace ralnoTia

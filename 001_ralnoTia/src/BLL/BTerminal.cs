@@ -9,7 +9,6 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.Sync;
 using ralnoTia.Entity.SystemSetting;
-using ralnoTia.Services;
 using ralnoTia.Sync.Clients;
 using ralnoTia.Sync.Repositories;
 using ralnoTia.Sync.Services;

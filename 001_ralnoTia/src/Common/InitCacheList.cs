@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using uServe.Utils;
 using ralnoTia.GlobalCache;
-using ralnoTia.Entity.Operator;
 using ralnoTia.Entity.User;
 
 namespace ralnoTia.Common

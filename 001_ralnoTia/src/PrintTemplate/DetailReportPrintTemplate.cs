@@ -11,7 +11,6 @@ using ralnoTia.Enum;
 using ralnoTia.Extensions;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
-using ralnoTia.Services;
 
 namespace ralnoTia.PrintTemplate
 {

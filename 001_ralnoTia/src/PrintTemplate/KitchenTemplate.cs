@@ -7,7 +7,6 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
-using ralnoTia.Utils;
 
 namespace ralnoTia.PrintTemplate
 {

@@ -7,10 +7,7 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
 using ralnoTia.Extensions;
 using ralnoTia.GlobalCache;
-using ralnoTia.Model;
 using ralnoTia.Models;
-using ralnoTia.Services;
-using ralnoTia.Utils;
 
 namespace ralnoTia.PrintTemplate
 {

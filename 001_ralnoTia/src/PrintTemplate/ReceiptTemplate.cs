@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using PrintCore;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Payment;
 using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;

@@ -6,7 +6,7 @@ using System.Windows;
 using uServe.Utils;
 using ralnoTia.BLL;
 using ralnoTia.Common;
-using ralnoTia.Common.Models;
+using ralnoTia.Enum.SettingEnum;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
@@ -70,7 +70,7 @@ namespace ralnoTia.Service
 
             var myStation = MySqlORM.DB.Select<SettingStationLists>().Where(s => s.IsMaster == 1).ToOne();
             // A null printer only turns off report printing. Batches still close.
-            var printerReceipt = SettingListCache.SettingPrinterLists.Find(p => p.Id == myStation.ReceiptPrinter && p.Type == (int)EnumPrinterType.ReceiptPrinter);
+            var printerReceipt = SettingListCache.SettingPrinterLists.Find(p => p.Id == myStation.ReceiptPrinter && p.Type == (int)EnumSettingDataType.SettingPrinterType.SALESPRINTER);
 
             while (true)
             {

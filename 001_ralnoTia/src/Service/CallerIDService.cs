@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
-using ralnoTia.GlobalCache.WSCache;
+using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using uServe.Utils;
 

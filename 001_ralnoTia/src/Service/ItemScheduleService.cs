@@ -11,7 +11,6 @@ using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.PrintTemplate;
 using ralnoTia.Service;
-using ralnoTia.Utils;
 using System.Diagnostics;
 
 namespace ralnoTia.Service

@@ -1,5 +1,5 @@
 using System;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Order;
 
 namespace ralnoTia.Service

@@ -11,24 +11,17 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using uServe.Utils;
-using ralnoTia.API;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Store.StoreStaff;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Entity.Tables;
-using ralnoTia.Entity.TransactionCenter;
 using ralnoTia.Entity.User;
-using ralnoTia.Exceptions;
 using ralnoTia.Helper;
-using ralnoTia.Models.Order;
 using ralnoTia.Models.SyncOrder;
 using ralnoTia.Models.SyncOrderPayment;
-using ralnoTia.Models.Tables;
 using ralnoTia.Service;
-using ralnoTia.Service.SimplePrint;
 using Convert = System.Convert;
 
 namespace ralnoTia.Service

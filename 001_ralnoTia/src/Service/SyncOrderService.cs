@@ -1,15 +1,10 @@
 using Cuture.Http;
 using CallerID;
 using FreeSql.DataAnnotations;
-using ralnoTia.Common.Libs;
-using ralnoTia.Entity.Escpos;
-using ralnoTia.Entity.Kds;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Products;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Models.JsonObject.OnlineOrder;
-using ralnoTia.Models.NotPrint;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -737,11 +732,11 @@ namespace ralnoTia.Service
             switch (itemType)
             {
                 case 1:
-                    return (sbyte)LocalProductItemTypes.BasicItem;
+                    return (sbyte)Enum.FormSlug.Types.Item;
                 case 2:
-                    return (sbyte)LocalProductItemTypes.UpdateWithPrice;
+                    return (sbyte)Enum.FormSlug.Types.Modify;
                 case 3:
-                    return (sbyte)LocalProductItemTypes.UpdateWithValue;
+                    return (sbyte)Enum.FormSlug.Types.Variants;
                 default:
                     return 0;
             }

@@ -13,13 +13,10 @@ using System.Threading.Tasks;
 using ThirdPartyPayments;
 using uServe.Utils;
 using ralnoTia.Common;
-using ralnoTia.Entity.Attendance;
-using ralnoTia.Entity.Member;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Models;
-using ralnoTia.Models.Common;
 
 namespace ralnoTia.ThirdPartyPayments
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using ralnoTia.Entity.Sync;
-using ralnoTia.Services;
 using FreeSql.Internal.Model;
 using ralnoTia.Entity.Common;
 

@@ -12,21 +12,13 @@ using System.Net;
 using System.Threading.Tasks;
 using uServe.Utils;
 using ralnoTia.Common;
-using ralnoTia.DB;
-using ralnoTia.Dispatchers;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.CustomDisplays;
-using ralnoTia.Entity.Log;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Payment;
-using ralnoTia.Entity.Printer;
-using ralnoTia.Entity.Reservation;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.User;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
-using ralnoTia.Request.Action;
 using ralnoTia.Service;
 using Method = SimpleHTTP.Common.HttpMethods.Method;
 
@@ -291,7 +283,7 @@ namespace ralnoTia.Routes.V1
             {
                 if (_category != null)
                 {
-                    _category.Language = (CommonCache.LanguageList.Where(c => c.RefId == _category.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuCategories)).ToList();
+                    _category.Language = (CommonCache.LanguageList.Where(c => c.RefId == _category.Id && c.FormSlug == (int)Enum.FormSlug.Types.Category)).ToList();
                     _category.SpecialHour = MenuListCache.MenuCategoryToSpecialHour.Where(i => i.CategoryId == _category.Id).ToList();
                     MenuCategories MyCategory = HelperFunctions.MapperCopy<MenuCategories, MenuCategories>(_category);
                     List<MenuCategoriesToItems> ctis = MenuListCache.MenuCategoriesToItems.FindAll(cti => cti.CategoryId == MyCategory.Id);
@@ -333,7 +325,7 @@ namespace ralnoTia.Routes.V1
                 ModifyItems result = MenuListCache.ModifyItems.Find(modify => modify.Id == m.ModifyId);
                 if (result != null)
                 {
-                    result.Language = (CommonCache.LanguageList.Where(l => l.RefId == result.Id && l.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                    result.Language = (CommonCache.LanguageList.Where(l => l.RefId == result.Id && l.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                     List<SettingPrinterLists> printerList = new();
                     if (result.Print == 1)
                     {
@@ -414,7 +406,7 @@ namespace ralnoTia.Routes.V1
                 MenuItems Item = MenuListCache.MenuItems.Find(i => i.Id == _item.Id);
                 if (Item == null) continue;
                 Item = GetHappHour(Item);
-                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                 MenuItems MyItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(Item);
                 List<MenuCategoriesToItems> ctis = GetItemCategory(MyItem);
                 if (ctis.Any())
@@ -454,7 +446,7 @@ namespace ralnoTia.Routes.V1
                 MenuItems Item = MenuListCache.MenuItems.Find(i => i.Id == cti.ItemId);
                 if (Item == null) continue;
                 Item = GetHappHour(Item);
-                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                 MenuItems MyItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(Item);
                 List<MenuItemToPrinters> itps = GetItemPrinter(MyItem);
                 if (itps.Any())
@@ -488,7 +480,7 @@ namespace ralnoTia.Routes.V1
             List<MenuItemVariants> myVariants = new();
             foreach (MenuItemVariants item in variants)
             {
-                item.Language = (CommonCache.LanguageList.Where(c => c.RefId == item.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItemVariants)).ToList();
+                item.Language = (CommonCache.LanguageList.Where(c => c.RefId == item.Id && c.FormSlug == (int)Enum.FormSlug.Types.Variants)).ToList();
                 myVariants.Add(item);
             }
 
@@ -513,7 +505,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyItems modify = MenuListCache.ModifyItems.Find(m => m.Id == itm.ModifyId);
                 if (modify == null) { continue; }
-                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                 ModifyItems MyModify = new();
                 MyModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(modify);
                 MyModify.Selected = itm.Selected;
@@ -540,7 +532,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyItems modify = MenuListCache.ModifyItems.Find(m => m.Id == itm.Id);
                 if (modify == null) { continue; }
-                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                 ModifyItems MyModify = new();
                 MyModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(modify);
                 List<ModifyItemToPrinters> printerCache = MenuListCache.ModifyItemToPrinters.FindAll(p => p.ItemId == MyModify.Id);
@@ -566,7 +558,7 @@ namespace ralnoTia.Routes.V1
                 ModifyCategories MyCategory = new ModifyCategories();
                 if (category != null)
                 {
-                    category.Language = (CommonCache.LanguageList.Where(c => c.RefId == category.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyCategory)).ToList();
+                    category.Language = (CommonCache.LanguageList.Where(c => c.RefId == category.Id && c.FormSlug == (int)Enum.FormSlug.Types.ModifyCategory)).ToList();
                     MyCategory = category;
                     List<ModifyItems> modifies = MenuListCache.ModifyItems.FindAll(m => m.CategoryId == MyCategory.Id);
                     List<ModifyItems> myModifies = GetModifyItems(modifies);
@@ -588,7 +580,7 @@ namespace ralnoTia.Routes.V1
                 MenuSections section = MenuListCache.MenuSections.Find(m => m.Id == mySection.Id);
                 if (section == null) { continue; }
                 MenuSections Section = new();
-                section.Language = (CommonCache.LanguageList.Where(c => c.RefId == section.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuSections)).ToList();
+                section.Language = (CommonCache.LanguageList.Where(c => c.RefId == section.Id && c.FormSlug == (int)Enum.FormSlug.Types.Section)).ToList();
                 if (section != null)
                 {
                     Section = section;
@@ -601,7 +593,7 @@ namespace ralnoTia.Routes.V1
                         {
                             MenuItems _myItem = MenuListCache.MenuItems.Find(si => si.Id == item.ItemId);
                             if (_myItem == null) { continue; }
-                            _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                            _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                             MenuItems myItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(_myItem);
                             MenuSectionItems sItem = new();
                             sItem = HelperFunctions.MapperCopy<MenuSectionItems, MenuSectionItems>(item);
@@ -633,7 +625,7 @@ namespace ralnoTia.Routes.V1
                         {
                             ModifyItems _myModify = MenuListCache.ModifyItems.Find(sm => sm.Id == modify.ItemId);
                             if (_myModify == null) { continue; }
-                            _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                            _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                             ModifyItems myModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(_myModify);
                             MenuSectionModifies sModify = new();
                             sModify = HelperFunctions.MapperCopy<MenuSectionModifies, MenuSectionModifies>(modify);
@@ -676,7 +668,7 @@ namespace ralnoTia.Routes.V1
                 MenuSections _section = MenuListCache.MenuSections.Find(m => m.Id == menuItemToSection.SectionId);
                 if (_section == null) { continue; }
 
-                _section.Language = (CommonCache.LanguageList.Where(c => c.RefId == _section.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuSections)).ToList();
+                _section.Language = (CommonCache.LanguageList.Where(c => c.RefId == _section.Id && c.FormSlug == (int)Enum.FormSlug.Types.Section)).ToList();
 
                 MenuSections Section = HelperFunctions.MapperCopy<MenuSections, MenuSections>(_section);
                 Section.ITS = menuItemToSection;
@@ -689,7 +681,7 @@ namespace ralnoTia.Routes.V1
                         if (item == null) { continue; }
                         MenuItems _myItem = MenuListCache.MenuItems.Find(si => si.Id == item.ItemId);
                         if (_myItem == null) { continue; }
-                        _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                        _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                         MenuItems MyItem = new();
                         MyItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(_myItem);
                         MenuSectionItems sItem = new();
@@ -724,7 +716,7 @@ namespace ralnoTia.Routes.V1
                         if (modify == null) { continue; }
                         ModifyItems _myModify = MenuListCache.ModifyItems.Find(sm => sm.Id == modify.ItemId);
                         if (_myModify == null) { continue; }
-                        _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                        _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                         ModifyItems myModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(_myModify);
                         MenuSectionModifies sModify = new();
                         sModify = HelperFunctions.MapperCopy<MenuSectionModifies, MenuSectionModifies>(modify);
@@ -764,7 +756,7 @@ namespace ralnoTia.Routes.V1
             {
                 MenuItems Item = MySqlORM.DB.Select<MenuItems>().Where(i => i.Id == _item.Id).ToOne();
                 if (Item == null) continue;
-                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                 Item = GetHappHour(Item);
                 MenuItems MyItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(Item);
                 List<MenuCategoriesToItems> ctis = GetDBItemCategory(MyItem);
@@ -803,7 +795,7 @@ namespace ralnoTia.Routes.V1
             {
                 MenuItems Item = MySqlORM.DB.Select<MenuItems>().Where(i => i.Id == cti.ItemId).ToOne();
                 if (Item == null) continue;
-                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                Item.Language = (CommonCache.LanguageList.Where(c => c.RefId == Item.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                 Item = GetHappHour(Item);
                 MenuItems MyItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(Item);
                 List<MenuItemToPrinters> itps = GetDBItemPrinter(MyItem);
@@ -839,7 +831,7 @@ namespace ralnoTia.Routes.V1
             foreach (MenuItemVariants item in variants)
             {
 
-                item.Language = (CommonCache.LanguageList.Where(c => c.RefId == item.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItemVariants)).ToList();
+                item.Language = (CommonCache.LanguageList.Where(c => c.RefId == item.Id && c.FormSlug == (int)Enum.FormSlug.Types.Variants)).ToList();
 
                 myVariants.Add(item);
             }
@@ -863,7 +855,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyItems modify = MySqlORM.DB.Select<ModifyItems>().Where(m => m.Id == itm.ModifyId).ToOne();
                 if (modify == null) { continue; }
-                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                 ModifyItems MyModify = new();
                 MyModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(modify);
                 MyModify.Selected = itm.Selected;
@@ -890,7 +882,7 @@ namespace ralnoTia.Routes.V1
             {
                 ModifyItems modify = MySqlORM.DB.Select<ModifyItems>().Where(m => m.Id == itm.Id).ToOne();
                 if (modify == null) { continue; }
-                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                modify.Language = (CommonCache.LanguageList.Where(c => c.RefId == modify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                 ModifyItems MyModify = new();
                 MyModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(modify);
                 List<ModifyItemToPrinters> itps = MySqlORM.DB.Select<ModifyItemToPrinters>().Where(p => p.ItemId == MyModify.Id).ToList();
@@ -917,7 +909,7 @@ namespace ralnoTia.Routes.V1
 
                 if (category != null)
                 {
-                    category.Language = (CommonCache.LanguageList.Where(c => c.RefId == category.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyCategory)).ToList();
+                    category.Language = (CommonCache.LanguageList.Where(c => c.RefId == category.Id && c.FormSlug == (int)Enum.FormSlug.Types.ModifyCategory)).ToList();
                     MyCategory = category;
                     List<ModifyItems> modifies = MySqlORM.DB.Select<ModifyItems>().Where(m => m.CategoryId == MyCategory.Id).ToList();
                     List<ModifyItems> myModifies = GetModifyItems(modifies);
@@ -951,7 +943,7 @@ namespace ralnoTia.Routes.V1
                         {
                             MenuItems _myItem = MySqlORM.DB.Select<MenuItems>().Where(si => si.Id == item.ItemId).ToOne();
                             if (_myItem == null) { continue; }
-                            _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                            _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
                             MenuItems myItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(_myItem);
                             MenuSectionItems sItem = new();
                             sItem = HelperFunctions.MapperCopy<MenuSectionItems, MenuSectionItems>(item);
@@ -982,7 +974,7 @@ namespace ralnoTia.Routes.V1
                         {
                             ModifyItems _myModify = MySqlORM.DB.Select<ModifyItems>().Where(sm => sm.Id == modify.ItemId).ToOne();
                             if (_myModify == null) { continue; }
-                            _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                            _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
 
                             ModifyItems myModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(_myModify);
                             MenuSectionModifies sModify = new();
@@ -1027,7 +1019,7 @@ namespace ralnoTia.Routes.V1
                 MenuSections _section = MySqlORM.DB.Select<MenuSections>().Where(m => m.Id == menuItemToSection.SectionId).ToOne();
                 if (_section == null) { continue; }
 
-                _section.Language = (CommonCache.LanguageList.Where(c => c.RefId == _section.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuSections)).ToList();
+                _section.Language = (CommonCache.LanguageList.Where(c => c.RefId == _section.Id && c.FormSlug == (int)Enum.FormSlug.Types.Section)).ToList();
 
                 MenuSections Section = HelperFunctions.MapperCopy<MenuSections, MenuSections>(_section);
 
@@ -1041,7 +1033,7 @@ namespace ralnoTia.Routes.V1
                         if (item == null) { continue; }
                         MenuItems _myItem = MySqlORM.DB.Select<MenuItems>().Where(si => si.Id == item.ItemId).ToOne();
                         if (_myItem == null) { continue; }
-                        _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)LanguageEnum.FormSlug.MenuItems)).ToList();
+                        _myItem.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myItem.Id && c.FormSlug == (int)Enum.FormSlug.Types.Item)).ToList();
 
                         MenuItems MyItem = new();
                         MyItem = HelperFunctions.MapperCopy<MenuItems, MenuItems>(_myItem);
@@ -1077,7 +1069,7 @@ namespace ralnoTia.Routes.V1
                         if (modify == null) { continue; }
                         ModifyItems _myModify = MySqlORM.DB.Select<ModifyItems>().Where(sm => sm.Id == modify.ItemId).ToOne();
                         if (_myModify == null) { continue; }
-                        _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)LanguageEnum.FormSlug.ModifyItems)).ToList();
+                        _myModify.Language = (CommonCache.LanguageList.Where(c => c.RefId == _myModify.Id && c.FormSlug == (int)Enum.FormSlug.Types.Modify)).ToList();
                         ModifyItems myModify = HelperFunctions.MapperCopy<ModifyItems, ModifyItems>(_myModify);
                         MenuSectionModifies sModify = new();
                         sModify = HelperFunctions.MapperCopy<MenuSectionModifies, MenuSectionModifies>(modify);

@@ -1,11 +1,12 @@
 using SimpleHttp;
 using System;
 using System.Net;
-using ralnoTia.GlobalCache.SystemCache;
-using ralnoTia.SocketServer;
 using static SimpleHttp.Route;
 
 namespace ralnoTia.Routes.V1.Common {
+    // Inside the namespace, so ServiceSetup below is SystemCache.ServiceSetup, not the type ralnoTia.ServiceSetup.
+    using static ralnoTia.GlobalCache.SystemCache;
+
     public class ActiveThread : BaseRoute
     {
         private string route;

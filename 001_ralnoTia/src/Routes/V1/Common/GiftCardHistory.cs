@@ -8,14 +8,7 @@ using SimpleHTTP.Common;
 using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity;
-using ralnoTia.Entity.APICore.Authentication.Users;
-using ralnoTia.Entity.APICore.Notification;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.DTOs;
-using ralnoTia.Entity.OrderManagement;
-using ralnoTia.Entity.Payment;
-using ralnoTia.Entity.VersionUpdate;
-using ralnoTia.Utils;
 
 namespace ralnoTia.Routes.V1.Common
 {

@@ -6,8 +6,6 @@ using SimpleHTTP.Common;
 using ralnoTia.Common;
 using ralnoTia.Entity;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.InHouse;
-using ralnoTia.Entity.OrderManagement;
 
 namespace ralnoTia.Routes.V1.Common
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.Stations;
-using ralnoTia.Entity.Users;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 

@@ -10,12 +10,8 @@ using System.Data.Common;
 using System.Net;
 using System.Threading.Tasks;
 using ralnoTia.Common;
-using ralnoTia.Common.Logging;
-using ralnoTia.GlobalCache.WSCache;
-using ralnoTia.GlobalHelpers;
-using ralnoTia.Hardware;
+using static ralnoTia.GlobalCache.WSCache;
 using ralnoTia.Models;
-using ralnoTia.Services;
 using static SimpleHttp.Route;
 using static ralnoTia.Common.MySqlORM;
 

@@ -82,7 +82,7 @@ namespace ralnoTia.Routes.V1.Menus
 
                             MenuAddons inputVal = JsonConvert.DeserializeObject<MenuAddons>(receivedText);
                            
-                            MenuAddons myEntity = Common.MySqlORM.DB.GetGuidRepository<MenuAddons>().InsertOrUpdate(inputVal);
+                            MenuAddons myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<MenuAddons>().InsertOrUpdate(inputVal);
 
                             List<LanguageList> addLanguageLists = new List<LanguageList>();
                             if (inputVal.Language != null)
@@ -93,7 +93,7 @@ namespace ralnoTia.Routes.V1.Menus
                                     {
                                         item.RefId = myEntity.Id;
                                     }
-                                    LanguageList lang = Common.MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(item);
+                                    LanguageList lang = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(item);
                                     addLanguageLists.Add(lang);
                                 }
 
@@ -130,7 +130,7 @@ namespace ralnoTia.Routes.V1.Menus
 
                             MenuAddons inputVal = JsonConvert.DeserializeObject<MenuAddons>(receivedText);
 
-                            MenuAddons myEntity = Common.MySqlORM.DB.GetGuidRepository<MenuAddons>().InsertOrUpdate(inputVal);
+                            MenuAddons myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<MenuAddons>().InsertOrUpdate(inputVal);
 
                             List<LanguageList> addLanguageLists = new List<LanguageList>();
                             if (inputVal.Language != null)
@@ -141,7 +141,7 @@ namespace ralnoTia.Routes.V1.Menus
                                     {
                                         item.RefId = myEntity.Id;
                                     }
-                                    LanguageList lang = Common.MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(item);
+                                    LanguageList lang = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<LanguageList>().InsertOrUpdate(item);
                                     addLanguageLists.Add(lang);
                                 }
 
@@ -176,9 +176,9 @@ namespace ralnoTia.Routes.V1.Menus
                         {
                             MenuAddons menuMod = new MenuAddons();
                             menuMod.Id = uint.Parse(data["id"]);
-                            int execute = Common.MySqlORM.DB.Delete<MenuAddons>().Where(menuMod).ExecuteAffrows();
+                            int execute = ralnoTia.Common.MySqlORM.DB.Delete<MenuAddons>().Where(menuMod).ExecuteAffrows();
 
-                            Common.MySqlORM.DB.Delete<LanguageList>().Where(l => l.RefId == menuMod.Id).Where(l => l.FormSlug == 7).ExecuteAffrows();
+                            ralnoTia.Common.MySqlORM.DB.Delete<LanguageList>().Where(l => l.RefId == menuMod.Id).Where(l => l.FormSlug == 7).ExecuteAffrows();
 
                             string jsonStr = SerializeData(execute);
 

@@ -7,7 +7,6 @@ namespace ralnoTia.Routes.V1.Menus
     using FreeSql;
     using Newtonsoft.Json;
     using ralnoTia.Common;
-    using ralnoTia.Entity.Extensions;
     using ralnoTia.Entity.Menus;
     using ralnoTia.Entity.Common;
     using ralnoTia.GlobalCache;
@@ -159,7 +158,7 @@ namespace ralnoTia.Routes.V1.Menus
                             group.Id = uint.Parse(data["id"]);
 
                             var delCount = MySqlORM.DB.Delete<MenuGroups>().Where(group).ExecuteAffrows();
-                            MySqlORM.DB.Delete<LanguageList>().Where(l => l.RefId == group.Id).Where(l => l.FormSlug == (int)Models.Common.LanguageFormTypeEnum.MenuGroups).ExecuteAffrows();
+                            MySqlORM.DB.Delete<LanguageList>().Where(l => l.RefId == group.Id).Where(l => l.FormSlug == (int)ralnoTia.Enum.FormSlug.Types.Group).ExecuteAffrows();
 
                             InitCacheList.InitMenus();
                             InitCacheList.InitSetting();

@@ -32,7 +32,7 @@ namespace ralnoTia.Routes.V1.Menus
 
                     foreach (var group in MenuListCache.MenuGroups)
                     {
-                        group.Language = CommonCache.LanguageList.Where(c => c.RefId == group.Id && c.FormSlug == (int)Models.Common.LanguageFormTypeEnum.MenuGroups).ToList();
+                        group.Language = CommonCache.LanguageList.Where(c => c.RefId == group.Id && c.FormSlug == (int)ralnoTia.Enum.FormSlug.Types.Group).ToList();
                         var categories = GetCategory(group.Id);
                         group.CategoryLists = categories;
                         items.Add(group);

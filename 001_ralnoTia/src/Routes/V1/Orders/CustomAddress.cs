@@ -8,7 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Web;
 using ralnoTia.Common;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Orders
 {

@@ -7,11 +7,9 @@ using System.Data;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Printer;
 using ralnoTia.Models;
-using ralnoTia.Models.PrintsTemplateModels;
 using static FreeSql.Internal.GlobalFilter;
 
 namespace ralnoTia.Routes.V1.Orders

@@ -6,7 +6,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Web;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
 

@@ -11,10 +11,9 @@ using System.Web;
 using FreeSql.DataAnnotations;
 using static FreeSql.Internal.GlobalFilter;
 using ralnoTia.Models;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
-using ralnoTia.Entity.Printer;
 
 namespace ralnoTia.Routes.V1.Orders
 {

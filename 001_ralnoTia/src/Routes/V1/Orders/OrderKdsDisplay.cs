@@ -11,7 +11,6 @@ using ralnoTia.Entity;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.GlobalCache;
-using ralnoTia.ServiceInterface.Service;
 
 namespace ralnoTia.Routes.V1.Orders
 {

@@ -7,6 +7,7 @@ using System.Net;
 using System.Web;
 using ralnoTia.Entity.Order;
 using ralnoTia.Models;
+using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
 
 namespace ralnoTia.Routes.V1.Orders
 {
@@ -68,7 +69,7 @@ namespace ralnoTia.Routes.V1.Orders
                     filterObject.Add("Filters", filters);
                     var filterInfo = JsonConvert.DeserializeObject<FreeSql.Internal.Model.DynamicFilterInfo>(filterObject.ToString());
 
-                    var selected = Common.MySqlORM.DB.Select<OrderLists>();
+                    var selected = ralnoTia.Common.MySqlORM.DB.Select<OrderLists>();
                     if (hasStartEndDate)
                     {
                         selected.Where(d => d.CreatedAt.Between(startDate, endDate));
@@ -106,7 +107,7 @@ namespace ralnoTia.Routes.V1.Orders
             {
                 try
                 {
-                    var order = Common.MySqlORM.DB.Select<OrderLists>()
+                    var order = ralnoTia.Common.MySqlORM.DB.Select<OrderLists>()
                         .Where(ul => ul.Id == ulong.Parse(data["orderId"]))
                         .Where(o => o.Locked == data["code"])
                         .ToOne();
@@ -127,7 +128,7 @@ namespace ralnoTia.Routes.V1.Orders
             {
                 try
                 {
-                    var order = Common.MySqlORM.DB.Select<OrderLists>()
+                    var order = ralnoTia.Common.MySqlORM.DB.Select<OrderLists>()
                         .Where(ul => ul.Id == ulong.Parse(data["orderId"]))
                         .ToOne();
                     string jsonString = SerializeData(order);
@@ -155,7 +156,7 @@ namespace ralnoTia.Routes.V1.Orders
 
                         var orderId = ulong.Parse(data["orderId"]);
 
-                        var select = Common.MySqlORM.DB.Select<OrderLists>();
+                        var select = ralnoTia.Common.MySqlORM.DB.Select<OrderLists>();
                         if(orderId != 0)
                         {
                             select.Where(ul => ul.Id == orderId);
@@ -178,7 +179,7 @@ namespace ralnoTia.Routes.V1.Orders
                             {
                                 if (orginCode == "0")
                                 {
-                                    r = Common.MySqlORM.DB.Update<OrderLists>().Where(ul => ul.Id == orderId).Set(o => o.Locked, code).ExecuteAffrows();
+                                    r = ralnoTia.Common.MySqlORM.DB.Update<OrderLists>().Where(ul => ul.Id == orderId).Set(o => o.Locked, code).ExecuteAffrows();
                                 }
                                 else if (orginCode == code)
                                 {
@@ -197,7 +198,7 @@ namespace ralnoTia.Routes.V1.Orders
                                 }
                                 else if (orginCode != "0")
                                 {
-                                    var update = Common.MySqlORM.DB.Update<OrderLists>();
+                                    var update = ralnoTia.Common.MySqlORM.DB.Update<OrderLists>();
                                     if (orderId != 0)
                                     {
                                         update.Where(ul => ul.Id == orderId);

@@ -5,6 +5,7 @@ using System.Net;
 using ralnoTia.Entity.Order;
 using ralnoTia.Models;
 using FreeSql;
+using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
 
 namespace ralnoTia.Routes.V1.Orders
 {
@@ -31,7 +32,7 @@ namespace ralnoTia.Routes.V1.Orders
                             var items = JsonConvert.DeserializeObject<OrderMergeModel>(body);
 
                             var token = myRequest.Headers.Get("Authorization");
-                            var myToken = Common.JWT_Token.GetToken(token);
+                            var myToken = ralnoTia.Common.JWT_Token.GetToken(token);
                             OrderLists MyEntity = null;
                             if (items.MasterOrder.Id != 0)
                             {
@@ -40,18 +41,18 @@ namespace ralnoTia.Routes.V1.Orders
                                 order.OrderId = items.SlaveID;
                                 order.OperatorId = uint.Parse(myToken);
                                 order.Notes = "Merge Table to Order" + items.MasterID.ToString();
-                                Common.MySqlORM.DB.Transaction(() =>
+                                ralnoTia.Common.MySqlORM.DB.Transaction(() =>
                                 {
-                                    Common.MySqlORM.DB.Update<OrderItems>().
+                                    ralnoTia.Common.MySqlORM.DB.Update<OrderItems>().
                                      Set(o => o.OrderId, items.MasterID).
                                      Where(o => o.OrderId == items.SlaveID).ExecuteAffrows();
-                                    Common.MySqlORM.DB.Update<OrderItemAdditionals>().
+                                    ralnoTia.Common.MySqlORM.DB.Update<OrderItemAdditionals>().
                                    Set(o => o.OrderId, items.MasterID).
                                      Where(o => o.OrderId == items.SlaveID).ExecuteAffrows();
-                                    MyEntity = Common.MySqlORM.DB.GetGuidRepository<OrderLists>().InsertOrUpdate(items.MasterOrder);
-                                    Common.MySqlORM.DB.Update<OrderLists>().Set(o => o.Status, -1)
+                                    MyEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<OrderLists>().InsertOrUpdate(items.MasterOrder);
+                                    ralnoTia.Common.MySqlORM.DB.Update<OrderLists>().Set(o => o.Status, -1)
                                        .Where(o => o.Id == items.SlaveID).ExecuteAffrows();
-                                    Common.MySqlORM.DB.GetGuidRepository<OrderVoidLists>().InsertOrUpdate(order);
+                                    ralnoTia.Common.MySqlORM.DB.GetGuidRepository<OrderVoidLists>().InsertOrUpdate(order);
                                 });
                             }
                             string jsonString = SerializeData(MyEntity);

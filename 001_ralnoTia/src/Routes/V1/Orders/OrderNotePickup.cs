@@ -5,6 +5,7 @@ using System.Net;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
+using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
 namespace ralnoTia.Routes.V1.Orders
 {
     /// <summary>
@@ -28,7 +29,7 @@ namespace ralnoTia.Routes.V1.Orders
                         {
                             body = readStream.ReadToEnd();
                             var orderList = JsonConvert.DeserializeObject<OrderLists>(body);
-                            Common.MySqlORM.DB.Update<OrderLists>().
+                            ralnoTia.Common.MySqlORM.DB.Update<OrderLists>().
                             Where(o => o.Id == uint.Parse(data["orderId"])).
                             Set(o => o.IsPickup, orderList.IsPickup).
                             ExecuteAffrows();

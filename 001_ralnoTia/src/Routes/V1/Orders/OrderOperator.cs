@@ -5,6 +5,7 @@ using System.Net;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
+using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
 
 namespace ralnoTia.Routes.V1.Orders
 {
@@ -27,7 +28,7 @@ namespace ralnoTia.Routes.V1.Orders
                         {
                             body = readStream.ReadToEnd();
                             var device = JsonConvert.DeserializeObject<UserList>(body);
-                            Common.MySqlORM.DB.Update<OrderLists>().
+                            ralnoTia.Common.MySqlORM.DB.Update<OrderLists>().
                             Where(o => o.Id == uint.Parse(data["id"])).
                             Set(o => o.OperatorId, device.Id).Set(o => o.ServerTag, device.Name).
                             ExecuteAffrows();

@@ -7,6 +7,7 @@ using System.Net;
 using System.Web;
 using ralnoTia.Entity.Order;
 using ralnoTia.Models;
+using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
 
 namespace ralnoTia.Routes.V1.Orders
 {
@@ -64,7 +65,7 @@ namespace ralnoTia.Routes.V1.Orders
                     filterObject.Add("Filters", filters);
                     var filterInfo = JsonConvert.DeserializeObject<FreeSql.Internal.Model.DynamicFilterInfo>(filterObject.ToString());
 
-                    var selected = Common.MySqlORM.DB.Select<OrderLists>();
+                    var selected = ralnoTia.Common.MySqlORM.DB.Select<OrderLists>();
                     if (hasStartEndDate)
                     {
                         selected.Where(d => d.CreatedAt.Between(startDate, endDate));
@@ -108,7 +109,7 @@ namespace ralnoTia.Routes.V1.Orders
                     int result = 0;
 
                     ulong orderId = ulong.Parse(data["orderId"]);
-                    result = Common.MySqlORM.DB.Update<OrderLists>(orderId).
+                    result = ralnoTia.Common.MySqlORM.DB.Update<OrderLists>(orderId).
                         Set(o => o.IsSyncronized == 1).
                         ExecuteAffrows();
                     string jsonString = SerializeData(result);

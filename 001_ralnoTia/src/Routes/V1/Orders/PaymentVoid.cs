@@ -35,7 +35,7 @@ namespace ralnoTia.Routes.V1.Orders
             {
                 try
                 {
-                    List<PaymentVoidLists> voidLists = Common.MySqlORM.DB.Select<PaymentVoidLists>().Count(out long total).Page(int.Parse(data["page"]), int.Parse(data["perpage"])).OrderByDescending(o => o.Id).ToList();
+                    List<PaymentVoidLists> voidLists = ralnoTia.Common.MySqlORM.DB.Select<PaymentVoidLists>().Count(out long total).Page(int.Parse(data["page"]), int.Parse(data["perpage"])).OrderByDescending(o => o.Id).ToList();
 
                     string jsonStr = SerializeData(voidLists);
 
@@ -98,7 +98,7 @@ namespace ralnoTia.Routes.V1.Orders
 
                     DynamicFilterInfo filterInfo = JsonConvert.DeserializeObject<DynamicFilterInfo>(jobject.ToString());
 
-                    var dbQuery = Common.MySqlORM.DB.Select<PaymentVoidLists>().OrderByDescending(o => o.Id).Where(d => d.CreatedAt.Between(startDate, endDate));
+                    var dbQuery = ralnoTia.Common.MySqlORM.DB.Select<PaymentVoidLists>().OrderByDescending(o => o.Id).Where(d => d.CreatedAt.Between(startDate, endDate));
 
                     if (filterInfo.Filters.Count > 0)
                     {
@@ -122,7 +122,7 @@ namespace ralnoTia.Routes.V1.Orders
             {
                 try
                 {
-                    PaymentVoidLists voidList = Common.MySqlORM.DB.Select<PaymentVoidLists>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
+                    PaymentVoidLists voidList = ralnoTia.Common.MySqlORM.DB.Select<PaymentVoidLists>().Where(ul => ul.Id == ulong.Parse(data["id"])).ToOne();
 
 
                     string jsonStr = SerializeData(voidList);
@@ -151,9 +151,9 @@ namespace ralnoTia.Routes.V1.Orders
                             PaymentVoidLists order = JsonConvert.DeserializeObject<PaymentVoidLists>(receivedText);
 
                             PaymentVoidLists myEntity = null;
-                            Common.MySqlORM.DB.Transaction(() =>
+                            ralnoTia.Common.MySqlORM.DB.Transaction(() =>
                             {
-                                myEntity = Common.MySqlORM.DB.GetGuidRepository<PaymentVoidLists>().InsertOrUpdate(order);
+                                myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<PaymentVoidLists>().InsertOrUpdate(order);
                             });
 
                             string jsonStr = SerializeData(myEntity);
@@ -182,7 +182,7 @@ namespace ralnoTia.Routes.V1.Orders
                             PaymentVoidLists paymentVoidLists = new PaymentVoidLists();
                             paymentVoidLists.Id = uint.Parse(data["id"]);
 
-                            int execute = Common.MySqlORM.DB.Delete<PaymentVoidLists>().Where(paymentVoidLists).ExecuteAffrows();
+                            int execute = ralnoTia.Common.MySqlORM.DB.Delete<PaymentVoidLists>().Where(paymentVoidLists).ExecuteAffrows();
 
                             string jsonStr = SerializeData(execute);
 

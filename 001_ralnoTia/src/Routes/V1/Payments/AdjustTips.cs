@@ -88,7 +88,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 paxPayment.TransType = PaxEnums.TransType.TIPADJUST.ToString("G").Replace('_', ' ');
                                 paxPayment.ECRRefNum = "1";
                                 paxPayment.OrigRefNum = myPayment.RefNum.ToString();
-                                TerminalPayment payment = new TerminalPayment(paxPayment, paxConfig.Manufacturer, "");
+                                Payment.TerminalPayment payment = new Payment.TerminalPayment(paxPayment, paxConfig.Manufacturer, "");
                                 dynamic terminalInterface = payment.getTerminal("payment");
                                 if (terminalInterface != null)
                                 {

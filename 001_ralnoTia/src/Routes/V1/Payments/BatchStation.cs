@@ -61,7 +61,7 @@ namespace ralnoTia.Routes.V1.Payments
                         },
                         ECRRefNum = "1"
                     };
-                    TerminalPayment payment = new TerminalPayment(paymentData, myTerminalProfile.Manufacturer, myTerminalProfile.Model);
+                    Payment.TerminalPayment payment = new Payment.TerminalPayment(paymentData, myTerminalProfile.Manufacturer, myTerminalProfile.Model);
 
                     dynamic terminal = payment.getTerminal("batch");
                     batchResponse = terminal.CloseBatch();

@@ -111,7 +111,7 @@ namespace ralnoTia.Routes.V1.Payments
 								myPayment.TransType = PaxEnums.TransType.RETURN.ToString("G").Replace('_', ' ');
 								myPayment.ECRRefNum = "1";
 
-								var soTerminal = new TerminalPayment(myPayment, myConfig.Manufacturer, "");
+								var soTerminal = new Payment.TerminalPayment(myPayment, myConfig.Manufacturer, "");
 								dynamic myTerminal = soTerminal.getTerminal("payment");
 
 								if (myTerminal != null)

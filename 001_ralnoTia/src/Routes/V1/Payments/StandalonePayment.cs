@@ -15,8 +15,6 @@ using System.Threading.Tasks;
 using System.Web;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Payment;
-using ralnoTia.Entity.Register;
 using ralnoTia.Entity.Setting;
 using static Payment.Common.Pax.PaxHelper;
 

@@ -12,7 +12,6 @@ using SimpleHttp;
 using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.Handshake;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.SystemSetting;
@@ -87,7 +86,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 model.OrigRefNum = orderPayment.RefNum;
                                 model.ECRRefNum = "1";
 
-                                TerminalPayment myPayment = new TerminalPayment(model, config.Manufacturer, "");
+                                Payment.TerminalPayment myPayment = new Payment.TerminalPayment(model, config.Manufacturer, "");
                                 dynamic terminalConnection = myPayment.getTerminal("payment");
 
                                 if (terminalConnection != null)
@@ -234,7 +233,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 model.OrigRefNum = orderPayment.RefNum;
                                 model.ECRRefNum = "1";
 
-                                TerminalPayment myPayment = new TerminalPayment(model, config.Manufacturer, "");
+                                Payment.TerminalPayment myPayment = new Payment.TerminalPayment(model, config.Manufacturer, "");
                                 dynamic terminalConnection = myPayment.getTerminal("payment");
 
                                 if (terminalConnection != null)

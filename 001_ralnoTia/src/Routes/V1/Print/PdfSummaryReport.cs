@@ -16,8 +16,6 @@ using ralnoTia.Entity.User;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models.Report;
 using ralnoTia.PrintTemplate;
-using ralnoTia.Report;
-using ralnoTia.Routes.V1.Order;
 using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Print

@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 using ralnoTia.BLL;
 using ralnoTia.Common;
-using ralnoTia.Controller;
 using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models.Report;

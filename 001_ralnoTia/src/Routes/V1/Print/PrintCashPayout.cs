@@ -18,8 +18,6 @@ using ralnoTia.PrintTemplate;
 using static ralnoTia.Enum.ApiMethods;
 using Newtonsoft.Json;
 
-using ralnoTia.Report;
-using ralnoTia.Routes.V1.Order;
 
 namespace ralnoTia.Routes.V1.Print
 {

@@ -17,7 +17,6 @@ using System.Web;
 using uServe.Utils;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Report;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.User;
 using ralnoTia.GlobalCache;

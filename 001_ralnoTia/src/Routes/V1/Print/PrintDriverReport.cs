@@ -17,7 +17,6 @@ using ralnoTia.Entity.User;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models.Report;
 using ralnoTia.PrintTemplate;
-using ralnoTia.Report;
 using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Print

@@ -15,7 +15,6 @@ using SimpleHttp;
 using SimpleHTTP.Common;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
-using ralnoTia.Entity.Kiosk;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.User;

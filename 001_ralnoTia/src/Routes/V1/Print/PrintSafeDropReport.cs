@@ -8,7 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Printing;
 using ralnoTia.Common;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum.SettingEnum;
 using ralnoTia.GlobalCache;

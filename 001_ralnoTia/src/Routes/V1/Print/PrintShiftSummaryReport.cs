@@ -9,7 +9,7 @@ using System.Net;
 using System.Printing;
 using System.Threading.Tasks;
 using ralnoTia.Common;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Enum.SettingEnum;

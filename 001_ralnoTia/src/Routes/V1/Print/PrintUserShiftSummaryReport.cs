@@ -9,7 +9,7 @@ using System.Net;
 using System.Printing;
 using System.Threading.Tasks;
 using ralnoTia.Common;
-using ralnoTia.Enum.ApiMethods;
+using static ralnoTia.Enum.ApiMethods;
 using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
@@ -91,9 +91,9 @@ namespace ralnoTia.Routes.V1.Print
                         if (reportSummaryModel.ShiftId == 0)
                         {
                             var Total = paymentList.Sum(p => p.Paid);
-                            var Cash = paymentList.FindAll(p => p.PaymentMethod == (byte)EnumSettingDataType.PaymentMethod.CASH).Sum(p => p.Paid);
-                            var CreditCard = paymentList.FindAll(p => p.PaymentMethod == (byte)EnumSettingDataType.PaymentMethod.CREDITCARD).Sum(p => p.Paid);
-                            var Ebt = paymentList.FindAll(p => p.PaymentMethod == (byte)EnumSettingDataType.PaymentMethod.EBT).Sum(p => p.Paid);
+                            var Cash = paymentList.FindAll(p => p.PaymentMethod == (byte)Enum.PaymentType.Types.Cash).Sum(p => p.Paid);
+                            var CreditCard = paymentList.FindAll(p => p.PaymentMethod == (byte)Enum.PaymentType.Types.Credit_Card).Sum(p => p.Paid);
+                            var Ebt = paymentList.FindAll(p => p.PaymentMethod == (byte)Enum.PaymentType.Types.EBT).Sum(p => p.Paid);
                             var Tax = paymentList.Sum(p => p.Tax);
                 
 

@@ -4,7 +4,6 @@ using SimpleHttp;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using ralnoTia.Controller;
 
 namespace ralnoTia.Routes.V1.Print
 {

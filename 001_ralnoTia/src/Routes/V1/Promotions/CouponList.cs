@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Promotions;
-using ralnoTia.Entity.System;
 using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Promotions

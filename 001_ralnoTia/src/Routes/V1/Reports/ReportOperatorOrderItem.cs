@@ -15,8 +15,6 @@ using System.Linq;
 using System.Net;
 using System.Web;
 using ralnoTia.Common;
-using ralnoTia.Controls;
-using ralnoTia.Entity.Member;
 using ralnoTia.Entity.Order;
 
 namespace ralnoTia.Routes.V1.Reports

@@ -7,7 +7,7 @@ using System.Net;
 using Newtonsoft.Json;
 using System.IO;
 using ralnoTia.Entity.Setting;
-using ralnoTia.Common.MySqlORM;
+using static ralnoTia.Common.MySqlORM;
 
 namespace ralnoTia.Routes.V1.Setting
 {

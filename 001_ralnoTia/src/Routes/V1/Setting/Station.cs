@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity;
-using ralnoTia.Entity.Printer;
 using ralnoTia.Entity.Setting;
 using System.Net;
 

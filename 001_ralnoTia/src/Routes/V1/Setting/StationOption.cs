@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using System.IO;
 using ralnoTia.Common;
 using ralnoTia.Entity;
-using ralnoTia.Entity.Printer;
 using ralnoTia.Entity.Setting;
 using System.Net;
 

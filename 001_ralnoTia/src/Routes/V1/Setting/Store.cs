@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity;
-using ralnoTia.Entity.Printer;
 using ralnoTia.Entity.Setting;
 
 namespace ralnoTia.Routes.V1.Setting

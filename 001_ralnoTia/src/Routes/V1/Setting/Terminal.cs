@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using ralnoTia.Common;
 using ralnoTia.Entity;
-using ralnoTia.Entity.Printer;
 using ralnoTia.Entity.Setting;
 using System.Net;
 

@@ -7,11 +7,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using ralnoTia.Common.MySqlORM;
-using ralnoTia.Entity.Area;
+using ralnoTia.Common;
 using ralnoTia.Entity.SystemSetting;
-using ralnoTia.Log.Common.Enums;
-using ralnoTia.Log.nlog;
 
 namespace ralnoTia.Routes.V1.SystemSetting
 {

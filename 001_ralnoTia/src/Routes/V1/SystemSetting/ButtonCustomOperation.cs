@@ -17,7 +17,6 @@ using Socket;
 using Cuture.Http;
 using ralnoTia.Common;
 using WeightScale;
-using ralnoTia.Utils;
 using PosApi;
 using System.Web;
 using Newtonsoft.Json.Linq;

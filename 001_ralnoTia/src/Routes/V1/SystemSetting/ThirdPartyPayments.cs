@@ -33,7 +33,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    var result = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemThirdPartyPayments>().ToList();
+                    var result = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemThirdPartyPayments>().ToList();
                     string json = SerializeData(result);
                     myResponse.WithContentType("application/json");
                     myResponse.WithCORS();
@@ -53,7 +53,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    var result = Common.MySqlORM.DB
+                    var result = ralnoTia.Common.MySqlORM.DB
                             .Select<Entity.SystemSetting.SystemThirdPartyPayments>()
                             .Where(ul => ul.Id == ulong.Parse(data["id"]))
                             .ToOne();
@@ -81,16 +81,16 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             string stringJSON = reader.ReadToEnd();
                             var items = JsonConvert.DeserializeObject<Entity.SystemSetting.SystemThirdPartyPayments>(stringJSON);
-                            var myEntity = Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemThirdPartyPayments>().InsertOrUpdate(items);
+                            var myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemThirdPartyPayments>().InsertOrUpdate(items);
                             
                             // Queue for sync with cloud if enabled
-                            var cloudSettings = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemCloudSettings>().First();
+                            var cloudSettings = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemCloudSettings>().First();
                             if (cloudSettings != null && cloudSettings.CloudSyncEnabled)
                             {
                                 await _syncService.QueueForSync(myEntity, SyncOperation.Create);
                             }
 
-                            Common.InitCacheList.InitSetting();
+                            ralnoTia.Common.InitCacheList.InitSetting();
                             string json = SerializeData(myEntity);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
@@ -119,7 +119,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                             string stringJSON = reader.ReadToEnd();
                             var items = JsonConvert.DeserializeObject<Entity.SystemSetting.SystemThirdPartyPayments>(stringJSON);
 
-                            var existingEntity = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemThirdPartyPayments>()
+                            var existingEntity = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemThirdPartyPayments>()
                                 .Where(e => e.Id == items.Id)
                                 .First();
 
@@ -129,16 +129,16 @@ namespace ralnoTia.Routes.V1.SystemSetting
                             }
 
 
-                            var myEntity = Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemThirdPartyPayments>().InsertOrUpdate(items);
+                            var myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemThirdPartyPayments>().InsertOrUpdate(items);
                             
                             // Queue for sync with cloud if enabled
-                            var cloudSettings = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemCloudSettings>().First();
+                            var cloudSettings = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemCloudSettings>().First();
                             if (cloudSettings != null && cloudSettings.CloudSyncEnabled)
                             {
                                 await _syncService.QueueForSync(myEntity, SyncOperation.Update);
                             }
 
-                            Common.InitCacheList.InitSetting();
+                            ralnoTia.Common.InitCacheList.InitSetting();
                             string json = SerializeData(myEntity);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
@@ -165,18 +165,18 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         using (System.IO.StreamReader reader = new System.IO.StreamReader(body, myRequest.ContentEncoding))
                         {
                             uint id = uint.Parse(data["id"]);
-                            var entityToDelete = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemThirdPartyPayments>().Where(e => e.Id == id).First();
+                            var entityToDelete = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemThirdPartyPayments>().Where(e => e.Id == id).First();
                             
                             // Queue for sync deletion with cloud if enabled
-                            var cloudSettings = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemCloudSettings>().First();
+                            var cloudSettings = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemCloudSettings>().First();
                             if (cloudSettings != null && cloudSettings.CloudSyncEnabled && entityToDelete != null)
                             {
                                 await _syncService.QueueForSync(entityToDelete, SyncOperation.Delete);
                             }
 
-                            int affectedRows = Common.MySqlORM.DB.Delete<Entity.SystemSetting.SystemThirdPartyPayments>().Where(e => e.Id == id).ExecuteAffrows();
+                            int affectedRows = ralnoTia.Common.MySqlORM.DB.Delete<Entity.SystemSetting.SystemThirdPartyPayments>().Where(e => e.Id == id).ExecuteAffrows();
                             string json = SerializeData(affectedRows);
-                            Common.InitCacheList.InitSetting();
+                            ralnoTia.Common.InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
                             myResponse.WithCode(HttpStatusCode.OK);

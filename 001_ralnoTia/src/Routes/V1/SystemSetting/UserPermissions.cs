@@ -22,7 +22,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    var result = Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemUserPermissions>().ToList();
+                    var result = ralnoTia.Common.MySqlORM.DB.Select<Entity.SystemSetting.SystemUserPermissions>().ToList();
                     string json = SerializeData(result);
                     myResponse.WithContentType("application/json");
                     myResponse.WithCORS();
@@ -42,7 +42,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
             {
                 try
                 {
-                    var result = Common.MySqlORM.DB
+                    var result = ralnoTia.Common.MySqlORM.DB
                             .Select<Entity.SystemSetting.SystemUserPermissions>()
                             .Where(ul => ul.UserId == uint.Parse(data["id"]))
                                 .ToOne();
@@ -71,7 +71,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             string stringJSON = reader.ReadToEnd();
                             var items = JsonConvert.DeserializeObject<Entity.SystemSetting.SystemUserPermissions>(stringJSON);
-                            var myEntity = Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemUserPermissions>().InsertOrUpdate(items);
+                            var myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemUserPermissions>().InsertOrUpdate(items);
                             string json = SerializeData(myEntity);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
@@ -100,7 +100,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                         {
                             string stringJSON = reader.ReadToEnd();
                             var items = JsonConvert.DeserializeObject<Entity.SystemSetting.SystemUserPermissions>(stringJSON);
-                            var myEntity = Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemUserPermissions>().InsertOrUpdate(items);
+                            var myEntity = ralnoTia.Common.MySqlORM.DB.GetGuidRepository<Entity.SystemSetting.SystemUserPermissions>().InsertOrUpdate(items);
                             string json = SerializeData(myEntity);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
@@ -130,7 +130,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                             item.UserId = int.Parse(data["userId"]);
                             item.PermissionId = int.Parse(data["permissionId"]);
 
-                            int affectedRows = Common.MySqlORM.DB.Delete<Entity.SystemSetting.SystemUserPermissions>().Where(item).ExecuteAffrows();
+                            int affectedRows = ralnoTia.Common.MySqlORM.DB.Delete<Entity.SystemSetting.SystemUserPermissions>().Where(item).ExecuteAffrows();
                             string json = SerializeData(affectedRows);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using uServe.Utils;
-using ralnoTia.Common.MySqlORM;
-using ralnoTia.Entity.Menu;
+using ralnoTia.Common;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.ThirdPartyPayments;
@@ -15,15 +14,10 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using ralnoTia.vPOS;
 using FreeScheduler;
 using ralnoTia.Entity.User;
 using ralnoTia.Entity.Tables;
 using ralnoTia.Entity.Order;
-using ralnoTia.Entity.Finance;
-using ralnoTia.Entity.Restaurant;
-using ralnoTia.Entity.System;
-using ralnoTia.Entity.Inventory;
 
 namespace ralnoTia.Routes.V1.Table
 {

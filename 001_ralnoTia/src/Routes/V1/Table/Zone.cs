@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using uServe.Utils;
-using ralnoTia.Common.MySqlORM;
-using ralnoTia.Entity.Menu;
+using ralnoTia.Common;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.ThirdPartyPayments;
@@ -15,20 +14,12 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using ralnoTia.vPOS;
 using FreeScheduler;
 using System.Security.Policy;
 using QRCoder;
 using ralnoTia.Entity.Tables;
-using ralnoTia.Menu;
-using Order = ralnoTia.Entity.Order.Order;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
-using ralnoTia.Entity.System;
-using ralnoTia.Entity.Finance;
-using ralnoTia.Entity.Core;
-using ralnoTia.Entity.Restaurant;
-using ralnoTia.Entity.Inventory;
 
 namespace ralnoTia.Routes.V1.Table
 {

@@ -6,11 +6,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using ralnoTia.Common.MySqlORM;
+using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Tables;
-using ralnoTia.Log.Common.Enums;
-using ralnoTia.Log.nlog;
 
 namespace ralnoTia.Routes.V1.Table
 {

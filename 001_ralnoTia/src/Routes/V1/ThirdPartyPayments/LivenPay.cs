@@ -1,8 +1,7 @@
 using System;
 using System.Net;
 using uServe.Utils;
-using ralnoTia.Common.MySqlORM;
-using ralnoTia.Entity.Menu;
+using static ralnoTia.Common.MySqlORM;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.ThirdPartyPayments;
@@ -12,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using SimpleHttp;
 using System.IO;
 using System.Net.Http;
-using ralnoTia.vPOS;
 using FreeScheduler;
 
 namespace ralnoTia.Routes.V1.ThirdPartyPayments

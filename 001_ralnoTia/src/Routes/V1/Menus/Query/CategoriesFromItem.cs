@@ -46,7 +46,7 @@ namespace ralnoTia.Routes.V1.Menus.Query
                             model.ItemId = myItem.ItemId;
                             model.CategoryId = category.Id;
                             model.CategoryName = category.Name;
-                            model.CategoryLanguage= CommonCache.LanguageList.Where(c => c.RefId == myItem.CategoryId).Where(c=>c.FormSlug==(int)Enum.LanguageFormSlug.menu_categories).ToList();
+                            model.CategoryLanguage= CommonCache.LanguageList.Where(c => c.RefId == myItem.CategoryId).Where(c=>c.FormSlug==(int)Enum.FormSlug.Types.Category).ToList();
                             list.Add(model);
 
                         }

@@ -7,8 +7,6 @@ using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
-using ralnoTia.Entity.Timers;
-using ralnoTia.Utils;
 using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Reports.OnlineOrder
