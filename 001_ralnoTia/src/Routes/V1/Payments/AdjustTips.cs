@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Payment;
 using Payment.Common.Pax;
 using Payment.Enum.Pax;
-using Payment.Helper;
 using Payment.Models;
 using SimpleHTTP;
 using SimpleHTTP.Common;

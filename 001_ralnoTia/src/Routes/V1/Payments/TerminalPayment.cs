@@ -16,7 +16,6 @@ using FreeSql;
 using System.Linq.Expressions;
 using Payment.Enum.Pax;
 using ralnoTia.Entity.Setting;
-using POSLink;
 using ralnoTia.Common;
 using System.ComponentModel;
 

@@ -16,7 +16,6 @@ using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.PrintTemplate;
-using WeightScaleNS;
 
 namespace ralnoTia.Routes.V1.Print
 {
