@@ -1,0 +1,21 @@
+using FreeSql.DataAnnotations;
+using Newtonsoft.Json;
+
+namespace ralnoTia.Entity.Setting
+{
+    /// <summary>
+    /// Tip preset.
+    /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
+    [Table(Name = "setting_tips_lists")]
+    public class SettingTipsLists
+    {
+        [JsonProperty]
+        [Column(Name = "id", DbType = "int unsigned", IsPrimary = true, IsIdentity = true)]
+        public uint Id { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "sort")]
+        public int? Sort { get; set; }
+    }
+}
