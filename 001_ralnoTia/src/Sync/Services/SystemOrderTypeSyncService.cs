@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SnowflakeIDGenerator;
 using ralnoTia.Common;
 using ralnoTia.Entity.SystemSetting;
 using ralnoTia.Sync.Interfaces;

@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using SimpleHTTP.Common.HttpMethods;
+using SimpleHTTP.Common;
 using SimpleHttp;
 using ralnoTia.Common;
 using System;

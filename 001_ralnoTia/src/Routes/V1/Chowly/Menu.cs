@@ -1,5 +1,5 @@
 using FreeSql.Extensions.JsonMap;
-using SimpleHTTP.Common.HttpMethods;
+using SimpleHTTP.Common;
 using SimpleHttp;
 using System;
 using System.Collections.Generic;
@@ -10,6 +10,7 @@ using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models.JsonObject.Chowly.Menu;
+using Cuture.Http;
 
 namespace ralnoTia.Routes.V1.Chowly
 {

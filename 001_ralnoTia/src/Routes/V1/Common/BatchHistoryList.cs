@@ -3,7 +3,7 @@ using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimpleHttp;
-using SimpleHTTP.Common.HttpMethods;
+using static SimpleHTTP.Common.HttpMethods;
 using System;
 using System.Collections.Generic;
 using System.IO;

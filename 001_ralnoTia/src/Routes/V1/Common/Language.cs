@@ -1,4 +1,4 @@
-using SimpleHTTP.Common.HttpMethods;
+using SimpleHTTP.Common;
 using SimpleHttp;
 using System;
 using System.Linq;

@@ -1,7 +1,7 @@
 using FreeSql.DatabaseModel;
 using Newtonsoft.Json;
 using SimpleHttp;
-using SimpleHTTP.Common.HttpMethods;
+using static SimpleHTTP.Common.HttpMethods;
 using System;
 using System.CodeDom;
 using System.Collections.Generic;

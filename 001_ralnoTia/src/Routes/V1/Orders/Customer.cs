@@ -1,13 +1,14 @@
 using FreeSql;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SimpleHTTP.Common.HttpMethods;
+using static SimpleHTTP.Common.HttpMethods;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Models;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Orders
 {

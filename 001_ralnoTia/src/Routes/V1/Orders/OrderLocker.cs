@@ -8,6 +8,7 @@ using System.Web;
 using ralnoTia.Entity.Order;
 using ralnoTia.Models;
 using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Orders
 {

@@ -6,6 +6,7 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Models;
 using FreeSql;
 using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Orders
 {

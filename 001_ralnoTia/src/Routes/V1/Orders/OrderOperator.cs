@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.User;
 using HTTP_METHOD = ralnoTia.Enum.ApiMethods.Method;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Orders
 {

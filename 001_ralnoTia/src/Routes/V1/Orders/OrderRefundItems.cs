@@ -10,6 +10,7 @@ using System.Web;
 using ralnoTia.Common;
 using ralnoTia.Entity;
 using ralnoTia.Entity.Order;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Orders
 {

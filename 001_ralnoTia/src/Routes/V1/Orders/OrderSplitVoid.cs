@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimpleHttp;
 using SimpleHTTP.Common;
-using SnowflakeIDGenerator;
 using FreeSql.Internal;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json.Serialization;

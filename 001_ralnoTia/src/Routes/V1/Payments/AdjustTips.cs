@@ -12,6 +12,8 @@ using SimpleHTTP.Common;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
+using SimpleHttp;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Payments
 {

@@ -12,6 +12,7 @@ using FreeSql;
 using System.Windows.Documents;
 using System.Windows;
 using Newtonsoft.Json;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Payments
 {

@@ -9,6 +9,7 @@ using Payment.Models;
 using FreeSql;
 using System.Windows;
 using Newtonsoft.Json;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Payments
 {

@@ -17,6 +17,7 @@ using ralnoTia.GlobalCache;
 using System.Printing;
 using System.IO.Ports;
 using System.Threading.Tasks;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Print
 {

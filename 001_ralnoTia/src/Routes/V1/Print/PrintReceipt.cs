@@ -19,6 +19,7 @@ using ralnoTia.Entity.Setting;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.PrintTemplate;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Print
 {

@@ -23,6 +23,7 @@ using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using ralnoTia.Models.Report;
 using ralnoTia.PrintTemplate;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Print
 {

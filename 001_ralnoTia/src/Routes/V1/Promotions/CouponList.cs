@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Promotions;
 using static SimpleHTTP.Common.HttpMethods;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Promotions
 {

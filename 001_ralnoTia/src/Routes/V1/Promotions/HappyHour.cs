@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Promotions;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Promotions
 {

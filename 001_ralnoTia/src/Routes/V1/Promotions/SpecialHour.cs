@@ -9,6 +9,7 @@ using System.Net;
 using ralnoTia.Common;
 using ralnoTia.Entity.Menus;
 using ralnoTia.Entity.Promotions;
+using static SimpleHTTP.Common.HttpMethods;
 
 
 namespace ralnoTia.Routes.V1.Promotions

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
 using static SimpleHTTP.Common.HttpMethods;
+using SimpleHttp;
 
 namespace ralnoTia.Routes.V1.Reports
 {

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using Shared.Utils.Common.HAL;
 using SimpleHttp;
 using SimpleHTTP;
-using SimpleHTTP.Common.HttpMethods;
+using static SimpleHTTP.Common.HttpMethods;
 using SimpleHTTP.Responses;
 using System;
 using System.Collections.Generic;

@@ -6,6 +6,7 @@ using SimpleHTTP.Common;
 using SimpleHttp;
 using ralnoTia.Common;
 using ralnoTia.Entity.Setting;
+using static SimpleHTTP.Common.HttpMethods;
 
 namespace ralnoTia.Routes.V1.Setting
 {

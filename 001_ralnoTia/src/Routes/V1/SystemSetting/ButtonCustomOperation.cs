@@ -20,7 +20,6 @@ using WeightScale;
 using PosApi;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using SnowflakeIDGenerator;
 
 using System.Web.Security;
 using System.Management;

@@ -1,6 +1,6 @@
 using FreeSql;
 using Newtonsoft.Json;
-using SimpleHTTP.Common.HttpMethods;
+using static SimpleHTTP.Common.HttpMethods;
 using SimpleHttp;
 using System;
 using System.Collections.Generic;
