@@ -1,4 +1,3 @@
-using DAL;
 using PrintCore;
 using PrinterCore.Models;
 using PrinterCore.Printer.Models;

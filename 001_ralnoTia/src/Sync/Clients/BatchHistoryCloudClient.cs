@@ -21,7 +21,7 @@ namespace ralnoTia.Sync.Clients
         {
         }
 
-        public override async Task<(bool Success, string CloudId)> SyncAsync(string entityId, BatchHistoryCloudModel model, SyncOperation operation, string idempotencyKey = null)
+        public override async Task<(bool success, string cloudId)> SyncAsync(string entityId, BatchHistoryCloudModel model, SyncOperation operation, string idempotencyKey = null)
         {
             try
             {

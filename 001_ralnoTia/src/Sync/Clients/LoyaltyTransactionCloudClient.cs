@@ -40,7 +40,7 @@ namespace ralnoTia.Sync.Clients
             }
         }
 
-        public async Task<(bool Success, string CloudId)> SyncAsync(string entityId, CloudLoyaltyTransactionModel model, SyncOperation operation, string idempotencyKey = null)
+        public async Task<(bool success, string cloudId)> SyncAsync(string entityId, CloudLoyaltyTransactionModel model, SyncOperation operation, string idempotencyKey = null)
         {
             try
             {

@@ -19,6 +19,6 @@ namespace ralnoTia.Sync.Interfaces
         /// <param name="operation">Create, Update, or Delete operation</param>
         /// <param name="idempotencyKey">Optional idempotency key to prevent duplicate processing</param>
         /// <returns>Success status and any error message</returns>
-        Task<(bool success, string error)> SyncAsync(string entityId, TCloudModel model, SyncOperation operation, string idempotencyKey = null);
+        Task<(bool success, string cloudId)> SyncAsync(string entityId, TCloudModel model, SyncOperation operation, string idempotencyKey = null);
     }
 }

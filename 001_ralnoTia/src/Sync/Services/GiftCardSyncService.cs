@@ -10,7 +10,6 @@ using ralnoTia.Sync.Models;
 using ralnoTia.Sync.Repositories;
 using uServe.Utils;
 using ralnoTia.Entity.SystemSetting;
-using AutoMapper;
 
 namespace ralnoTia.Sync.Services
 {

@@ -4,7 +4,6 @@ using FreeSql.Internal.Model;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Shared.Utils.Common.HAL;
 using SimpleHttp;
 using SimpleHTTP;
 using static SimpleHTTP.Common.HttpMethods;
