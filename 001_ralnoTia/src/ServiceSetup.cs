@@ -655,11 +655,11 @@ namespace ralnoTia
                 _onDemandSyncService = new OnDemandSyncService(_syncRegistry);
                 _configSyncService = new ConfigSyncService(_onDemandSyncService, cloudSettings);
                 
-                // Create failed sync retry service with 48-hour retry window and 10-minute interval
+                // Create failed sync retry service with 48-hour retry window and batches of 10
                 _failedSyncRetryService = new FailedSyncRetryService(
                     _syncRegistry,
-                    retryWindowHours: 48,
-                    intervalMinutes: 10);
+                    maxAgeHours: 48,
+                    batchSize: 10);
                 
                 // Start failed sync retry timer if cloud sync is enabled
                 if (cloudSettings.CloudSyncEnabled)
@@ -677,8 +677,7 @@ namespace ralnoTia
                             }
                         })
                         .UseTimeZone(TimeZoneInfo.Local.BaseUtcOffset).Build();
-                    // This runs every 4 * 60 * 60 = 14400 seconds, which is four hours, even
-                    // though the retry service is given 10 minutes. The scheduler is held only in
+                    // This runs every 4 * 60 * 60 = 14400 seconds, which is four hours. The scheduler is held only in
                     // this local variable and is not disposed by Clearscheduler.
                     schedulerForRetry.AddTask("FailedSyncRetry", "failedSyncRetry", -1, 4 * 60 * 60);
                 }

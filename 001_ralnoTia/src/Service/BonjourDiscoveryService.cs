@@ -80,7 +80,7 @@ namespace ralnoTia.Service
 
                 // Advertises only the single IPv4 address found above.
                 profile = new ServiceProfile(instanceName, SERVICE_NAME, (ushort)clientPort,
-                    new[] { IPAddress.Parse(localIP) }, false);
+                    new[] { IPAddress.Parse(localIP) });
 
                 sd = new ServiceDiscovery();
                 sd.Advertise(profile);

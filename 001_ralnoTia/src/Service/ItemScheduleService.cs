@@ -231,7 +231,7 @@ namespace ralnoTia.Service
                             // Status 0 means the station still has to prepare the item. Status 1
                             // means the record exists only to hold its additionals, so it counts
                             // as done.
-                            cc.Status = matchingPrinters.Count() > 0 ? 0 : (sbyte)1;
+                            cc.Status = matchingPrinters.Count() > 0 ? (sbyte)0 : (sbyte)1;
                             var od_model = MySqlORM.DB.GetRepository<OrderKdsItems>().InsertOrUpdate(cc);
                             if (item.Additionals != null)
                             {
@@ -269,9 +269,9 @@ namespace ralnoTia.Service
                                     ad_model.ItemType = additional.ItemType;
                                     ad_model.Quantity = additional.Quantity;
                                     ad_model.ItemId = additional.ItemId;
-                                    ad_model.OrderItemId = (ulong)additional.Id;
+                                    ad_model.OrderItemId = additional.Id;
                                     ad_model.Tag = additional.Tag;
-                                    ad_model.Status = _MatchingPrinters.Count() > 0 ? 0 : (sbyte)1;
+                                    ad_model.Status = _MatchingPrinters.Count() > 0 ? (sbyte)0 : (sbyte)1;
                                     var ad_model2 = MySqlORM.DB.GetRepository<OrderKdsItemsAdditionals>().InsertOrUpdate(ad_model);
                                 }
                             }

@@ -203,7 +203,7 @@ namespace ralnoTia.Routes.V1.Common
                 items.ClockOut = DateTime.Now;
                 MySqlORM.DB.Update<ClockInOutList>().Set(c => c.ClockOut, items.ClockOut)
                   .Where(c => c.Id == user.Punch).ExecuteAffrows();
-                MySqlORM.DB.Update<UserList>().Set(u => u.Punch, 0).Where(u => u.Id == user.Id).ExecuteAffrows();
+                MySqlORM.DB.Update<UserList>().Set(u => u.Punch, 0u).Where(u => u.Id == user.Id).ExecuteAffrows();
                 myEntity = items;
                 
                 // Queue for cloud sync if cloud sync is enabled

@@ -360,8 +360,7 @@ namespace ralnoTia.Routes.V1.Payments
                         bool logs = bool.Parse(ConfigurationManager.AppSettings["logs"].ToString());
                         if (logs)
                         {
-                            System.Web.Script.Serialization.JavaScriptSerializer js = new System.Web.Script.Serialization.JavaScriptSerializer();
-                            string content = js.Serialize(orderPayment);
+                            string content = Newtonsoft.Json.JsonConvert.SerializeObject(orderPayment);
                             uServe.Utils.Logger.Exception(content);
                         }
                     });

@@ -7,6 +7,7 @@ using System.IO.Ports;
 using System.Net;
 using System.Printing;
 using System.Threading.Tasks;
+using System.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;

@@ -1,4 +1,5 @@
 using FreeSql;
+using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimpleHTTP;

@@ -26,7 +26,7 @@ namespace ralnoTia.Routes.V1.Print {
         private string route;
 
         public PrintPaymentReceipt() {
-            route = BaseRoute.GetRoutePath(this);
+            route = GetRoutePath(this);
             SimpleHttp.Route.Add(route, new SimpleHttp.HttpAction(Handler), HttpMethods.Method.POST.ToString());
         }
 
