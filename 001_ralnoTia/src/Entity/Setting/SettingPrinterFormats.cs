@@ -19,6 +19,14 @@ namespace ralnoTia.Entity.Setting
         public uint ParentId { get; set; }
 
         /// <summary>
+        /// What the row prints (BaseTemplate.SetFormat): Text, Image, Space, DoubleLine, SingleLine,
+        /// BarCode, QRCode, QRImage, Resend, Items, or a list of the order model such as Payments
+        /// </summary>
+        [JsonProperty]
+        [Column(Name = "type", DbType = "varchar(45)")]
+        public string Type { get; set; }
+
+        /// <summary>
         /// Text, image path, barcode or QR content
         /// </summary>
         [JsonProperty]

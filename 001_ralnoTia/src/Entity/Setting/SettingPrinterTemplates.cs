@@ -19,6 +19,24 @@ namespace ralnoTia.Entity.Setting
         [Column(Name = "title", DbType = "varchar(45)")]
         public string Title { get; set; }
 
+        /// <summary>
+        /// 0: the order on one slip, 1: a slip per item
+        /// </summary>
+        [JsonProperty]
+        [Column(Name = "separate", DbType = "tinyint")]
+        public sbyte Separate { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "copies", DbType = "int")]
+        public int Copies { get; set; }
+
+        /// <summary>
+        /// Comma-separated language ids the item names print in, e.g. "1,2"
+        /// </summary>
+        [JsonProperty]
+        [Column(Name = "language", DbType = "varchar(45)")]
+        public string Language { get; set; }
+
         [JsonProperty]
         [Navigate("ParentId")]
         public List<SettingPrinterFormats> Formats { get; set; }

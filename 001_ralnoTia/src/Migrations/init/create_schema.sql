@@ -1156,6 +1156,7 @@ CREATE TABLE IF NOT EXISTS `setting_menu_type` (
 CREATE TABLE IF NOT EXISTS `setting_printer_formats` (
   `id` int unsigned NOT NULL AUTO_INCREMENT,
   `parent_id` int unsigned NOT NULL DEFAULT 0,
+  `type` varchar(45) NULL,
   `notes` varchar(245) NULL,
   `alignment` int NOT NULL DEFAULT 0,
   `fontsize` int NOT NULL DEFAULT 0,
@@ -1188,6 +1189,9 @@ CREATE TABLE IF NOT EXISTS `setting_printer_lists` (
 CREATE TABLE IF NOT EXISTS `setting_printer_templates` (
   `id` int unsigned NOT NULL AUTO_INCREMENT,
   `title` varchar(45) NULL,
+  `separate` tinyint NOT NULL DEFAULT 0,
+  `copies` int NOT NULL DEFAULT 1,
+  `language` varchar(45) NULL DEFAULT '1',
   PRIMARY KEY (`id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
 
