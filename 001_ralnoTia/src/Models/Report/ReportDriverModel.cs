@@ -1,3 +1,5 @@
+using FreeSql.Internal.Model;
+
 namespace ralnoTia.Models.Report
 {
     /// <summary>
@@ -5,13 +7,15 @@ namespace ralnoTia.Models.Report
     /// </summary>
     public class ReportDriverModel
     {
-        public string startDate;
-        public string endDate;
-        public string startTime;
-        public string endTime;
+        public string StartDate;
+        public string EndDate;
+        public string StartTime;
+        public string EndTime;
         public string DriverId;
-        public string paymentMethod;
+        public string OperatorId;
+        public string PaymentMethod;
         public int stationId;
+        public DynamicFilterInfo Custom;
 
     }
 }

@@ -14,5 +14,10 @@ namespace ralnoTia.Models.Report
         public string blockFilter;
         public string paymentMethod;
         public int stationId;
+        public string DownloadFormat;
+        public string ClientAddress;
+        public string ClientHost;
+        public bool Item1;
+        public bool Item2;
     }
 }

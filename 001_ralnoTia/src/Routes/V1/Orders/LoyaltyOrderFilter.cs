@@ -22,7 +22,7 @@ namespace ralnoTia.Routes.V1.Orders
             {
                 try
                 {
-                    string s = myRequest.Url.Query.Remove(0, 1).ToLower();
+                    string s = myRequest.Url.Query.Remove(0, 1);
                     var dict = System.Web.HttpUtility.ParseQueryString(s);
                     var queryParams = dict.Cast<string>().ToDictionary(k => k, v => dict[v]);
                     var orderType = Array.Empty<short>();
@@ -50,32 +50,33 @@ namespace ralnoTia.Routes.V1.Orders
                     }
 
                     var select = MySqlORM.DB.Select<OrderLists>();
-                    select.Where(o => orderType.Contains(o.OrderType));
-                    select.Where(o => orderStatus.Contains(o.OrderStatus));
-                    select.Where(o => sendStatus.Contains(o.SendStatus));
-                    select.Where(o => paymentMethod.Contains(o.PaymentMethod));
-                    select.Where(o => o.IsLoyalty);
+                    select.WhereIf(orderType.Length > 0, o => orderType.Contains(o.OrderType));
+                    select.WhereIf(orderStatus.Length > 0, o => orderStatus.Contains(o.Status));
+                    select.WhereIf(sendStatus.Length > 0, o => sendStatus.Contains(o.SendStatus));
+                    var paidOrderIds = paymentMethod.Length > 0 ? MySqlORM.DB.Select<OrderPayments>().Where(p => paymentMethod.Contains(p.PaymentMethod)).ToList(p => p.OrderId) : null;
+                    select.WhereIf(paidOrderIds != null, o => paidOrderIds.Contains(o.Id));
+                    select.Where(o => o.LoyaltyId != null);
                     select.Count(out long total);
                     select.Page(int.Parse(data["page"]), int.Parse(data["perpage"]));
                     var orders = select.ToList();
-                    var orderNos = orders.Select(order => order.OrderNo).ToList();
+                    var orderIds = orders.Select(order => order.Id).ToList();
 
                     var loyaltyPoints = MySqlORM.DB.Select<LoyaltyPointsLogs>()
-                        .Where(l => orderNos.Contains(l.OrderNo))
+                        .Where(l => orderIds.Contains((uint)l.OrderId))
                         .ToList();
 
-                    var orderIds = orders.Select(order => order.Id).ToList();
+                    var customerIds = orders.Select(order => order.CustomerId).ToList();
 
                     var customers = MySqlORM.DB.Select<Customers>()
                         .IncludeMany(l => l.Address)
-                        .Where(c => orderIds.Contains((uint)c.Id))
+                        .Where(c => customerIds.Contains(c.Id))
                         .ToList();
 
                     var items = orders.Select(order => new
                     {
                         Order = order,
                         Customer = customers.FirstOrDefault(cust => cust.Id == order.CustomerId),
-                        LoyaltyPoints = loyaltyPoints.Where(lp => lp.OrderNo == order.OrderNo).Sum(lp => lp.Points)
+                        LoyaltyPoints = loyaltyPoints.Where(lp => lp.OrderId == order.Id).Sum(lp => lp.Point)
                     }).ToList();
 
                     var result = new { items, total };

@@ -124,6 +124,49 @@ namespace ralnoTia.Routes.V1.Orders
 
         }
 
+        /// <summary>
+        /// Orders whose fields equal the query parameters (name=value, every one must match), newest first.
+        /// </summary>
+        private void GetOrdersWithFilter(
+            HttpListenerRequest myRequest,
+            HttpListenerResponse myResponse,
+            Dictionary<string, string> data
+            )
+        {
+            try
+            {
+                var query = System.Web.HttpUtility.ParseQueryString(data["query"]);
+                JArray filters = new JArray();
+                foreach (string key in query)
+                {
+                    filters.Add(new JObject { { "Field", key }, { "Operator", "Eq" }, { "Value", query[key] } });
+                }
+                var dfi = new JObject { { "Logic", "And" }, { "Filters", filters } }.ToObject<FreeSql.Internal.Model.DynamicFilterInfo>();
+
+                List<OrderLists> myData = MySqlORM.DB.Select<OrderLists>()
+                    .WhereDynamicFilter(dfi)
+                    .OrderByDescending(o => o.Id)
+                    .ToList();
+
+                string json = this.SerializeData(myData);
+
+                myResponse
+                    .WithContentType("application/json")
+                    .WithCORS()
+                    .WithCode(HttpStatusCode.OK);
+
+                GZipResponse(json, myRequest, myResponse);
+            }
+            catch (Exception ex)
+            {
+                myResponse
+                    .WithContentType("application/json")
+                    .WithCORS()
+                    .WithCode(HttpStatusCode.BadRequest);
+
+                GZipResponse(ex.Message, myRequest, myResponse);
+            }
+        }
 
         private void GetOrderbyId(
             HttpListenerRequest myRequest,

@@ -37,7 +37,7 @@ namespace ralnoTia.Routes.V1.Print
                             String stationID = myRequest.Headers.Get("StationID");
                             short[] paymentMethod = null;
                             List<uint> operatorId = null;
-                            var reportSummaryModel = JsonConvert.DeserializeObject<ReportSummaryModel>(data["query"]);
+                            var reportSummaryModel = JsonConvert.DeserializeObject<ReportSummaryModel>(sr.ReadToEnd());
                             var startDate = DateTime.Now.Date;
                             var endDate = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
                             var startTime = new TimeSpan(0, 0, 0);
@@ -58,22 +58,22 @@ namespace ralnoTia.Routes.V1.Print
                                 throw new Exception("no station");
                             }
 
-                            if (!string.IsNullOrEmpty(reportSummaryModel.StartDate) && !string.IsNullOrEmpty(reportSummaryModel.EndDate))
+                            if (!string.IsNullOrEmpty(reportSummaryModel.startDate) && !string.IsNullOrEmpty(reportSummaryModel.endDate))
                             {
-                                startDate = DateTime.Parse(reportSummaryModel.StartDate);
+                                startDate = DateTime.Parse(reportSummaryModel.startDate);
 
-                                endDate = DateTime.Parse(reportSummaryModel.EndDate);
+                                endDate = DateTime.Parse(reportSummaryModel.endDate);
                                 if (endDate.TimeOfDay == TimeSpan.Parse("00:00:00"))
                                 {
-                                     endDate = DateTime.Parse(reportSummaryModel.EndDate).AddDays(1).AddSeconds(-1);
+                                     endDate = DateTime.Parse(reportSummaryModel.endDate).AddDays(1).AddSeconds(-1);
                                 }
 
 
                             }
 
-                            if (!string.IsNullOrEmpty(reportSummaryModel.PaymentMethod))
+                            if (!string.IsNullOrEmpty(reportSummaryModel.paymentMethod))
                             {
-                                paymentMethod = reportSummaryModel.PaymentMethod.Split(',').Select(n => Int16.Parse(n)).ToArray();
+                                paymentMethod = reportSummaryModel.paymentMethod.Split(',').Select(n => Int16.Parse(n)).ToArray();
                             }
 
                             if (!string.IsNullOrEmpty(reportSummaryModel.OperatorId))
@@ -81,15 +81,15 @@ namespace ralnoTia.Routes.V1.Print
                                 operatorId = reportSummaryModel.OperatorId.Split(',').Select(n => UInt32.Parse(n)).ToList();
                             }
 
-                            if (!string.IsNullOrEmpty(reportSummaryModel.StartTime) && !string.IsNullOrEmpty(reportSummaryModel.EndTime))
+                            if (!string.IsNullOrEmpty(reportSummaryModel.startTime) && !string.IsNullOrEmpty(reportSummaryModel.endTime))
                             {
-                                startTime = TimeSpan.Parse(reportSummaryModel.StartTime);
-                                endTime = TimeSpan.Parse(reportSummaryModel.EndTime);
+                                startTime = TimeSpan.Parse(reportSummaryModel.startTime);
+                                endTime = TimeSpan.Parse(reportSummaryModel.endTime);
 
-                                if (!string.IsNullOrEmpty(reportSummaryModel.StartDate) && !string.IsNullOrEmpty(reportSummaryModel.EndDate))
+                                if (!string.IsNullOrEmpty(reportSummaryModel.startDate) && !string.IsNullOrEmpty(reportSummaryModel.endDate))
                                 {
                                     startDate = DateTime.Parse(startDate.ToShortDateString() + " " + startTime.ToString());
-                                    if (string.IsNullOrEmpty(reportSummaryModel.EndDate))
+                                    if (string.IsNullOrEmpty(reportSummaryModel.endDate))
                                     {
                                         if (TimeSpan.Parse("00:00:00") == endTime)
                                         {
@@ -105,9 +105,9 @@ namespace ralnoTia.Routes.V1.Print
                             }
 
                             List<uint> typeFilter = null;
-                            if (!string.IsNullOrEmpty(reportSummaryModel.TypeFilter))
+                            if (!string.IsNullOrEmpty(reportSummaryModel.typeFilter))
                             {
-                                typeFilter = reportSummaryModel.TypeFilter.Split(',').Select(n => UInt32.Parse(n)).ToList();
+                                typeFilter = reportSummaryModel.typeFilter.Split(',').Select(n => UInt32.Parse(n)).ToList();
                             }
 
                             if (!string.IsNullOrEmpty(reportSummaryModel.DownloadFormat))
@@ -115,21 +115,21 @@ namespace ralnoTia.Routes.V1.Print
                                 if (reportSummaryModel.DownloadFormat == "csv")
                                 {
                                     // Save Summary in CSV
-                                    if (!string.IsNullOrEmpty(reportSummaryModel.StartDate))
+                                    if (!string.IsNullOrEmpty(reportSummaryModel.startDate))
                                     {
-                                        DateTime.Parse(reportSummaryModel.StartDate);
+                                        DateTime.Parse(reportSummaryModel.startDate);
                                     }
-                                    if (!string.IsNullOrEmpty(reportSummaryModel.EndDate))
+                                    if (!string.IsNullOrEmpty(reportSummaryModel.endDate))
                                     {
-                                        DateTime.Parse(reportSummaryModel.EndDate);
+                                        DateTime.Parse(reportSummaryModel.endDate);
                                     }
-                                    if (!string.IsNullOrEmpty(reportSummaryModel.StartTime))
+                                    if (!string.IsNullOrEmpty(reportSummaryModel.startTime))
                                     {
-                                        TimeSpan.Parse(reportSummaryModel.StartTime);
+                                        TimeSpan.Parse(reportSummaryModel.startTime);
                                     }
-                                    if (!string.IsNullOrEmpty(reportSummaryModel.EndTime))
+                                    if (!string.IsNullOrEmpty(reportSummaryModel.endTime))
                                     {
-                                        TimeSpan.Parse(reportSummaryModel.EndTime);
+                                        TimeSpan.Parse(reportSummaryModel.endTime);
                                     }
 
                                     string downloadPath =  AppDomain.CurrentDomain.BaseDirectory + "assets/scripts/Reports/SaveSummaryReport.py";
@@ -139,13 +139,13 @@ namespace ralnoTia.Routes.V1.Print
 
                                     List<string> subArgData = new List<string>();
                                     subArgData.Add(myRequest.RemoteEndPoint.ToString());
-                                    subArgData.Add(reportSummaryModel.StartDate);
-                                    subArgData.Add(reportSummaryModel.EndDate);
-                                    subArgData.Add(reportSummaryModel.PaymentMethod);
+                                    subArgData.Add(reportSummaryModel.startDate);
+                                    subArgData.Add(reportSummaryModel.endDate);
+                                    subArgData.Add(reportSummaryModel.paymentMethod);
                                     subArgData.Add(reportSummaryModel.OperatorId);
-                                    subArgData.Add(reportSummaryModel.TypeFilter);
-                                    subArgData.Add(reportSummaryModel.StartTime);
-                                    subArgData.Add(reportSummaryModel.EndTime);
+                                    subArgData.Add(reportSummaryModel.typeFilter);
+                                    subArgData.Add(reportSummaryModel.startTime);
+                                    subArgData.Add(reportSummaryModel.endTime);
                                     subArgData.Add(string.IsNullOrEmpty(myRequest.Headers.Get("StationID")) ? "" : myRequest.Headers.Get("StationID"));
 
                                     PythonCaller.Call(scriptArgs.ToArray(),subArgData.ToArray());
@@ -162,16 +162,16 @@ namespace ralnoTia.Routes.V1.Print
                             if (printText)
                             {
                                 var reportSummaryModel1 = new ReportSummaryModel();
-                                reportSummaryModel1.StartDate = Convert.ToString(startDate);
-                                reportSummaryModel1.EndDate = Convert.ToString(endDate);
-                                reportSummaryModel1.PaymentMethod = Convert.ToString(paymentMethod);
+                                reportSummaryModel1.startDate = Convert.ToString(startDate);
+                                reportSummaryModel1.endDate = Convert.ToString(endDate);
+                                reportSummaryModel1.paymentMethod = paymentMethod == null ? null : String.Join(",", paymentMethod);
                                 reportSummaryModel1.OperatorId = operatorId == null ? null : String.Join(",", operatorId.ToArray());
-                                reportSummaryModel1.StartTime = Convert.ToString(startTime);
-                                reportSummaryModel1.EndTime = Convert.ToString(endTime);
-                                reportSummaryModel1.TypeFilter = typeFilter == null ? null : String.Join(",", typeFilter.ToArray());
-                                reportSummaryModel1.ClientAddress = data["clientIp"];
-                                reportSummaryModel1.ClientHost = data["clientHost"];
-                                reportSummaryModel1.StationId = string.IsNullOrEmpty(myRequest.Headers.Get("StationID")) ? "" : myRequest.Headers.Get("StationID");
+                                reportSummaryModel1.startTime = Convert.ToString(startTime);
+                                reportSummaryModel1.endTime = Convert.ToString(endTime);
+                                reportSummaryModel1.typeFilter = typeFilter == null ? null : String.Join(",", typeFilter.ToArray());
+                                reportSummaryModel1.ClientAddress = myRequest.RemoteEndPoint.Address.ToString();
+                                reportSummaryModel1.ClientHost = myRequest.RemoteEndPoint.ToString();
+                                reportSummaryModel1.stationId = int.Parse(stationID);
 
                                 Report(reportSummaryModel1);
                             }

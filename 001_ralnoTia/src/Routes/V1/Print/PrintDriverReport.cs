@@ -38,7 +38,7 @@ namespace ralnoTia.Routes.V1.Print
                         {
                             string stationID = myRequest.Headers.Get("StationID");
                             short[] paymentMethod = null;
-                            var reportDriverModel = JsonConvert.DeserializeObject<ReportDriverModel>(data["query"]);
+                            var reportDriverModel = JsonConvert.DeserializeObject<ReportDriverModel>(sr.ReadToEnd());
                             var startDate = DateTime.Now.Date;
                             var endDate = (DateTime.Now.Date.AddDays(1)).AddSeconds(-1);
                             var startTime = new TimeSpan(0, 0, 0);
@@ -101,9 +101,9 @@ namespace ralnoTia.Routes.V1.Print
 
                                 var ordersList = MySqlORM.DB.Select<OrderLists>().Where(s => s.Status == 0)
                                 .WhereDynamicFilter(reportDriverModel.Custom)
-                                .Where(s => s.CreatedTime.Between(startDate, endDate))
+                                .Where(s => s.CreatedAt.Between(startDate, endDate))
                                 .OrderByDescending(s => s.Id)
-                                .IncludeMany(o => o.OrderPayments, then => then.Where(p => p.Status == 1)).ToList();
+                                .IncludeMany(o => o.Payments, then => then.Where(p => p.Status == 1)).ToList();
 
                                 List<ulong> operators = new List<ulong>();
 
