@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
