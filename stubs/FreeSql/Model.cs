@@ -26,8 +26,9 @@ namespace FreeSql.Internal.Model
         public ColumnInfo[] Primarys { get; private set; }
         internal ColumnInfo Identity;
 
-        /// <summary>Mapped when the class has [Table] or a property with [Column]/[Navigate].</summary>
-        internal static bool IsEntity(Type type) => entities.GetOrAdd(type, t => t.IsClass && (t.IsDefined(typeof(TableAttribute), true)
+        /// <summary>Mapped when the class has [Table] or a property with [Column]/[Navigate]; an abstract base
+        /// (BaseEntity) is not, so a subclass's hiding property with IsIgnore stays unmapped.</summary>
+        internal static bool IsEntity(Type type) => entities.GetOrAdd(type, t => t.IsClass && !t.IsAbstract && (t.IsDefined(typeof(TableAttribute), true)
             || t.GetProperties().Any(p => p.IsDefined(typeof(ColumnAttribute), true) || p.IsDefined(typeof(NavigateAttribute), true))));
 
         internal static TableInfo Get(Type type) => cache.GetOrAdd(type, t =>
