@@ -130,7 +130,8 @@ namespace ralnoTia.Routes.V1.SystemSetting
                             item.UserId = int.Parse(data["userId"]);
                             item.PermissionId = int.Parse(data["permissionId"]);
 
-                            int affectedRows = ralnoTia.Common.MySqlORM.DB.Delete<Entity.SystemSetting.SystemUserPermissions>().Where(item).ExecuteAffrows();
+                            // The table has no primary key, so the grant is matched on both of its columns.
+                            int affectedRows = ralnoTia.Common.MySqlORM.DB.Delete<Entity.SystemSetting.SystemUserPermissions>().Where(g => g.UserId == item.UserId && g.PermissionId == item.PermissionId).ExecuteAffrows();
                             string json = SerializeData(affectedRows);
                             myResponse.WithContentType("application/json");
                             myResponse.WithCORS();
