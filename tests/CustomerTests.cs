@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using ralnoTia.Common;
+using ralnoTia.Entity.Common;
+using ralnoTia.Entity.Order;
+using ralnoTia.Entity.SystemSetting;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("server")]
+    public class CustomerTests
+    {
+        private readonly ServerFixture f;
+        public CustomerTests(ServerFixture fixture) => f = fixture;
+
+        /// <summary>Runs body with cloud sync on for one component, then puts the settings row back.</summary>
+        private static void WithCloud(string component, Action body)
+        {
+            var saved = MySqlORM.DB.Select<SystemCloudSettings>().First();
+            var on = new SystemCloudSettings { Id = saved.Id, CloudSyncEnabled = true, MerchantId = "m-tcust", StoreId = "s-tcust", AccessToken = "cloud-token", ConnectedComponentsJson = $"[\"{component}\"]" };
+            MySqlORM.DB.Update<SystemCloudSettings>().SetSource(on).ExecuteAffrows();
+            try { body(); }
+            finally { MySqlORM.DB.Update<SystemCloudSettings>().SetSource(saved).ExecuteAffrows(); }
+        }
+
+        /// <summary>f.Json, reading the body the routes send gzipped.</summary>
+        private JToken Json(HttpMethod method, string path, object body = null)
+        {
+            var res = f.Send(method, path, body);
+            string text = Text(res);
+            Assert.True(res.IsSuccessStatusCode, $"{method} {path}: {(int)res.StatusCode} {text}");
+            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
+        }
+
+        /// <summary>The body as text, unzipped when the route gzipped it (GZipResponse always does).</summary>
+        public static string Text(HttpResponseMessage res)
+        {
+            var stream = res.Content.ReadAsStream();
+            if (res.Content.Headers.ContentEncoding.Contains("gzip")) stream = new GZipStream(stream, CompressionMode.Decompress);
+            return new StreamReader(stream).ReadToEnd();
+        }
+
+        private static string Unique(string prefix) => prefix + DateTime.Now.Ticks % 100000000;
+
+        [Fact] // J61
+        public void SellAndReloadAGiftCard()
+        {
+            string card = Unique("GC");
+            WithCloud("giftcard", () =>
+            {
+                Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 50m, Name = "Gift Buyer" });
+                Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 25m });
+            });
+
+            var row = MySqlORM.DB.Select<GiftCards>().Where(g => g.Card == card).First();
+            Assert.Equal(75m, row.Amount);
+            var history = MySqlORM.DB.Select<GiftCardHistories>().Where(h => h.Card == card).ToList();
+            Assert.Equal(new[] { 50m, 75m }, history.OrderBy(h => h.Id).Select(h => h.Balance));
+
+            // The card was created in the cloud under the id kept locally, then updated, with both transactions.
+            var cloud = f.Outside.Kept("giftcards").Single(c => (string)c["cardNumber"] == card);
+            Assert.Equal(cloud["id"].ToString(), row.CloudId);
+            Assert.Equal(75m, (decimal)cloud["balance"]);
+            Assert.Equal(new[] { 50m, 25m }, f.Outside.Kept($"giftcards/{row.CloudId}/transactions").Select(t => (decimal)t["amount"]));
+
+            // A negative amount is refused and changes nothing.
+            Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = -5m }).StatusCode);
+            Assert.Equal(75m, (decimal)Json(HttpMethod.Get, $"/v1/common/giftcard/{row.Id}")["Amount"]);
+        }
+
+        [Fact] // J62
+        public void EnrolALoyaltyMember()
+        {
+            string phone = Unique("55");
+            JToken member = null;
+            WithCloud("loyalty", () => member = Json(HttpMethod.Post, "/v1/orders/loyaltycustomer", new { Name = "Ann Lee", Phone = phone, Status = 1 }));
+
+            var row = MySqlORM.DB.Select<LoyaltyCustomers>().Where(c => c.Phone == phone).First();
+            Assert.Equal("Ann Lee", row.Name);
+            // The member is created in the cloud as a loyalty account, whose id is kept locally.
+            var account = f.Outside.Kept("loyalty/account").Single(a => (string)a["customerPhone"] == phone);
+            Assert.Equal(("Ann", "Lee"), ((string)account["customerFirstName"], (string)account["customerLastName"]));
+            Assert.Equal(account["id"].ToString(), row.CloudId);
+            Assert.Equal(phone, (string)Json(HttpMethod.Get, $"/v1/orders/loyaltycustomer/{(uint)member["Id"]}")["Phone"]);
+
+            // A second member with the same phone is refused.
+            var again = f.Send(HttpMethod.Post, "/v1/orders/loyaltycustomer", new { Name = "Other", Phone = phone, Status = 1 });
+            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+            Assert.Equal(1, MySqlORM.DB.Select<LoyaltyCustomers>().Where(c => c.Phone == phone).Count());
+        }
+
+        [Fact] // J63
+        public void LoyaltyRulesArePushedToTheCloud()
+        {
+            string name = Unique("Rule");
+            var point = Json(HttpMethod.Post, "/v1/orders/loyaltyrule", new { Key = "POINT", Name = name, Data = "{\"Points\":3}", Status = 0 });
+            var redeem = Json(HttpMethod.Post, "/v1/orders/loyaltyrule", new { Key = "REDEEM", Name = name, Data = "{\"Points\":100,\"Value\":5}", Status = 0 });
+            uint pointId = (uint)point["Id"], redeemId = (uint)redeem["Id"];
+            try
+            {
+                WithCloud("loyalty", () =>
+                {
+                    Json(HttpMethod.Put, $"/v1/orders/loyaltyrule/{pointId}", point);
+                    Json(HttpMethod.Put, $"/v1/orders/loyaltyrule/{redeemId}", redeem);
+                });
+
+                var rule = f.Outside.Kept("loyalty/rule").Single(r => (string)r["name"] == name);
+                Assert.Equal("perdollar(3)", (string)rule["calculationExpression"]);
+                Assert.Equal(rule["id"].ToString(), MySqlORM.DB.Select<LoyaltyRules>().Where(r => r.Id == pointId).First().CloudId);
+                var reward = f.Outside.Kept("loyalty/reward").Last(r => (string)r["merchantId"] == "m-tcust");
+                Assert.Equal((100, 5m), ((int)reward["pointCost"], (decimal)reward["creditAmount"]));
+                Assert.Equal(reward["id"].ToString(), MySqlORM.DB.Select<LoyaltyRules>().Where(r => r.Id == redeemId).First().CloudId);
+            }
+            finally
+            {
+                Json(HttpMethod.Delete, $"/v1/orders/loyaltyrule/{pointId}");
+                Json(HttpMethod.Delete, $"/v1/orders/loyaltyrule/{redeemId}");
+            }
+            Assert.False(MySqlORM.DB.Select<LoyaltyRules>().Where(r => r.Id == pointId || r.Id == redeemId).Any());
+        }
+
+        [Fact] // J64
+        public void DeliveryCustomerWithAddresses()
+        {
+            string phone = Unique("77");
+            var customer = Json(HttpMethod.Post, "/v1/orders/customer", new
+            {
+                Name = "Dee Livery", Phone = phone,
+                Address = new[] { new { Street = "1 Main St", City = "Springfield" } },
+            });
+            uint id = (uint)customer["Id"];
+            Json(HttpMethod.Post, "/v1/orders/customaddress", new { Pid = id, Street = "2 Side Rd", City = "Shelbyville" });
+            customer["Notes"] = "ring twice";
+            customer["Address"] = new JArray();
+            Json(HttpMethod.Put, $"/v1/orders/customer/{id}", customer);
+
+            var got = Json(HttpMethod.Get, $"/v1/orders/customer/{id}");
+            Assert.Equal("ring twice", (string)got["Notes"]);
+            Assert.Equal(new[] { "1 Main St", "2 Side Rd" }, got["Address"].Select(a => (string)a["Street"]).OrderBy(s => s));
+            var found = Json(HttpMethod.Get, $"/v1/orders/customer/1/10/filter?phone={phone}");
+            Assert.Equal(id, (uint)found["List"].Single()["Id"]);
+
+            Json(HttpMethod.Delete, $"/v1/orders/customer/{id}");
+            Assert.False(MySqlORM.DB.Select<Customers>().Where(c => c.Id == id).Any());
+            Assert.False(MySqlORM.DB.Select<CustomerAddress>().Where(a => a.Pid == id).Any());
+        }
+    }
+}
