@@ -1,9 +1,14 @@
-// Stand-in for the Yuansfer payment gateway SDK (a paid service): no network. Creating a mixed QR code
-// succeeds with an empty QR URL and a record number "STUB" + reference; every record stays unpaid: a
-// query answers NotPaidCode, unless a test has called YuanpayV3Client.SetPaid(recordNo); a cancel
-// answers success with recordStatus "closed". Nothing is ever paid by this code itself.
+// Stand-in for the Yuansfer payment gateway SDK (a paid service). Creating a mixed QR code succeeds
+// with a record number "STUB" + reference and a QR URL on a loopback listener of its own, which
+// answers a placeholder PNG (the gateway hosts the QR image; the POS downloads it to print). Every
+// record stays unpaid: a query answers NotPaidCode, unless a test has called
+// YuanpayV3Client.SetPaid(recordNo); a cancel answers success with recordStatus "closed". Nothing
+// is ever paid by this code itself.
 using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Yuansfer_SDK.request.offline;
 using Yuansfer_SDK.src.config;
@@ -98,11 +103,36 @@ namespace Yuansfer_SDK.src.client
         public const string NotPaidCode = "000020";
 
         private static readonly ConcurrentDictionary<string, bool> paid = new();
+        private static readonly Lazy<string> imageHost = new(ServeImages);
 
         public YuanpayV3Client(YuanpayConfig config) { }
 
         /// <summary>For tests only: from now on a query of recordNo answers paid.</summary>
         public static void SetPaid(string recordNo) => paid[recordNo] = true;
+
+        /// <summary>Starts the loopback listener that answers every GET with a 1x1 PNG; returns its prefix.</summary>
+        private static string ServeImages()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/qrcode/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg==");
+            _ = Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.ContentType = "image/png";
+                    await context.Response.OutputStream.WriteAsync(png);
+                    context.Response.Close();
+                }
+            });
+            return prefix;
+        }
 
         public T execute<T>(YuanpayRequest request) where T : YuanpayResponse, new()
         {
@@ -115,7 +145,7 @@ namespace Yuansfer_SDK.src.client
                         retCode = SuccessCode,
                         result = new JObject
                         {
-                            ["qrcodeUrl"] = "",
+                            ["qrcodeUrl"] = imageHost.Value + recordNo + ".png",
                             ["recordNo"] = recordNo,
                             ["reference"] = create.reference,
                             ["saleAmount"] = create.saleAmount ?? "",

@@ -221,7 +221,7 @@ namespace ralnoTia.ThirdPartyPayments
                             //更新小费
                             MySqlORM.DB.Update<OrderPayments>()
                                         .Set(p => p.Tips, GetTips())
-                                        .Where(p => p.Id == payment.Id)
+                                        .Where(p => p.Id == payment.PaymentId)
                                         .ExecuteAffrows();
 
                             MySqlORM.DB.Update<OrderLists>()
@@ -236,7 +236,7 @@ namespace ralnoTia.ThirdPartyPayments
                                         .ExecuteAffrows();
                             //检查是否付款完成
                             var orderpayment = MySqlORM.DB.Select<OrderPayments>()
-                                .Where(p => p.Id == payment.Id).ToOne();
+                                .Where(p => p.Id == payment.PaymentId).ToOne();
                             if(orderpayment!=null)
                             {
                                 //检查是否付款完成

@@ -340,6 +340,7 @@ namespace ralnoTia.Routes.V1.Payments
                     orderPayment.Terminal = myEntity.TerminalId;
                     orderPayment.OperatorId = myEntity.OperatorId;
                     orderPayment.PaymentMethod = 1;
+                    orderPayment.Status = 1;
                     orderPayment.AuthCode = myEntity.ResponseData.AuthCode;
                     orderPayment.RefNum = myEntity.ResponseData.RefNum;
                     orderPayment.CardNum = myEntity.ResponseData.BogusAccountNum;
