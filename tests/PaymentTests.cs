@@ -201,5 +201,30 @@ namespace Tests
                 s.Send(HttpMethod.Delete, $"/v1/systemsetting/thirdpartypayments/{provider["Id"]}");
             }
         }
+
+        [Fact] // J59
+        public void PayWithLiven()
+        {
+            string key = "LivenPay", api = new System.Uri(System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"]).GetLeftPart(System.UriPartial.Authority) + "/liven/v3/";
+            MySqlORM.DB.Delete<ralnoTia.Entity.SystemSetting.SystemThirdPartyPayments>().Where(p => p.Key == key).ExecuteAffrows();
+            MySqlORM.DB.Insert(new ralnoTia.Entity.SystemSetting.SystemThirdPartyPayments { Key = key, Title = "Liven", Status = 1,
+                Parameters = new JObject { ["branchId"] = "b1", ["passcode"] = "p1", ["testMode"] = "", ["apiUrl"] = api }.ToString() }).ExecuteAffrows();
+            HttpResponseMessage Call(HttpMethod m, object body = null)
+            {
+                var req = new HttpRequestMessage(m, ServerFixture.Api + "/v1/thirdpartypayments/livenpay");
+                req.Headers.TryAddWithoutValidation("Authorization", ServerFixture.Token("user", ServerFixture.UserId));
+                req.Headers.Add("paymentKey", key);
+                if (body != null) req.Content = new StringContent(JObject.FromObject(body).ToString());
+                return f.Http.Send(req);
+            }
+            // The stand-in for the paid service answers unpaid; the route hands its answer on.
+            var coupon = Call(Get);
+            Assert.Equal(HttpStatusCode.OK, coupon.StatusCode);
+            Assert.Contains("UNPAID", coupon.Content.ReadAsStringAsync().Result);
+            var got = f.Outside.Requests.Last(r => r.Path.EndsWith("/coupon/pay"));
+            Assert.Equal(("POS", "b1", "p1"), (got.Headers["Sec-Origin"], got.Headers["Sec-Branch"], got.Headers["Sec-Passcode"]));
+            Assert.Equal(HttpStatusCode.OK, Call(Post, new { nonce = "n-59", billAmount = 12.5m }).StatusCode);
+            Assert.Contains(f.Outside.Kept("liven/payments"), k => (string)k["nonce"] == "n-59" && ((string)k["body"]).Contains("12.5"));
+        }
     }
 }

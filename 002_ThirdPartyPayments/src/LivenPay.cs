@@ -49,6 +49,8 @@ namespace ThirdPartyPayments
             {
                 ApiUrl = "https://api.liven.com.au/v3/";
             }
+            // The provider's parameters may point the client at another address (this machine, in a run here).
+            ApiUrl = Params["apiUrl"]?.ToString() ?? ApiUrl;
         }
 
         public LivenPay(string branchId, string passcode, bool testMode = false)
