@@ -1636,12 +1636,12 @@ INSERT INTO `system_cloud_settings` (`id`, `cloud_sync_enabled`, `connected_comp
 
 INSERT INTO `languages` (`id`, `sort`, `title`, `default`, `status`) VALUES (1, 1, 'English', 1, 1);
 
-INSERT INTO `system_order_type` (`id`, `type`, `title`, `slug`, `sort`, `status`) VALUES
-  (1, 1, 'Dine In', 'dine_in', 1, 1),
-  (2, 2, 'To Go', 'to_go', 2, 1),
-  (3, 3, 'Pick Up', 'pick_up', 3, 1),
-  (4, 4, 'Delivery', 'delivery', 4, 1),
-  (5, 5, 'Walk In', 'walk_in', 5, 1);
+INSERT INTO `system_order_type` (`id`, `type`, `scope`, `title`, `slug`, `sort`, `status`) VALUES
+  (1, 1, 1, 'Dine In', 'dine_in', 1, 1),
+  (2, 2, 2, 'To Go', 'to_go', 2, 1),
+  (3, 3, 3, 'Pick Up', 'pick_up', 3, 1),
+  (4, 4, 4, 'Delivery', 'delivery', 4, 1),
+  (5, 5, 5, 'Walk In', 'walk_in', 5, 1);
 
 -- Print templates the options below and ItemRefundTemplate (by title) point at.
 INSERT INTO `setting_printer_templates` (`id`, `title`) VALUES (1, 'Default'), (2, 'Item Refund');

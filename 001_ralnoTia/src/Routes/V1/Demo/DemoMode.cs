@@ -25,8 +25,8 @@ namespace ralnoTia.Routes.V1.Demo {
             route = GetRoutePath(this);
             Add(route, new HttpAction((myRequest, myResponse, data) =>
             {
-                string sourceDatabaseName = "userve";
-                string targetDatabaseName = "userve_demo";
+                string sourceDatabaseName = "melravia";
+                string targetDatabaseName = "melravia_demo";
                 string checkDemoTag = CSRedisORM.DB.Get("demomoderestaurant");
                 try
                 {
