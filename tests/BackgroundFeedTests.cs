@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Printing;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -18,6 +17,7 @@ using ralnoTia.Sync.Models;
 using ralnoTia.Sync.Services;
 using Xunit;
 using static Tests.BackgroundTests;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -52,8 +52,8 @@ namespace Tests
         {
             var batchTime = Scalar("SELECT batch_time FROM setting_tickets WHERE id = 1");
             long terminal = Exec("INSERT INTO setting_terminal_lists (name, manufacturer, model, ip, port, communication_type, time_out) VALUES ('Back batch', 'PAX', 'A920', '127.0.0.1', '10009', 'TCP', '60000')");
-            long payment = Exec("INSERT INTO order_payments (order_id, payment_method, status, batch_id, terminal, paid, approved_amount, tips, operator_id) VALUES (0, 1, 1, 0, @t, 7.5, 7.5, 1, 1)", "@t", terminal);
-            Exec("UPDATE setting_tickets SET batch_time = @t WHERE id = 1", "@t", DateTime.Now.AddMinutes(-5));
+            long payment = Exec("INSERT INTO order_payments (order_id, payment_method, status, batch_id, terminal, paid, approved_amount, tips, operator_id) VALUES (0, 1, 1, 0, @p0, 7.5, 7.5, 1, 1)", terminal);
+            Exec("UPDATE setting_tickets SET batch_time = @p0 WHERE id = 1", DateTime.Now.AddMinutes(-5));
             // auto_batch is off in App.config, so the constructor returns early: run its loop directly.
             var autoBatch = (AutoBatch)RuntimeHelpers.GetUninitializedObject(typeof(AutoBatch));
             var cts = new CancellationTokenSource();
@@ -61,17 +61,17 @@ namespace Tests
             try
             {
                 var loop = (Task)typeof(AutoBatch).GetMethod("StartBatchThread", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(autoBatch, null);
-                Assert.True(Until(() => Long("SELECT batch_id FROM order_payments WHERE id = @i", "@i", payment) > 0), "the payment was not batched" + loop.Exception);
-                long batch = Long("SELECT batch_id FROM order_payments WHERE id = @i", "@i", payment);
-                Assert.Equal(terminal, Long("SELECT terminal_id FROM batch_histories WHERE id = @i", "@i", batch));
-                Assert.Equal(7.5m, (decimal)Scalar("SELECT amount FROM batch_histories WHERE id = @i", "@i", batch));
+                Assert.True(Until(() => Long("SELECT batch_id FROM order_payments WHERE id = @p0", payment) > 0, 10000), "the payment was not batched" + loop.Exception);
+                long batch = Long("SELECT batch_id FROM order_payments WHERE id = @p0", payment);
+                Assert.Equal(terminal, Long("SELECT terminal_id FROM batch_histories WHERE id = @p0", batch));
+                Assert.Equal(7.5m, (decimal)Scalar("SELECT amount FROM batch_histories WHERE id = @p0", batch));
                 Assert.True((DateTime)Scalar("SELECT batch_time FROM setting_tickets WHERE id = 1") > DateTime.Now);
             }
             finally
             {
                 cts.Cancel();
-                Exec("UPDATE setting_tickets SET batch_time = @t WHERE id = 1", "@t", batchTime);
-                Exec("DELETE FROM setting_terminal_lists WHERE id = @i", "@i", terminal);
+                Exec("UPDATE setting_tickets SET batch_time = @p0 WHERE id = 1", batchTime);
+                Exec("DELETE FROM setting_terminal_lists WHERE id = @p0", terminal);
             }
         }
 
@@ -79,35 +79,35 @@ namespace Tests
         public async Task ScheduledItemsThatAreDueGoToTheKitchen()
         {
             string queue = "BackKitchen" + Stamp(), due = "Due soup " + Stamp(), later = "Later cake " + Stamp();
-            string folder = Path.Combine(LocalPrintServer.QueuesDirectory, queue);
+            string folder = PrintQueue(queue);
             Directory.CreateDirectory(folder);
             long layout = Exec("INSERT INTO setting_printer_templates (title, separate, copies, language) VALUES ('Back kitchen', 0, 1, '1')");
-            Exec("INSERT INTO setting_printer_formats (parent_id, type, width, sort, status) VALUES (@l, 'Items', 1, 1, 1)", "@l", layout);
-            long printer = Exec("INSERT INTO setting_printer_lists (title, printer_name, type, com_type, paper_size, format_id) VALUES ('Back kitchen', @q, 2, 0, 80, @l)", "@q", queue, "@l", layout);
+            Exec("INSERT INTO setting_printer_formats (parent_id, type, width, sort, status) VALUES (@p0, 'Items', 1, 1, 1)", layout);
+            long printer = Exec("INSERT INTO setting_printer_lists (title, printer_name, type, com_type, paper_size, format_id) VALUES ('Back kitchen', @p0, 2, 0, 80, @p1)", queue, layout);
             InitCacheList.InitSetting();
             try
             {
-                long order = Exec("INSERT INTO order_lists (ticket_num, order_type, station_id, operator_id, packer, checklist) VALUES (@t, 1, 1, 1, 1, 1)", "@t", "S" + Stamp());
-                string item = "INSERT INTO order_items (order_id, item_name, price, quantity, total, printer, scheduled_send, scheduled_time, status) VALUES (@o, @n, 4.5, 1, 4.5, @p, 1, @at, 0)";
-                long dueItem = Exec(item, "@o", order, "@n", due, "@p", printer.ToString(), "@at", DateTime.Now.AddMinutes(-1));
-                long laterItem = Exec(item, "@o", order, "@n", later, "@p", printer.ToString(), "@at", DateTime.Now.AddHours(1));
-                Exec("INSERT INTO order_scheduled (order_id, status) VALUES (@o, 0)", "@o", order);
+                long order = Exec("INSERT INTO order_lists (ticket_num, order_type, station_id, operator_id, packer, checklist) VALUES (@p0, 1, 1, 1, 1, 1)", "S" + Stamp());
+                string item = "INSERT INTO order_items (order_id, item_name, price, quantity, total, printer, scheduled_send, scheduled_time, status) VALUES (@p0, @p1, 4.5, 1, 4.5, @p2, 1, @p3, 0)";
+                long dueItem = Exec(item, order, due, printer.ToString(), DateTime.Now.AddMinutes(-1));
+                long laterItem = Exec(item, order, later, printer.ToString(), DateTime.Now.AddHours(1));
+                Exec("INSERT INTO order_scheduled (order_id, status) VALUES (@p0, 0)", order);
 
                 // schedule_send is off in App.config: call what the scheduler's RunAsync calls.
                 await new ItemScheduleService().ItemScheduleAsync();
 
-                Assert.Equal(1L, Long("SELECT status FROM order_items WHERE id = @i", "@i", dueItem));
-                Assert.Equal(0L, Long("SELECT status FROM order_items WHERE id = @i", "@i", laterItem));
-                Assert.Equal(3L, Long("SELECT send_status FROM order_lists WHERE id = @i", "@i", order));
-                string printed = string.Concat(Directory.GetFiles(folder, "*.prn").Select(File.ReadAllText));
+                Assert.Equal(1L, Long("SELECT status FROM order_items WHERE id = @p0", dueItem));
+                Assert.Equal(0L, Long("SELECT status FROM order_items WHERE id = @p0", laterItem));
+                Assert.Equal(3L, Long("SELECT send_status FROM order_lists WHERE id = @p0", order));
+                string printed = string.Concat(PrintJobs(folder).Select(File.ReadAllText));
                 Assert.Contains(due, printed);
                 Assert.DoesNotContain(later, printed);
             }
             finally
             {
-                Exec("DELETE FROM setting_printer_lists WHERE id = @i", "@i", printer);
-                Exec("DELETE FROM setting_printer_formats WHERE parent_id = @l", "@l", layout);
-                Exec("DELETE FROM setting_printer_templates WHERE id = @l", "@l", layout);
+                Exec("DELETE FROM setting_printer_lists WHERE id = @p0", printer);
+                Exec("DELETE FROM setting_printer_formats WHERE parent_id = @p0", layout);
+                Exec("DELETE FROM setting_printer_templates WHERE id = @p0", layout);
                 InitCacheList.InitSetting();
                 Directory.Delete(folder, true);
             }
@@ -120,11 +120,11 @@ namespace Tests
             string id = f.Outside.AddOnlineOrder(FeedOrder(number, item));
             using (var service = new SyncOrderService()) await service.RunAsync();
 
-            long order = Long("SELECT id FROM order_lists WHERE ticket_num LIKE @t", "@t", "%" + number);
+            long order = Long("SELECT id FROM order_lists WHERE ticket_num LIKE @p0", "%" + number);
             Assert.True(order > 0, "the order was not saved");
-            Assert.Equal(11m, (decimal)Scalar("SELECT total FROM order_lists WHERE id = @i", "@i", order)); // total - tips - cdp
-            Assert.Equal(item, Scalar("SELECT item_name FROM order_items WHERE order_id = @i", "@i", order));
-            Assert.True(Until(() => f.Outside.OnlineOrders.Deleted.Contains(id)), "the order was not deleted from the feed");
+            Assert.Equal(11m, (decimal)Scalar("SELECT total FROM order_lists WHERE id = @p0", order)); // total - tips - cdp
+            Assert.Equal(item, Scalar("SELECT item_name FROM order_items WHERE order_id = @p0", order));
+            Assert.True(Until(() => f.Outside.OnlineOrders.Deleted.Contains(id), 10000), "the order was not deleted from the feed");
             Assert.DoesNotContain(f.Outside.OnlineOrders.Pending, o => o["orderId"]?.ToString() == id);
         }
 
@@ -151,13 +151,13 @@ namespace Tests
             string uuid = f.Outside.AddChowlyOrder(ChowlyOrder(ticket, item));
             await new SyncChowlyService().RunAsync();
 
-            long order = Long("SELECT id FROM order_lists WHERE ticket_num = @t", "@t", ticket);
+            long order = Long("SELECT id FROM order_lists WHERE ticket_num = @p0", ticket);
             Assert.True(order > 0, "the order was not saved");
-            Assert.Equal(13m, (decimal)Scalar("SELECT total FROM order_lists WHERE id = @i", "@i", order)); // total - tip
-            Assert.Equal(0m, (decimal)Scalar("SELECT tips FROM order_lists WHERE id = @i", "@i", order)); // pickup tip not taken
-            Assert.Equal(13m, (decimal)Scalar("SELECT total FROM order_items WHERE order_id = @i AND item_name = @n", "@i", order, "@n", item)); // item + modifier
+            Assert.Equal(13m, (decimal)Scalar("SELECT total FROM order_lists WHERE id = @p0", order)); // total - tip
+            Assert.Equal(0m, (decimal)Scalar("SELECT tips FROM order_lists WHERE id = @p0", order)); // pickup tip not taken
+            Assert.Equal(13m, (decimal)Scalar("SELECT total FROM order_items WHERE order_id = @p0 AND item_name = @p1", order, item)); // item + modifier
             Assert.Contains(uuid, f.Outside.ChowlyOrders.Deleted);
-            Assert.True(Until(() => Long("SELECT send_status FROM order_lists WHERE id = @i", "@i", order) == 1), "the order was not marked sent");
+            Assert.True(Until(() => Long("SELECT send_status FROM order_lists WHERE id = @p0", order) == 1, 10000), "the order was not marked sent");
         }
 
         [Fact] // B16: a cancelled Chowly ticket and a ticket fetched twice are acknowledged but not saved (again)
@@ -170,8 +170,8 @@ namespace Tests
             string again = f.Outside.AddChowlyOrder(ChowlyOrder(repeated, "Bowl"));
             await new SyncChowlyService().RunAsync();
 
-            Assert.Equal(0L, Long("SELECT COUNT(*) FROM order_lists WHERE ticket_num = @t", "@t", cancelled));
-            Assert.Equal(1L, Long("SELECT COUNT(*) FROM order_lists WHERE ticket_num = @t", "@t", repeated));
+            Assert.Equal(0L, Long("SELECT COUNT(*) FROM order_lists WHERE ticket_num = @p0", cancelled));
+            Assert.Equal(1L, Long("SELECT COUNT(*) FROM order_lists WHERE ticket_num = @p0", repeated));
             Assert.Subset(f.Outside.ChowlyOrders.Deleted.ToHashSet(), new[] { first, cancelledId, again }.ToHashSet());
         }
 
@@ -182,11 +182,11 @@ namespace Tests
             f.Outside.AddDaldetroOrder(FeedOrder(number, item));
             await new SyncuMentalveVex().RunAsync();
 
-            long order = Long("SELECT id FROM order_lists WHERE ticket_num = @t", "@t", number);
+            long order = Long("SELECT id FROM order_lists WHERE ticket_num = @p0", number);
             Assert.True(order > 0, "the order was not saved");
-            Assert.Equal(1L, Long("SELECT is_daldetro_syncronized FROM order_lists WHERE id = @i", "@i", order));
-            Assert.Equal(item, Scalar("SELECT item_name FROM order_items WHERE order_id = @i", "@i", order));
-            Assert.Equal(11m, (decimal)Scalar("SELECT paid FROM order_payments WHERE order_id = @i AND payment_method = 6", "@i", order));
+            Assert.Equal(1L, Long("SELECT is_daldetro_syncronized FROM order_lists WHERE id = @p0", order));
+            Assert.Equal(item, Scalar("SELECT item_name FROM order_items WHERE order_id = @p0", order));
+            Assert.Equal(11m, (decimal)Scalar("SELECT paid FROM order_payments WHERE order_id = @p0 AND payment_method = 6", order));
         }
 
         [Fact] // B18: order ids in the Redis set are pushed to /SyncOrder and removed once the cloud answers 1
@@ -226,16 +226,16 @@ namespace Tests
             registry.RegisterSync<SystemVoidNotes, SystemEntityCloudModel, SystemEntityCloudClient<SystemVoidNotes>, SystemVoidNotesSyncService>();
             var manager = new SyncSchedulerManager(registry, new SyncSettings { PollingInterval = 1, BatchSize = 50 }, settings);
             string note = "Back sync " + Stamp();
-            long Status(string op) => Long("SELECT status FROM sync_record WHERE entity_type = 'SystemVoidNotes' AND entity_id = @i AND operation = " + op, "@i", Id());
-            string Id() => Scalar("SELECT id FROM system_void_notes WHERE note LIKE @n", "@n", note + "%")?.ToString();
+            long Status(string op) => Long("SELECT status FROM sync_record WHERE entity_type = 'SystemVoidNotes' AND entity_id = @p0 AND operation = " + op, Id());
+            string Id() => Scalar("SELECT id FROM system_void_notes WHERE note LIKE @p0", note + "%")?.ToString();
             try
             {
                 // The change as a front end makes it; the route queues it while the switch is on.
                 Assert.True(f.Send(HttpMethod.Post, "/v1/systemsetting/voidnotes", new { Note = note }).IsSuccessStatusCode);
                 Assert.Equal(0L, Status("0"));
                 manager.StartSync<SystemVoidNotes, SystemEntityCloudModel>("BackVoidNotes", 1);
-                Assert.True(Until(() => Status("0") == 2), "the change was not marked synced");
-                Assert.NotNull(Scalar("SELECT cloud_id FROM system_void_notes WHERE id = @i", "@i", Id()));
+                Assert.True(Until(() => Status("0") == 2, 10000), "the change was not marked synced");
+                Assert.NotNull(Scalar("SELECT cloud_id FROM system_void_notes WHERE id = @p0", Id()));
                 manager.StopAll();
 
                 // An update the cloud refuses three times is marked failed; the retry service revives it.
@@ -253,7 +253,7 @@ namespace Tests
             finally
             {
                 manager.StopAll();
-                Exec("UPDATE system_cloud_settings SET cloud_sync_enabled = @e", "@e", enabled);
+                Exec("UPDATE system_cloud_settings SET cloud_sync_enabled = @p0", enabled);
             }
         }
 

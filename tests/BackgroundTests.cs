@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Net.WebSockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -20,6 +19,7 @@ using ralnoTia.Service;
 using FreeScheduler;
 using SocketLibrary;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -30,82 +30,9 @@ namespace Tests
         private readonly ServerFixture f;
         public BackgroundTests(ServerFixture fixture) => f = fixture;
 
-        internal static string Conn => Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString());
         internal static string Setting(string key) => ConfigurationManager.AppSettings[key];
 
-        /// <summary>Runs SQL with parameters ("@a", value, "@b", value, ...); returns the new id of an insert.</summary>
-        internal static long Exec(string sql, params object[] args)
-        {
-            using var c = new MySqlConnection(Conn);
-            c.Open();
-            using var cmd = Command(c, sql, args);
-            cmd.ExecuteNonQuery();
-            return cmd.LastInsertedId;
-        }
-
-        internal static object Scalar(string sql, params object[] args)
-        {
-            using var c = new MySqlConnection(Conn);
-            c.Open();
-            using var cmd = Command(c, sql, args);
-            var v = cmd.ExecuteScalar();
-            return v is DBNull ? null : v;
-        }
-
-        private static MySqlCommand Command(MySqlConnection c, string sql, object[] args)
-        {
-            var cmd = new MySqlCommand(sql, c);
-            for (int i = 0; i + 1 < args.Length; i += 2) cmd.Parameters.AddWithValue((string)args[i], args[i + 1]);
-            return cmd;
-        }
-
-        /// <summary>Polls until the condition holds or the time is up.</summary>
-        internal static bool Until(Func<bool> condition, int ms = 10000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
         internal static string Stamp() => DateTime.Now.ToString("HHmmssfff") + new Random().Next(100, 999);
-
-        /// <summary>A front end's WebSocket client, registered with the server before it returns.</summary>
-        internal static async Task<ClientWebSocket> ConnectWs()
-        {
-            int before = WSCache.WS.allSockets.Count;
-            var ws = new ClientWebSocket();
-            await ws.ConnectAsync(new Uri($"ws://{Setting("client_address")}:{Setting("ws_port")}/"), CancellationToken.None);
-            Assert.True(Until(() => WSCache.WS.allSockets.Count > before, 5000));
-            return ws;
-        }
-
-        /// <summary>Messages received until one contains the marker (the last one), or the time is up.</summary>
-        internal static async Task<List<string>> ReadUntil(ClientWebSocket ws, string marker, int ms = 10000)
-        {
-            var got = new List<string>();
-            using var cts = new CancellationTokenSource(ms);
-            var buffer = new byte[65536];
-            try
-            {
-                while (got.Count == 0 || !got[^1].Contains(marker))
-                {
-                    var text = new StringBuilder();
-                    WebSocketReceiveResult r;
-                    do
-                    {
-                        r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer), cts.Token);
-                        text.Append(Encoding.UTF8.GetString(buffer, 0, r.Count));
-                    } while (!r.EndOfMessage);
-                    got.Add(text.ToString());
-                }
-            }
-            catch (OperationCanceledException) { }
-            return got;
-        }
 
         [Fact] // B2: a dated script in <base>/Migrations is applied once and recorded in migration_updates
         public void DatedMigrationScriptIsAppliedOnceAndRecorded()
@@ -117,8 +44,8 @@ namespace Tests
             {
                 new DatabaseService().InitializeDatabaseIfNeeded();
                 new DatabaseService().InitializeDatabaseIfNeeded();
-                Assert.Equal(1L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM {table}")));
-                Assert.Equal("Executed", Scalar("SELECT GROUP_CONCAT(Status) FROM migration_updates WHERE ScriptName = @n", "@n", name));
+                Assert.Equal(1L, Count($"SELECT COUNT(*) FROM {table}"));
+                Assert.Equal("Executed", Scalar("SELECT GROUP_CONCAT(Status) FROM migration_updates WHERE ScriptName = @p0", name));
             }
             finally
             {
@@ -192,43 +119,42 @@ namespace Tests
             var resetTime = (DateTime)Scalar("SELECT reset_time FROM setting_tickets WHERE id = 1");
             var current = Scalar("SELECT current_number FROM setting_tickets WHERE id = 1");
             var initTickets = typeof(ServiceSetup).GetMethod("InitTickets", BindingFlags.NonPublic | BindingFlags.Instance);
-            long Count(string sql) => Convert.ToInt64(Scalar(sql));
             try
             {
                 // ResetTime ahead: the board is emptied, the counter stays.
                 Exec("INSERT INTO order_queues (order_id, ticket_num, status) VALUES (1, 'BQ1', 0)");
-                Exec("UPDATE setting_tickets SET reset_time = @t, current_number = 57 WHERE id = 1", "@t", DateTime.Now.AddHours(1));
+                Exec("UPDATE setting_tickets SET reset_time = @p0, current_number = 57 WHERE id = 1", DateTime.Now.AddHours(1));
                 initTickets.Invoke(f.Setup, null);
-                Assert.True(Until(() => Count("SELECT COUNT(*) FROM order_queues") == 0));
+                Assert.True(Until(() => Count("SELECT COUNT(*) FROM order_queues") == 0, 10000));
                 Thread.Sleep(300);
                 Assert.Equal(57L, Count("SELECT current_number FROM setting_tickets WHERE id = 1"));
 
                 // ResetTime passed two days ago at 03:00: the counter restarts and ResetTime moves past now.
-                Exec("UPDATE setting_tickets SET reset_time = @t WHERE id = 1", "@t", DateTime.Today.AddDays(-2).AddHours(3));
+                Exec("UPDATE setting_tickets SET reset_time = @p0 WHERE id = 1", DateTime.Today.AddDays(-2).AddHours(3));
                 initTickets.Invoke(f.Setup, null);
-                Assert.True(Until(() => Count("SELECT current_number + 1 = init_number FROM setting_tickets WHERE id = 1") == 1));
+                Assert.True(Until(() => Count("SELECT current_number + 1 = init_number FROM setting_tickets WHERE id = 1") == 1, 10000));
                 var next = (DateTime)Scalar("SELECT reset_time FROM setting_tickets WHERE id = 1");
                 Assert.True(next > DateTime.Now && next <= DateTime.Now.AddDays(1) && next.TimeOfDay == TimeSpan.FromHours(3), next.ToString());
             }
             finally
             {
-                Exec("UPDATE setting_tickets SET reset_time = @t, current_number = @c WHERE id = 1", "@t", resetTime, "@c", current);
+                Exec("UPDATE setting_tickets SET reset_time = @p0, current_number = @p1 WHERE id = 1", resetTime, current);
             }
         }
 
         [Fact] // B7: a connected WebSocket client receives a broadcast
-        public async Task WebSocketClientReceivesBroadcast()
+        public void WebSocketClientReceivesBroadcast()
         {
-            using var ws = await ConnectWs();
+            using var ws = ConnectWebSocket();
             string marker = "ws-" + Stamp();
             WSCache.WS.SendMessage(JsonConvert.SerializeObject(new { Code = 1, Message = marker }));
-            Assert.Contains(marker, (await ReadUntil(ws, marker)).LastOrDefault() ?? "");
+            Assert.Contains(marker, Receive(ws, m => m.Contains(marker), 10000));
         }
 
         [Fact] // B10: the socket relay re-broadcasts codes 1/2/3/9/11/13/14 to WebSocket clients, others not
-        public async Task SocketRelayForwardsNotifyCodesToWebSocket()
+        public void SocketRelayForwardsNotifyCodesToWebSocket()
         {
-            using var ws = await ConnectWs();
+            using var ws = ConnectWebSocket();
             string skipped = "relay5-" + Stamp(), forwarded = "relay9-" + Stamp();
             using (var socket = new ConnectedSocket(Setting("server_address"), int.Parse(Setting("socket_port"))))
             {
@@ -239,7 +165,8 @@ namespace Tests
                 socket.Send(JsonConvert.SerializeObject(new { Code = 9, Message = forwarded }));
                 Assert.Equal("ok", socket.Receive(1024));
             }
-            var got = await ReadUntil(ws, forwarded);
+            var got = new List<string>();
+            Receive(ws, m => { got.Add(m); return m.Contains(forwarded); }, 10000);
             Assert.Contains(forwarded, got.LastOrDefault() ?? "");
             Assert.DoesNotContain(got, m => m.Contains(skipped));
         }
@@ -250,16 +177,16 @@ namespace Tests
             var ids = new Dictionary<string, long[]>();
             foreach (string table in new[] { "order_kds", "order_kds_items", "order_kds_items_additionals" })
             {
-                string sql = $"INSERT INTO {table} (order_id, status, created_at) VALUES (0, @s, NOW() - INTERVAL @d HOUR)";
-                ids[table] = new[] { Exec(sql, "@s", 1, "@d", 30), Exec(sql, "@s", 1, "@d", 2), Exec(sql, "@s", 0, "@d", 30) };
+                string sql = $"INSERT INTO {table} (order_id, status, created_at) VALUES (0, @p0, NOW() - INTERVAL @p1 HOUR)";
+                ids[table] = new[] { Exec(sql, 1, 30), Exec(sql, 1, 2), Exec(sql, 0, 30) };
             }
             new RemoveKdsOrderService().Run();
             foreach (var (table, rows) in ids)
             {
-                bool Has(long id) => Scalar($"SELECT id FROM {table} WHERE id = @i", "@i", id) != null;
+                bool Has(long id) => Scalar($"SELECT id FROM {table} WHERE id = @p0", id) != null;
                 Assert.False(Has(rows[0]), table + ": old finished row kept");
                 Assert.True(Has(rows[1]) && Has(rows[2]), table + ": a recent or unfinished row was deleted");
-                Exec($"DELETE FROM {table} WHERE id IN (@a, @b)", "@a", rows[1], "@b", rows[2]);
+                Exec($"DELETE FROM {table} WHERE id IN (@p0, @p1)", rows[1], rows[2]);
             }
         }
 
@@ -268,24 +195,24 @@ namespace Tests
         {
             string marker = "backup-" + Stamp(), restored = "bt_restore_" + Stamp();
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "mysql", ((int)DateTime.Today.DayOfWeek).ToString());
-            long noteId = Exec("INSERT INTO system_void_notes (note) VALUES (@n)", "@n", marker);
+            long noteId = Exec("INSERT INTO system_void_notes (note) VALUES (@p0)", marker);
             if (File.Exists(file)) File.Delete(file);
             try
             {
                 new AutoBackup();
                 Assert.True(Until(() => File.Exists(file) && File.ReadAllText(file).TrimEnd().EndsWith("SET FOREIGN_KEY_CHECKS=1;"), 30000));
                 Exec($"CREATE DATABASE {restored}");
-                using (var c = new MySqlConnection(Conn.Replace("Database=melravia", "Database=" + restored)))
+                using (var c = new MySqlConnection(Connection.Replace("Database=melravia", "Database=" + restored)))
                 {
                     c.Open();
                     new MySqlCommand(File.ReadAllText(file), c) { CommandTimeout = 120 }.ExecuteNonQuery();
                 }
-                Assert.Equal(1L, Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM {restored}.system_void_notes WHERE note = @n", "@n", marker)));
+                Assert.Equal(1L, Count($"SELECT COUNT(*) FROM {restored}.system_void_notes WHERE note = @p0", marker));
             }
             finally
             {
                 Exec($"DROP DATABASE IF EXISTS {restored}");
-                Exec("DELETE FROM system_void_notes WHERE id = @i", "@i", noteId);
+                Exec("DELETE FROM system_void_notes WHERE id = @p0", noteId);
             }
         }
 

@@ -1,11 +1,7 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using ralnoTia;
 using ralnoTia.Common;
@@ -26,8 +22,6 @@ namespace Tests
         private readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
         public CloudSyncTests(ServerFixture fixture) => f = fixture;
 
-        private JToken Api(HttpMethod method, string path, object body = null) => SettingsTests.Api(f, method, path, body);
-
         private static SyncRecord Record(string type, uint id) =>
             MySqlORM.DB.Select<SyncRecord>().Where(r => r.EntityType == type && r.EntityId == id.ToString()).OrderByDescending(r => r.CreatedAt).First();
 
@@ -42,28 +36,25 @@ namespace Tests
                 Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Get, Mode).StatusCode);
 
                 // A platform saved while sync is off goes up with the initial push at switch-on; that push fails.
-                uint platform = (uint)Api(HttpMethod.Post, "/v1/common/platform", new { Name = "Cloud " + tag })["Id"];
+                uint platform = (uint)f.Json(HttpMethod.Post, "/v1/common/platform", new { Name = "Cloud " + tag })["Id"];
                 Assert.Null(Record("PlatformLists", platform));
                 ConfigSyncService.ResetAllSyncStatus(); // the initial push runs once per type and process
                 int unsynced = MySqlORM.DB.Select<PlatformLists>().ToList().Count(p => string.IsNullOrEmpty(p.CloudId) || p.SyncStatus != SyncStatus.Completed);
                 f.Outside.FailNext(unsynced, "/System/PlatformList");
 
-                var on = Api(HttpMethod.Post, Mode, new { cloudSyncEnabled = true, merchantId = "m" + tag, storeId = "s" + tag, jwtToken = "a" + tag, token = "j" + tag, connectedComponents = new[] { "giftcard" } });
+                var on = f.Json(HttpMethod.Post, Mode, new { cloudSyncEnabled = true, merchantId = "m" + tag, storeId = "s" + tag, jwtToken = "a" + tag, token = "j" + tag, connectedComponents = new[] { "giftcard" } });
                 Assert.True((bool)on["cloudSyncEnabled"]);
-                Assert.True((bool)Api(HttpMethod.Get, Mode + "/component/giftcard")["isEnabled"]);
-                Assert.False((bool)Api(HttpMethod.Get, Mode + "/component/loyalty")["isEnabled"]);
+                Assert.True((bool)f.Json(HttpMethod.Get, Mode + "/component/giftcard")["isEnabled"]);
+                Assert.False((bool)f.Json(HttpMethod.Get, Mode + "/component/loyalty")["isEnabled"]);
                 var failed = Record("PlatformLists", platform);
                 Assert.Equal((SyncStatus.Pending, 1), (failed.Status, failed.AttemptCount));
                 Assert.NotNull(failed.ErrorMessage);
 
                 // A change made through the API while sync is on is queued, then pushed by the sync scheduler.
-                uint note = (uint)Api(HttpMethod.Post, "/v1/systemsetting/voidnotes", new { Note = "Cloud " + tag })["Id"];
+                uint note = (uint)f.Json(HttpMethod.Post, "/v1/systemsetting/voidnotes", new { Note = "Cloud " + tag })["Id"];
                 Assert.Equal(SyncStatus.Pending, Record("SystemVoidNotes", note).Status);
 
-                var clock = Stopwatch.StartNew();
-                while ((Record("SystemVoidNotes", note).Status != SyncStatus.Completed || Record("PlatformLists", platform).Status != SyncStatus.Completed)
-                       && clock.Elapsed < TimeSpan.FromSeconds(75))
-                    Thread.Sleep(250);
+                ServerFixture.Until(() => Record("SystemVoidNotes", note).Status == SyncStatus.Completed && Record("PlatformLists", platform).Status == SyncStatus.Completed, 75000);
 
                 Assert.Equal(SyncStatus.Completed, Record("SystemVoidNotes", note).Status);
                 var sent = f.Outside.Requests.Single(r => r.Method == "POST" && r.Path == "/cloud/System/SystemEntity"
@@ -89,7 +80,7 @@ namespace Tests
                     MainWindow.SyncLocalOrderscheduler = null;
                 }
             }
-            Assert.False((bool)Api(HttpMethod.Get, Mode + "/component/giftcard")["isEnabled"]);
+            Assert.False((bool)f.Json(HttpMethod.Get, Mode + "/component/giftcard")["isEnabled"]);
         }
     }
 }

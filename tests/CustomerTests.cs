@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -10,6 +8,7 @@ using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.SystemSetting;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -29,33 +28,14 @@ namespace Tests
             finally { MySqlORM.DB.Update<SystemCloudSettings>().SetSource(saved).ExecuteAffrows(); }
         }
 
-        /// <summary>f.Json, reading the body the routes send gzipped.</summary>
-        private JToken Json(HttpMethod method, string path, object body = null)
-        {
-            var res = f.Send(method, path, body);
-            string text = Text(res);
-            Assert.True(res.IsSuccessStatusCode, $"{method} {path}: {(int)res.StatusCode} {text}");
-            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
-        }
-
-        /// <summary>The body as text, unzipped when the route gzipped it (GZipResponse always does).</summary>
-        public static string Text(HttpResponseMessage res)
-        {
-            var stream = res.Content.ReadAsStream();
-            if (res.Content.Headers.ContentEncoding.Contains("gzip")) stream = new GZipStream(stream, CompressionMode.Decompress);
-            return new StreamReader(stream).ReadToEnd();
-        }
-
-        private static string Unique(string prefix) => prefix + DateTime.Now.Ticks % 100000000;
-
         [Fact] // J61
         public void SellAndReloadAGiftCard()
         {
-            string card = Unique("GC");
+            string card = UniqueDigits("GC");
             WithCloud("giftcard", () =>
             {
-                Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 50m, Name = "Gift Buyer" });
-                Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 25m });
+                f.Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 50m, Name = "Gift Buyer" });
+                f.Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 25m });
             });
 
             var row = MySqlORM.DB.Select<GiftCards>().Where(g => g.Card == card).First();
@@ -71,15 +51,15 @@ namespace Tests
 
             // A negative amount is refused and changes nothing.
             Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = -5m }).StatusCode);
-            Assert.Equal(75m, (decimal)Json(HttpMethod.Get, $"/v1/common/giftcard/{row.Id}")["Amount"]);
+            Assert.Equal(75m, (decimal)f.Json(HttpMethod.Get, $"/v1/common/giftcard/{row.Id}")["Amount"]);
         }
 
         [Fact] // J62
         public void EnrolALoyaltyMember()
         {
-            string phone = Unique("55");
+            string phone = UniqueDigits("55");
             JToken member = null;
-            WithCloud("loyalty", () => member = Json(HttpMethod.Post, "/v1/orders/loyaltycustomer", new { Name = "Ann Lee", Phone = phone, Status = 1 }));
+            WithCloud("loyalty", () => member = f.Json(HttpMethod.Post, "/v1/orders/loyaltycustomer", new { Name = "Ann Lee", Phone = phone, Status = 1 }));
 
             var row = MySqlORM.DB.Select<LoyaltyCustomers>().Where(c => c.Phone == phone).First();
             Assert.Equal("Ann Lee", row.Name);
@@ -87,7 +67,7 @@ namespace Tests
             var account = f.Outside.Kept("loyalty/account").Single(a => (string)a["customerPhone"] == phone);
             Assert.Equal(("Ann", "Lee"), ((string)account["customerFirstName"], (string)account["customerLastName"]));
             Assert.Equal(account["id"].ToString(), row.CloudId);
-            Assert.Equal(phone, (string)Json(HttpMethod.Get, $"/v1/orders/loyaltycustomer/{(uint)member["Id"]}")["Phone"]);
+            Assert.Equal(phone, (string)f.Json(HttpMethod.Get, $"/v1/orders/loyaltycustomer/{(uint)member["Id"]}")["Phone"]);
 
             // A second member with the same phone is refused.
             var again = f.Send(HttpMethod.Post, "/v1/orders/loyaltycustomer", new { Name = "Other", Phone = phone, Status = 1 });
@@ -98,16 +78,16 @@ namespace Tests
         [Fact] // J63
         public void LoyaltyRulesArePushedToTheCloud()
         {
-            string name = Unique("Rule");
-            var point = Json(HttpMethod.Post, "/v1/orders/loyaltyrule", new { Key = "POINT", Name = name, Data = "{\"Points\":3}", Status = 0 });
-            var redeem = Json(HttpMethod.Post, "/v1/orders/loyaltyrule", new { Key = "REDEEM", Name = name, Data = "{\"Points\":100,\"Value\":5}", Status = 0 });
+            string name = UniqueDigits("Rule");
+            var point = f.Json(HttpMethod.Post, "/v1/orders/loyaltyrule", new { Key = "POINT", Name = name, Data = "{\"Points\":3}", Status = 0 });
+            var redeem = f.Json(HttpMethod.Post, "/v1/orders/loyaltyrule", new { Key = "REDEEM", Name = name, Data = "{\"Points\":100,\"Value\":5}", Status = 0 });
             uint pointId = (uint)point["Id"], redeemId = (uint)redeem["Id"];
             try
             {
                 WithCloud("loyalty", () =>
                 {
-                    Json(HttpMethod.Put, $"/v1/orders/loyaltyrule/{pointId}", point);
-                    Json(HttpMethod.Put, $"/v1/orders/loyaltyrule/{redeemId}", redeem);
+                    f.Json(HttpMethod.Put, $"/v1/orders/loyaltyrule/{pointId}", point);
+                    f.Json(HttpMethod.Put, $"/v1/orders/loyaltyrule/{redeemId}", redeem);
                 });
 
                 var rule = f.Outside.Kept("loyalty/rule").Single(r => (string)r["name"] == name);
@@ -119,8 +99,8 @@ namespace Tests
             }
             finally
             {
-                Json(HttpMethod.Delete, $"/v1/orders/loyaltyrule/{pointId}");
-                Json(HttpMethod.Delete, $"/v1/orders/loyaltyrule/{redeemId}");
+                f.Json(HttpMethod.Delete, $"/v1/orders/loyaltyrule/{pointId}");
+                f.Json(HttpMethod.Delete, $"/v1/orders/loyaltyrule/{redeemId}");
             }
             Assert.False(MySqlORM.DB.Select<LoyaltyRules>().Where(r => r.Id == pointId || r.Id == redeemId).Any());
         }
@@ -128,25 +108,25 @@ namespace Tests
         [Fact] // J64
         public void DeliveryCustomerWithAddresses()
         {
-            string phone = Unique("77");
-            var customer = Json(HttpMethod.Post, "/v1/orders/customer", new
+            string phone = UniqueDigits("77");
+            var customer = f.Json(HttpMethod.Post, "/v1/orders/customer", new
             {
                 Name = "Dee Livery", Phone = phone,
                 Address = new[] { new { Street = "1 Main St", City = "Springfield" } },
             });
             uint id = (uint)customer["Id"];
-            Json(HttpMethod.Post, "/v1/orders/customaddress", new { Pid = id, Street = "2 Side Rd", City = "Shelbyville" });
+            f.Json(HttpMethod.Post, "/v1/orders/customaddress", new { Pid = id, Street = "2 Side Rd", City = "Shelbyville" });
             customer["Notes"] = "ring twice";
             customer["Address"] = new JArray();
-            Json(HttpMethod.Put, $"/v1/orders/customer/{id}", customer);
+            f.Json(HttpMethod.Put, $"/v1/orders/customer/{id}", customer);
 
-            var got = Json(HttpMethod.Get, $"/v1/orders/customer/{id}");
+            var got = f.Json(HttpMethod.Get, $"/v1/orders/customer/{id}");
             Assert.Equal("ring twice", (string)got["Notes"]);
             Assert.Equal(new[] { "1 Main St", "2 Side Rd" }, got["Address"].Select(a => (string)a["Street"]).OrderBy(s => s));
-            var found = Json(HttpMethod.Get, $"/v1/orders/customer/1/10/filter?phone={phone}");
+            var found = f.Json(HttpMethod.Get, $"/v1/orders/customer/1/10/filter?phone={phone}");
             Assert.Equal(id, (uint)found["List"].Single()["Id"]);
 
-            Json(HttpMethod.Delete, $"/v1/orders/customer/{id}");
+            f.Json(HttpMethod.Delete, $"/v1/orders/customer/{id}");
             Assert.False(MySqlORM.DB.Select<Customers>().Where(c => c.Id == id).Any());
             Assert.False(MySqlORM.DB.Select<CustomerAddress>().Where(a => a.Pid == id).Any());
         }

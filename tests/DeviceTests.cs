@@ -1,18 +1,17 @@
 using System;
 using System.Collections.Specialized;
 using System.Configuration;
-using System.Linq;
 using System.Net.Http;
 using System.Net.WebSockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
-using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
 using ralnoTia;
 using ralnoTia.Common;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -22,45 +21,10 @@ namespace Tests
         private readonly ServerFixture f;
         public DeviceTests(ServerFixture fixture) => f = fixture;
 
-        private JToken Call(HttpMethod method, string path, object body = null) => ReportTests.Call(f, method, path, body);
-
-        private static object Scalar(string sql, params object[] values)
-        {
-            using var c = new MySqlConnection(Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString()));
-            c.Open();
-            var cmd = new MySqlCommand(sql, c);
-            for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
-            return cmd.ExecuteScalar();
-        }
-
-        /// <summary>A station's WebSocket connection to the server's notice channel.</summary>
-        private static ClientWebSocket Station()
-        {
-            var ws = new ClientWebSocket();
-            ws.ConnectAsync(new Uri($"ws://{ConfigurationManager.AppSettings["client_address"]}:{ConfigurationManager.AppSettings["ws_port"]}/"), CancellationToken.None).Wait();
-            return ws;
-        }
-
         /// <summary>The first notice with the given code that the station receives within 5 s.</summary>
-        private static JObject Notice(ClientWebSocket ws, int code)
-        {
-            using var cts = new CancellationTokenSource(5000);
-            var buffer = new byte[65536];
-            while (true)
-            {
-                var r = ws.ReceiveAsync(buffer, cts.Token).GetAwaiter().GetResult();
-                var msg = JObject.Parse(Encoding.UTF8.GetString(buffer, 0, r.Count));
-                if (msg.Value<int?>("Code") == code) return msg;
-            }
-        }
+        private static JObject Notice(ClientWebSocket ws, int code) => JObject.Parse(Receive(ws, m => JObject.Parse(m).Value<int?>("Code") == code));
 
-        private int Connected() => Call(HttpMethod.Get, "/v1/common/stationconnectedlist").Value<int>();
-
-        private static void Until(Func<bool> done, string what)
-        {
-            for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(50);
-            Assert.True(done(), what);
-        }
+        private int Connected() => f.Json(HttpMethod.Get, "/v1/common/stationconnectedlist").Value<int>();
 
         [DllImport("libc", SetLastError = true)] private static extern int posix_openpt(int flags);
         [DllImport("libc")] private static extern int grantpt(int fd);
@@ -89,7 +53,7 @@ namespace Tests
             try
             {
                 feed.Start();
-                Assert.Equal("ST,GS,  1.250kg", Call(HttpMethod.Get, "/v1/common/itemweightscale").Value<string>("Weight"));
+                Assert.Equal("ST,GS,  1.250kg", f.Json(HttpMethod.Get, "/v1/common/itemweightscale").Value<string>("Weight"));
             }
             finally
             {
@@ -105,52 +69,52 @@ namespace Tests
         public void NoticesArePushedToConnectedStations()
         {
             int before = Connected();
-            using (var ws = Station())
+            using (var ws = ConnectWebSocket())
             {
-                Until(() => Connected() == before + 1, "the station is not counted");
-                Call(HttpMethod.Get, "/v1/notification/calleridnotification/5550123");
+                Assert.True(Until(() => Connected() == before + 1), "the station is not counted");
+                f.Json(HttpMethod.Get, "/v1/notification/calleridnotification/5550123");
                 Assert.Equal("5550123", Notice(ws, 14).Value<string>("Data"));
-                Call(HttpMethod.Get, "/v1/notification/initdata");
+                f.Json(HttpMethod.Get, "/v1/notification/initdata");
                 Assert.Equal("Initial All", Notice(ws, 2).Value<string>("Message"));
                 ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
             }
-            Until(() => Connected() == before, "the closed station is still counted");
+            Assert.True(Until(() => Connected() == before), "the closed station is still counted");
         }
 
         [Fact] // J75
         public void CachesReloadAndWorkersRestart()
         {
             // A language added behind the server's back is served from the cache only after the reload.
-            ReportTests.Sql("INSERT INTO languages (id, sort, title, `default`, status) VALUES (9602, 99, 'Reload test', 0, 0)");
+            Exec("INSERT INTO languages (id, sort, title, `default`, status) VALUES (9602, 99, 'Reload test', 0, 0)");
             try
             {
-                Assert.Equal(JTokenType.Null, Call(HttpMethod.Get, "/v1/common/language/9602").Type);
-                Call(HttpMethod.Post, "/v1/common/initcache");
-                Assert.Equal("Reload test", Call(HttpMethod.Get, "/v1/common/language/9602").Value<string>("Title"));
+                Assert.Equal(JTokenType.Null, f.Json(HttpMethod.Get, "/v1/common/language/9602").Type);
+                f.Json(HttpMethod.Post, "/v1/common/initcache");
+                Assert.Equal("Reload test", f.Json(HttpMethod.Get, "/v1/common/language/9602").Value<string>("Title"));
             }
             finally
             {
-                ReportTests.Sql("DELETE FROM languages WHERE id = 9602");
-                Call(HttpMethod.Post, "/v1/common/initcache");
+                Exec("DELETE FROM languages WHERE id = 9602");
+                f.Json(HttpMethod.Post, "/v1/common/initcache");
             }
 
             // A stopped KDS cleanup worker is started again and clears a finished ticket older than a day.
-            ReportTests.Sql("INSERT INTO order_kds (id, order_type, status, created_at) VALUES (9603, 1, 1, NOW() - INTERVAL 2 DAY)");
+            Exec("INSERT INTO order_kds (id, order_type, status, created_at) VALUES (9603, 1, 1, NOW() - INTERVAL 2 DAY)");
             MainWindow.kdsThread = null;
-            Call(HttpMethod.Post, "/v1/common/activethread");
+            f.Json(HttpMethod.Post, "/v1/common/activethread");
             Assert.NotNull(MainWindow.kdsThread);
-            Until(() => Convert.ToInt64(Scalar("SELECT COUNT(*) FROM order_kds WHERE id = 9603")) == 0, "the old KDS ticket was not cleared");
+            Assert.True(Until(() => Count("SELECT COUNT(*) FROM order_kds WHERE id = 9603") == 0), "the old KDS ticket was not cleared");
         }
 
         [Fact] // J76
         public void DemoModeSwitchesTheServerToACopyOfTheDatabase()
         {
             long Count(string db, string notes) => Convert.ToInt64(Scalar($"SELECT COUNT(*) FROM `{db}`.order_lists WHERE notes = @p0", notes));
-            void Place(string notes) => Call(HttpMethod.Post, "/v1/orders/orderlist", new { Order = new { OrderType = 1, OperatorId = 1, Notes = notes }, Items = new object[0] });
-            using var ws = Station();
+            void Place(string notes) => f.Json(HttpMethod.Post, "/v1/orders/orderlist", new { Order = new { OrderType = 1, OperatorId = 1, Notes = notes }, Items = new object[0] });
+            using var ws = ConnectWebSocket();
             try
             {
-                var on = Call(HttpMethod.Post, "/v1/demo/demomode");
+                var on = f.Json(HttpMethod.Post, "/v1/demo/demomode");
                 Assert.Equal("1", on.Value<string>("DemoMode"));
                 Assert.Equal("1", CSRedisORM.DB.Get("demomoderestaurant"));
                 Assert.Equal("Reboot", Notice(ws, -1).Value<string>("Message"));
@@ -158,7 +122,7 @@ namespace Tests
                 Assert.Equal(1, Count("melravia_demo", "demo order"));
                 Assert.Equal(0, Count("melravia", "demo order"));
 
-                var off = Call(HttpMethod.Post, "/v1/demo/demomode");
+                var off = f.Json(HttpMethod.Post, "/v1/demo/demomode");
                 Assert.Equal("0", off.Value<string>("DemoMode"));
                 Assert.Equal("0", CSRedisORM.DB.Get("demomoderestaurant"));
                 Assert.Null(Scalar("SELECT schema_name FROM information_schema.schemata WHERE schema_name = 'melravia_demo'"));
@@ -168,7 +132,7 @@ namespace Tests
             finally
             {
                 CSRedisORM.DB.Set("demomoderestaurant", "0");
-                ReportTests.Sql("DROP DATABASE IF EXISTS melravia_demo");
+                Exec("DROP DATABASE IF EXISTS melravia_demo");
             }
         }
     }

@@ -4,12 +4,12 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -22,7 +22,7 @@ namespace Tests
         [Fact] // J49
         public void SendAnOrderToTheKitchen()
         {
-            using var s = new Shop(kitchen: true);
+            using var s = new Shop(f, kitchen: true);
             var (orderId, itemIds) = s.NewOrder(12.50m, "Beef Noodle", "Spring Roll");
 
             Assert.Equal(HttpStatusCode.OK, s.Send(HttpMethod.Post, $"/v1/print/printkitchen/{orderId}/0", "[]").StatusCode);
@@ -34,7 +34,7 @@ namespace Tests
             s.WaitPrint(s.Packer, "Beef Noodle");
             s.WaitPrint(s.Receipt, "Spring Roll"); // the checklist
 
-            Shop.Until(() => s.Order(orderId).SendStatus == 1);
+            Assert.True(Until(() => s.Order(orderId).SendStatus == 1, 10000), "timed out");
             Assert.All(MySqlORM.DB.Select<OrderItems>().Where(i => i.OrderId == orderId).ToList(), i => Assert.Equal(1, i.Status));
             var kds = MySqlORM.DB.Select<OrderKds>().Where(k => k.OrderId == orderId).ToOne();
             Assert.Equal((sbyte)0, kds.Status);
@@ -45,10 +45,10 @@ namespace Tests
         [Fact] // J50
         public void RunTheKitchenDisplay()
         {
-            using var s = new Shop(kitchen: true);
+            using var s = new Shop(f, kitchen: true);
             var (orderId, _) = s.NewOrder(9m, "Dumplings", "Green Tea");
             s.Send(HttpMethod.Post, $"/v1/print/printkitchen/{orderId}/0", "[]");
-            Shop.Until(() => MySqlORM.DB.Select<OrderKdsItems>().Where(k => k.OrderId == orderId).Count() == 2);
+            Assert.True(Until(() => MySqlORM.DB.Select<OrderKdsItems>().Where(k => k.OrderId == orderId).Count() == 2, 10000), "timed out");
 
             var screen = (JArray)s.Json(HttpMethod.Get, $"/v1/orders/orderkdsdisplay/kds/{s.Kds}/0/0/0/0");
             var ticket = screen.Single(t => (uint)t["OrderId"] == orderId);
@@ -78,7 +78,7 @@ namespace Tests
         [Fact] // J51
         public void ReprintForKdsPackerOrChecklist()
         {
-            using var s = new Shop(kitchen: true);
+            using var s = new Shop(f, kitchen: true);
             var (orderId, _) = s.NewOrder(7m, "Fried Rice");
 
             s.Send(HttpMethod.Post, $"/v1/print/printchecklist/{orderId}");
@@ -105,13 +105,14 @@ namespace Tests
         /// </summary>
         public sealed class Shop : IDisposable
         {
-            private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.All }) { Timeout = TimeSpan.FromSeconds(60) };
+            private readonly ServerFixture f;
             private readonly string tag = "tpay" + Guid.NewGuid().ToString("N").Substring(0, 8);
             public readonly uint Template, Receipt, Kitchen, Kds, Packer, Station;
             public readonly int Terminal;
 
-            public Shop(bool kitchen = false)
+            public Shop(ServerFixture f, bool kitchen = false)
             {
+                this.f = f;
                 Template = (uint)Json(HttpMethod.Post, "/v1/setting/printertemplate", new { Title = tag, Separate = 0, Copies = 1, Language = "1" })["Id"];
                 Json(HttpMethod.Post, "/v1/setting/printertemplateformat", new
                 {
@@ -144,38 +145,22 @@ namespace Tests
             private uint Printer(string kind, byte type, sbyte comType, string package)
             {
                 string name = tag + "-" + kind;
-                if (comType != 4) Directory.CreateDirectory(Queue(name));
+                if (comType != 4) Directory.CreateDirectory(PrintQueue(name));
                 Buffet("ADD", new SettingPrinterLists { Title = name, PrinterName = name, Model = "TM-T88", PaperSize = 80, Type = type, COMType = comType, Package = package, FormatId = Template });
                 return MySqlORM.DB.Select<SettingPrinterLists>().Where(p => p.PrinterName == name).ToOne().Id;
             }
 
             private void Buffet(string command, SettingPrinterLists printer) =>
-                Json(new HttpMethod("PATCH"), "/v1/batch/bbuffet", new JArray(new JObject { ["model"] = typeof(SettingPrinterLists).FullName, ["data"] = JObject.FromObject(printer).ToString(), ["command"] = command }));
+                Json(HttpMethod.Patch, "/v1/batch/bbuffet", new JArray(new JObject { ["model"] = typeof(SettingPrinterLists).FullName, ["data"] = JObject.FromObject(printer).ToString(), ["command"] = command }));
 
-            private static string Queue(string name) => Path.Combine(AppContext.BaseDirectory, "PrintQueues", name);
+            private string QueueOf(uint printer) => PrintQueue(MySqlORM.DB.Select<SettingPrinterLists>().Where(p => p.Id == printer).ToOne().PrinterName);
 
-            private string QueueOf(uint printer) => Queue(MySqlORM.DB.Select<SettingPrinterLists>().Where(p => p.Id == printer).ToOne().PrinterName);
+            /// <summary>A request as the front end of this station sends it.</summary>
+            public HttpResponseMessage Send(HttpMethod method, string path, object body = null, params (string, string)[] headers) =>
+                f.Send(method, path, body, station: Station == 0 ? 1 : Station, headers: headers);
 
-            /// <summary>A request as the front end of this station sends it; the body is gunzipped.</summary>
-            public HttpResponseMessage Send(HttpMethod method, string path, object body = null, params (string, string)[] headers)
-            {
-                var req = new HttpRequestMessage(method, ServerFixture.Api + path);
-                req.Headers.TryAddWithoutValidation("Authorization", ServerFixture.Token("user", ServerFixture.UserId));
-                req.Headers.TryAddWithoutValidation("StationID", Station == 0 ? "1" : Station.ToString());
-                req.Headers.TryAddWithoutValidation("OperatorID", "1");
-                foreach (var (name, value) in headers) req.Headers.TryAddWithoutValidation(name, value);
-                if (body != null)
-                    req.Content = new StringContent(body is string text ? text : JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-                return Http.Send(req);
-            }
-
-            public JToken Json(HttpMethod method, string path, object body = null, params (string, string)[] headers)
-            {
-                var res = Send(method, path, body, headers);
-                string text = res.Content.ReadAsStringAsync().Result;
-                Assert.True(res.IsSuccessStatusCode, $"{method} {path}: {(int)res.StatusCode} {text}");
-                return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
-            }
+            public JToken Json(HttpMethod method, string path, object body = null, params (string, string)[] headers) =>
+                f.Json(method, path, body, station: Station == 0 ? 1 : Station, headers: headers);
 
             /// <summary>A new order of one of each item, each routed to the kitchen printer and the KDS screen.</summary>
             public (uint, uint[]) NewOrder(decimal total, params string[] items)
@@ -199,7 +184,7 @@ namespace Tests
             public string WaitPrint(uint printer, string text)
             {
                 string found = null;
-                Until(() => (found = Directory.GetFiles(QueueOf(printer), "*.prn").Select(p => Encoding.Latin1.GetString(File.ReadAllBytes(p))).FirstOrDefault(t => t.Contains(text))) != null);
+                Assert.True(Until(() => (found = PrintJobs(QueueOf(printer)).Select(p => Encoding.Latin1.GetString(File.ReadAllBytes(p))).FirstOrDefault(t => t.Contains(text))) != null, 10000), "timed out");
                 return found;
             }
 
@@ -209,18 +194,12 @@ namespace Tests
                     foreach (var file in Directory.GetFiles(QueueOf(p))) File.Delete(file);
             }
 
-            public static void Until(Func<bool> done, int seconds = 10)
-            {
-                for (var end = DateTime.Now.AddSeconds(seconds); !done(); Thread.Sleep(50))
-                    Assert.True(DateTime.Now < end, "timed out");
-            }
-
             public void Dispose()
             {
                 foreach (var p in MySqlORM.DB.Select<SettingPrinterLists>().Where(p => p.PrinterName.StartsWith(tag)).ToList())
                 {
                     Buffet("DELETE", new SettingPrinterLists { Id = p.Id });
-                    if (Directory.Exists(Queue(p.PrinterName))) Directory.Delete(Queue(p.PrinterName), true);
+                    if (Directory.Exists(PrintQueue(p.PrinterName))) Directory.Delete(PrintQueue(p.PrinterName), true);
                 }
                 Send(HttpMethod.Delete, $"/v1/setting/station/{Station}");
                 Send(HttpMethod.Delete, $"/v1/setting/terminal/{Terminal}");

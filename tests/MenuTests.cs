@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -10,8 +9,8 @@ using System.Net.Sockets;
 using System.Text;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
-using ralnoTia.Common;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -21,54 +20,7 @@ namespace Tests
         private readonly ServerFixture f;
         public MenuTests(ServerFixture fixture) => f = fixture;
 
-        private static readonly HttpMethod Patch = new HttpMethod("PATCH");
-        private static string Unique(string name) => name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        /// <summary>Sends as the front end does and reads the (gzipped) JSON answer; any status but 2xx fails.</summary>
-        internal static JToken Call(ServerFixture f, HttpMethod method, string path, object body = null)
-        {
-            var (code, text) = Raw(f, method, path, body);
-            Assert.True((int)code < 300, $"{method} {path}: {(int)code} {text}");
-            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
-        }
-
-        internal static (HttpStatusCode, string) Raw(ServerFixture f, HttpMethod method, string path, object body = null, string token = null)
-        {
-            var res = f.Send(method, path, body, token);
-            byte[] data = res.Content.ReadAsByteArrayAsync().Result;
-            if (res.Content.Headers.ContentEncoding.Contains("gzip"))
-            {
-                using var unzip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress);
-                using var plain = new MemoryStream();
-                unzip.CopyTo(plain);
-                data = plain.ToArray();
-            }
-            return (res.StatusCode, Encoding.UTF8.GetString(data));
-        }
-
-        /// <summary>First column of the first row, or null.</summary>
-        internal static object Scalar(string sql, params object[] args)
-        {
-            using var c = new MySqlConnection(Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString()));
-            c.Open();
-            var cmd = new MySqlCommand(sql, c);
-            for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-            object v = cmd.ExecuteScalar();
-            return v == DBNull.Value ? null : v;
-        }
-
-        internal static void Exec(string sql, params object[] args)
-        {
-            using var c = new MySqlConnection(Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString()));
-            c.Open();
-            var cmd = new MySqlCommand(sql, c);
-            for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@p" + i, args[i]);
-            cmd.ExecuteNonQuery();
-        }
-
-        private static long Count(string sql, params object[] args) => Convert.ToInt64(Scalar(sql, args));
-
-        private void Batch(params object[] entries) => Assert.Equal("1", Raw(f, Patch, "/v1/batch/bbuffet", new JArray(entries.Select(JToken.FromObject))).Item2);
+        private void Batch(params object[] entries) => Assert.Equal("1", f.Raw(HttpMethod.Patch, "/v1/batch/bbuffet", new JArray(entries.Select(JToken.FromObject))).Item2);
 
         private static object Add(string model, object data) => new { model = "ralnoTia.Entity." + model, data, command = "ADD" };
 
@@ -82,9 +34,9 @@ namespace Tests
         /// <summary>An online group with one category holding one item, made through the menu routes.</summary>
         private (uint group, uint category, uint item, string itemName) Tree()
         {
-            var group = Call(f, HttpMethod.Post, "/v1/menus/group", new { Name = Unique("G"), Status = 1, IsOnline = 1 });
+            var group = f.Json(HttpMethod.Post, "/v1/menus/group", new { Name = Unique("G"), Status = 1, IsOnline = 1 });
             uint g = (uint)group["Id"];
-            var cats = Call(f, HttpMethod.Post, "/v1/menus/category", new { lists = new[] { new { GroupId = g, Name = Unique("C"), Status = 1, IsOnline = 1 } } });
+            var cats = f.Json(HttpMethod.Post, "/v1/menus/category", new { lists = new[] { new { GroupId = g, Name = Unique("C"), Status = 1, IsOnline = 1 } } });
             uint c = (uint)cats[0]["Id"];
             string name = Unique("I");
             uint i = Item(name, 10m);
@@ -103,9 +55,9 @@ namespace Tests
             try
             {
                 // A browser asks for the app's files and display pages without a token.
-                Assert.Equal((HttpStatusCode.OK, "tmenu file"), Raw(f, HttpMethod.Get, "/" + probe, token: ""));
-                Assert.Equal((HttpStatusCode.OK, File.ReadAllText(index)), Raw(f, HttpMethod.Get, "/dual", token: ""));
-                Assert.Equal((HttpStatusCode.OK, File.ReadAllText(index)), Raw(f, HttpMethod.Get, "/", token: ""));
+                Assert.Equal((HttpStatusCode.OK, "tmenu file"), f.Raw(HttpMethod.Get, "/" + probe, token: ""));
+                Assert.Equal((HttpStatusCode.OK, File.ReadAllText(index)), f.Raw(HttpMethod.Get, "/dual", token: ""));
+                Assert.Equal((HttpStatusCode.OK, File.ReadAllText(index)), f.Raw(HttpMethod.Get, "/", token: ""));
                 // Nothing outside fileFolder is served (sent raw: HttpClient would drop the "..").
                 var uri = new Uri(ServerFixture.Api);
                 using var tcp = new TcpClient(uri.Host, uri.Port);
@@ -119,35 +71,35 @@ namespace Tests
         public void BrowseTheMenu()
         {
             var (g, c, i, name) = Tree();
-            var groups = Call(f, HttpMethod.Get, "/v1/menus/menulists");
+            var groups = f.Json(HttpMethod.Get, "/v1/menus/menulists");
             var category = groups.Single(x => (uint)x["Id"] == g)["CategoryLists"].Single(x => (uint)x["Id"] == c);
             Assert.Equal(name, (string)category["Items"].Single()["Name"]);
-            Assert.Contains(Call(f, HttpMethod.Get, "/v1/menus/group/" + g)["CategoryLists"], x => (uint)x["Id"] == c);
-            Assert.Equal(i, (uint)Call(f, HttpMethod.Get, "/v1/menus/dbitem/bycagegory/" + c).Single()["Id"]);
-            Assert.Contains(Call(f, HttpMethod.Get, "/v1/cache/cachecategorylist"), x => (uint)x["Id"] == c);
-            Assert.Equal(c, (uint)Call(f, HttpMethod.Put, "/v1/menus/query/categoriesfromitem", new[] { i }).Single()["CategoryId"]);
+            Assert.Contains(f.Json(HttpMethod.Get, "/v1/menus/group/" + g)["CategoryLists"], x => (uint)x["Id"] == c);
+            Assert.Equal(i, (uint)f.Json(HttpMethod.Get, "/v1/menus/dbitem/bycagegory/" + c).Single()["Id"]);
+            Assert.Contains(f.Json(HttpMethod.Get, "/v1/cache/cachecategorylist"), x => (uint)x["Id"] == c);
+            Assert.Equal(c, (uint)f.Json(HttpMethod.Put, "/v1/menus/query/categoriesfromitem", new[] { i }).Single()["CategoryId"]);
         }
 
         [Fact] // J4
         public void ManageMenuGroupsAndCategories()
         {
             string gName = Unique("G");
-            var group = Call(f, HttpMethod.Post, "/v1/menus/group", new { Name = gName, Status = 1, Language = new[] { new { FormSlug = 1, Language = 1, Name = gName + "-fr" } } });
+            var group = f.Json(HttpMethod.Post, "/v1/menus/group", new { Name = gName, Status = 1, Language = new[] { new { FormSlug = 1, Language = 1, Name = gName + "-fr" } } });
             uint g = (uint)group["Id"];
             Assert.Equal(gName, (string)Scalar("SELECT name FROM menu_groups WHERE id=@p0", g));
             Assert.Equal(gName + "-fr", (string)Scalar("SELECT name FROM language_lists WHERE form_slug=1 AND ref_id=@p0", g));
 
             string cName = Unique("C");
-            uint c = (uint)Call(f, HttpMethod.Post, "/v1/menus/category", new { lists = new[] { new { GroupId = g, Name = cName, Status = 1, Language = new[] { new { FormSlug = 2, Language = 1, Name = cName + "-fr" } } } } })[0]["Id"];
+            uint c = (uint)f.Json(HttpMethod.Post, "/v1/menus/category", new { lists = new[] { new { GroupId = g, Name = cName, Status = 1, Language = new[] { new { FormSlug = 2, Language = 1, Name = cName + "-fr" } } } } })[0]["Id"];
             Assert.Equal(g, Convert.ToUInt32(Scalar("SELECT group_id FROM menu_categories WHERE id=@p0", c)));
             Assert.Equal(cName + "-fr", (string)Scalar("SELECT name FROM language_lists WHERE form_slug=2 AND ref_id=@p0", c));
 
-            Call(f, HttpMethod.Put, "/v1/menus/category/" + c, new { lists = new[] { new { Id = c, GroupId = g, Name = cName + "x", Status = 1 } } });
+            f.Json(HttpMethod.Put, "/v1/menus/category/" + c, new { lists = new[] { new { Id = c, GroupId = g, Name = cName + "x", Status = 1 } } });
             Assert.Equal(cName + "x", (string)Scalar("SELECT name FROM menu_categories WHERE id=@p0", c));
-            Assert.Contains(Call(f, HttpMethod.Get, "/v1/menus/categories"), x => (string)x["Name"] == cName + "x");
+            Assert.Contains(f.Json(HttpMethod.Get, "/v1/menus/categories"), x => (string)x["Name"] == cName + "x");
 
-            Call(f, HttpMethod.Delete, "/v1/menus/category/" + c);
-            Call(f, HttpMethod.Delete, "/v1/menus/group/" + g);
+            f.Json(HttpMethod.Delete, "/v1/menus/category/" + c);
+            f.Json(HttpMethod.Delete, "/v1/menus/group/" + g);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM menu_categories WHERE id=@p0", c));
             Assert.Equal(0, Count("SELECT COUNT(*) FROM menu_groups WHERE id=@p0", g));
             Assert.Equal(0, Count("SELECT COUNT(*) FROM language_lists WHERE (form_slug=1 AND ref_id=@p0) OR (form_slug=2 AND ref_id=@p1)", g, c));
@@ -157,22 +109,22 @@ namespace Tests
         public void ManageSectionItemsAndAddons()
         {
             uint item = Item(Unique("I"), 3m);
-            var put = Call(f, HttpMethod.Put, "/v1/menus/sectionitem", new { Itemlists = new[] { new { SectionId = 9001, ItemId = item, Price = 1.5m, PriceActive = 1, Status = 1 } } });
+            var put = f.Json(HttpMethod.Put, "/v1/menus/sectionitem", new { Itemlists = new[] { new { SectionId = 9001, ItemId = item, Price = 1.5m, PriceActive = 1, Status = 1 } } });
             uint s = (uint)put[0]["Id"];
             Assert.Equal(1.5m, Convert.ToDecimal(Scalar("SELECT price FROM menu_section_items WHERE id=@p0", s)));
-            Assert.Equal(1.5m, (decimal)Call(f, HttpMethod.Get, "/v1/menus/sectionitem/" + s)["Price"]);
-            Call(f, Patch, "/v1/menus/sectionitem/" + s, new { Itemlists = new[] { new { Id = s, SectionId = 9001, ItemId = item, Price = 2.25m, PriceActive = 1, Status = 1 } } });
+            Assert.Equal(1.5m, (decimal)f.Json(HttpMethod.Get, "/v1/menus/sectionitem/" + s)["Price"]);
+            f.Json(HttpMethod.Patch, "/v1/menus/sectionitem/" + s, new { Itemlists = new[] { new { Id = s, SectionId = 9001, ItemId = item, Price = 2.25m, PriceActive = 1, Status = 1 } } });
             Assert.Equal(2.25m, Convert.ToDecimal(Scalar("SELECT price FROM menu_section_items WHERE id=@p0", s)));
-            Call(f, HttpMethod.Delete, "/v1/menus/sectionitem/" + s);
+            f.Json(HttpMethod.Delete, "/v1/menus/sectionitem/" + s);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM menu_section_items WHERE id=@p0", s));
 
             string name = Unique("A");
-            uint a = (uint)Call(f, HttpMethod.Post, "/v1/menus/addons", new { Sort = 1, Status = 1, Language = new[] { new { FormSlug = 7, Language = 1, Name = name } } })["Id"];
+            uint a = (uint)f.Json(HttpMethod.Post, "/v1/menus/addons", new { Sort = 1, Status = 1, Language = new[] { new { FormSlug = 7, Language = 1, Name = name } } })["Id"];
             Assert.Equal(name, (string)Scalar("SELECT name FROM language_lists WHERE form_slug=7 AND ref_id=@p0", a));
-            Call(f, HttpMethod.Put, "/v1/menus/addons/" + a, new { Id = a, Sort = 5, Status = 1 });
+            f.Json(HttpMethod.Put, "/v1/menus/addons/" + a, new { Id = a, Sort = 5, Status = 1 });
             Assert.Equal(5, Convert.ToInt32(Scalar("SELECT sort FROM menu_addons WHERE id=@p0", a)));
-            Assert.Equal(name, (string)Call(f, HttpMethod.Get, "/v1/menus/addons/" + a)["Language"].Single()["Name"]);
-            Call(f, HttpMethod.Delete, "/v1/menus/addons/" + a);
+            Assert.Equal(name, (string)f.Json(HttpMethod.Get, "/v1/menus/addons/" + a)["Language"].Single()["Name"]);
+            f.Json(HttpMethod.Delete, "/v1/menus/addons/" + a);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM menu_addons WHERE id=@p0", a) + Count("SELECT COUNT(*) FROM language_lists WHERE form_slug=7 AND ref_id=@p0", a));
         }
 
@@ -181,19 +133,19 @@ namespace Tests
         {
             // The POST replaces the whole list: send the courses already there along with the new one.
             var kept = new List<object>();
-            using (var c = new MySqlConnection(Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString())))
+            using (var c = new MySqlConnection(Connection))
             {
                 c.Open();
                 using var r = new MySqlCommand("SELECT id, category_id, sort FROM menu_course", c).ExecuteReader();
                 while (r.Read()) kept.Add(new { Id = r.GetUInt32(0), CategoryId = r.GetUInt32(1), Sort = r.IsDBNull(2) ? (int?)null : r.GetInt32(2) });
             }
-            var list = Call(f, HttpMethod.Post, "/v1/menus/course", kept.Append(new { CategoryId = 9002u, Sort = 3 }).ToArray());
+            var list = f.Json(HttpMethod.Post, "/v1/menus/course", kept.Append(new { CategoryId = 9002u, Sort = 3 }).ToArray());
             uint id = (uint)list.Single(x => (uint)x["CategoryId"] == 9002)["Id"];
             Assert.Equal(3, Convert.ToInt32(Scalar("SELECT sort FROM menu_course WHERE id=@p0 AND category_id=9002", id)));
-            Assert.Equal(9002u, (uint)Call(f, HttpMethod.Get, "/v1/menus/course/" + id)["CategoryId"]);
+            Assert.Equal(9002u, (uint)f.Json(HttpMethod.Get, "/v1/menus/course/" + id)["CategoryId"]);
             Assert.Equal(kept.Count + 1, Count("SELECT COUNT(*) FROM menu_course"));
 
-            Call(f, HttpMethod.Delete, "/v1/menus/course/" + id);
+            f.Json(HttpMethod.Delete, "/v1/menus/course/" + id);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM menu_course WHERE id=@p0", id));
         }
 
@@ -213,7 +165,7 @@ namespace Tests
             string lost = Unique("I");
             var bad = new JArray(JToken.FromObject(Add("Menus.MenuItems", new { Name = lost, Price = 1m })),
                                  JToken.FromObject(new { model = "ralnoTia.Entity.Menus.MenuItems", data = new { }, command = "MERGE" }));
-            Assert.Equal(HttpStatusCode.BadRequest, Raw(f, Patch, "/v1/batch/bbuffet", bad).Item1);
+            Assert.Equal(HttpStatusCode.BadRequest, f.Raw(HttpMethod.Patch, "/v1/batch/bbuffet", bad).Item1);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM menu_items WHERE name=@p0", lost));
         }
 
@@ -222,10 +174,10 @@ namespace Tests
         {
             string name = Unique("I"), code = Unique("B");
             uint id = Item(name, 2m, code);
-            Assert.Equal(id, (uint)Call(f, HttpMethod.Get, $"/v1/menus/query/itemquery/name/{name}/1/10").Single()["Id"]);
-            Assert.Equal(id, (uint)Call(f, HttpMethod.Get, $"/v1/menus/query/itemquery/barcode/{code}/1/10").Single()["Id"]);
-            Assert.Equal(id, (uint)Call(f, HttpMethod.Post, "/v1/common/barcodesearch/" + code).Single()["Id"]);
-            Assert.Equal(JTokenType.Null, Call(f, HttpMethod.Post, "/v1/common/barcodesearch/" + Unique("none")).Type);
+            Assert.Equal(id, (uint)f.Json(HttpMethod.Get, $"/v1/menus/query/itemquery/name/{name}/1/10").Single()["Id"]);
+            Assert.Equal(id, (uint)f.Json(HttpMethod.Get, $"/v1/menus/query/itemquery/barcode/{code}/1/10").Single()["Id"]);
+            Assert.Equal(id, (uint)f.Json(HttpMethod.Post, "/v1/common/barcodesearch/" + code).Single()["Id"]);
+            Assert.Equal(JTokenType.Null, f.Json(HttpMethod.Post, "/v1/common/barcodesearch/" + Unique("none")).Type);
         }
 
         [Fact] // J9
@@ -233,7 +185,7 @@ namespace Tests
         {
             // The rate is applied to every row: keep the extra prices to put them back.
             var saved = new List<(string table, uint id, object extra)>();
-            using (var c = new MySqlConnection(Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString())))
+            using (var c = new MySqlConnection(Connection))
             {
                 c.Open();
                 foreach (string t in new[] { "menu_items", "menu_item_variants" })
@@ -246,7 +198,7 @@ namespace Tests
             Batch(Add("Menus.MenuItemVariants", new { ItemId = item, Name = "Large", Price = 12m }));
             try
             {
-                Assert.Equal(1, (int)Call(f, HttpMethod.Get, "/v1/menus/query/itemcdpprice/125"));
+                Assert.Equal(1, (int)f.Json(HttpMethod.Get, "/v1/menus/query/itemcdpprice/125"));
                 Assert.Equal(10m, Convert.ToDecimal(Scalar("SELECT extra_price FROM menu_items WHERE id=@p0", item)));
                 Assert.Equal(15m, Convert.ToDecimal(Scalar("SELECT extra_price FROM menu_item_variants WHERE item_id=@p0", item)));
             }
@@ -260,12 +212,12 @@ namespace Tests
         public void ManageMenuTypes()
         {
             string title = Unique("T");
-            uint id = (uint)Call(f, HttpMethod.Post, "/v1/setting/menutype", new { Title = title })["Id"];
+            uint id = (uint)f.Json(HttpMethod.Post, "/v1/setting/menutype", new { Title = title })["Id"];
             Assert.Equal(title, (string)Scalar("SELECT title FROM setting_menu_type WHERE id=@p0", id));
-            Call(f, HttpMethod.Put, "/v1/setting/menutype/" + id, new { Id = id, Title = title + "x" });
-            Assert.Equal(title + "x", (string)Call(f, HttpMethod.Get, "/v1/setting/menutype/" + id)["Title"]);
-            Assert.Contains(Call(f, HttpMethod.Get, "/v1/setting/menutype"), x => (uint)x["Id"] == id);
-            Call(f, HttpMethod.Delete, "/v1/setting/menutype/" + id);
+            f.Json(HttpMethod.Put, "/v1/setting/menutype/" + id, new { Id = id, Title = title + "x" });
+            Assert.Equal(title + "x", (string)f.Json(HttpMethod.Get, "/v1/setting/menutype/" + id)["Title"]);
+            Assert.Contains(f.Json(HttpMethod.Get, "/v1/setting/menutype"), x => (uint)x["Id"] == id);
+            f.Json(HttpMethod.Delete, "/v1/setting/menutype/" + id);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM setting_menu_type WHERE id=@p0", id));
         }
 
@@ -273,16 +225,16 @@ namespace Tests
         public void ManageLanguagesAndUiStrings()
         {
             string title = Unique("L");
-            uint id = (uint)Call(f, HttpMethod.Post, "/v1/common/language", new { Title = title, Sort = 9, Default = 0, Status = 1 })["Id"];
+            uint id = (uint)f.Json(HttpMethod.Post, "/v1/common/language", new { Title = title, Sort = 9, Default = 0, Status = 1 })["Id"];
             Assert.Equal(title, (string)Scalar("SELECT title FROM languages WHERE id=@p0", id));
-            Assert.Equal(title, (string)Call(f, HttpMethod.Get, "/v1/common/language/" + id)["Title"]);
-            Call(f, Patch, "/v1/common/language/" + id, new { Id = id, Title = title + "x", Sort = 9, Status = 1 });
+            Assert.Equal(title, (string)f.Json(HttpMethod.Get, "/v1/common/language/" + id)["Title"]);
+            f.Json(HttpMethod.Patch, "/v1/common/language/" + id, new { Id = id, Title = title + "x", Sort = 9, Status = 1 });
             Assert.Equal(title + "x", (string)Scalar("SELECT title FROM languages WHERE id=@p0", id));
-            Assert.Contains(Call(f, HttpMethod.Get, "/v1/common/language"), x => (string)x["Title"] == title + "x");
-            Assert.Contains(Call(f, HttpMethod.Get, "/v1/cache/cachelanguages")["SystemLanguageModel"], x => (uint)x["Languages"]["Id"] == id);
-            Call(f, HttpMethod.Delete, "/v1/common/language/" + id);
+            Assert.Contains(f.Json(HttpMethod.Get, "/v1/common/language"), x => (string)x["Title"] == title + "x");
+            Assert.Contains(f.Json(HttpMethod.Get, "/v1/cache/cachelanguages")["SystemLanguageModel"], x => (uint)x["Languages"]["Id"] == id);
+            f.Json(HttpMethod.Delete, "/v1/common/language/" + id);
             Assert.Equal(0, Count("SELECT COUNT(*) FROM languages WHERE id=@p0", id));
-            Assert.DoesNotContain(Call(f, HttpMethod.Get, "/v1/common/language"), x => (uint)x["Id"] == id);
+            Assert.DoesNotContain(f.Json(HttpMethod.Get, "/v1/common/language"), x => (uint)x["Id"] == id);
         }
 
         [Fact] // J12
@@ -290,7 +242,7 @@ namespace Tests
         {
             var (g, c, i, name) = Tree();
             int before = f.Outside.Requests.Count;
-            Call(f, HttpMethod.Post, "/v1/chowly/menu", new { });
+            f.Json(HttpMethod.Post, "/v1/chowly/menu", new { });
             var put = f.Outside.Requests.Skip(before).Single(r => r.Path == "/chowly/menu");
             Assert.Equal("PUT", put.Method);
             Assert.Equal(ConfigurationManager.AppSettings["chowly_api_key"], put.Headers["api-key"]);

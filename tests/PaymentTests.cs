@@ -8,6 +8,7 @@ using ralnoTia.Entity.Order;
 using ralnoTia.ThirdPartyPayments;
 using Xunit;
 using Yuansfer_SDK.src.client;
+using static Tests.ServerFixture;
 using Shop = Tests.KitchenTests.Shop;
 
 namespace Tests
@@ -34,7 +35,7 @@ namespace Tests
         [Fact] // J52
         public void TakeACardPaymentOnATerminal()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var (orderId, _) = s.NewOrder(20m, "Steak");
             var sale = new { OrderId = orderId, Type = 1, PaymentMethod = 1, Total = 20m, Paid = 20m };
 
@@ -57,7 +58,7 @@ namespace Tests
         [Fact] // J53
         public void CheckATerminal()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var info = s.Json(Get, "/v1/payments/terminalpayment");
             Assert.Equal("TCP 10.0.0.9:10009", (string)info["Terminal"]);
             Assert.False(string.IsNullOrEmpty((string)info["SerialNumber"]));
@@ -66,7 +67,7 @@ namespace Tests
         [Fact] // J54
         public void RecordAPaymentWithoutATerminal()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var (orderId, _) = s.NewOrder(15m, "Soup", "Salad");
             var cash = new JObject { ["OrderId"] = orderId, ["Type"] = 1, ["PaymentMethod"] = 2, ["Total"] = 15m, ["Status"] = 1 };
 
@@ -92,7 +93,7 @@ namespace Tests
         [Fact] // J55
         public void AdjustATipAfterTheSale()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var (orderId, _) = s.NewOrder(20m, "Pasta");
             uint id = CardSale(s, orderId, 20m);
 
@@ -111,7 +112,7 @@ namespace Tests
         [Fact] // J56
         public void VoidAPayment()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var (orderId, _) = s.NewOrder(20m, "Burger");
             uint id = CardSale(s, orderId, 20m);
 
@@ -128,7 +129,7 @@ namespace Tests
         [Fact] // J57
         public void RefundItems()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var (orderId, items) = s.NewOrder(10m, "Cake", "Coffee");
             CardSale(s, orderId, 10m);
 
@@ -153,7 +154,7 @@ namespace Tests
         [Fact] // J58
         public void CloseACardBatchOnATerminal()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var (orderId, _) = s.NewOrder(20m, "Ramen");
             uint first = CardSale(s, orderId, 12m), second = CardSale(s, orderId, 8m);
 
@@ -171,7 +172,7 @@ namespace Tests
         [Fact] // J60, B14
         public void PrintABillWithAPayByQrCode()
         {
-            using var s = new Shop();
+            using var s = new Shop(f);
             var provider = s.Json(Post, "/v1/systemsetting/thirdpartypayments", new
             {
                 Title = "Yuansfer", Key = "YuansferPay", Status = 1,
@@ -194,7 +195,7 @@ namespace Tests
                 Assert.False(new ThirdPartyPay("YuansferPay").TransactionQuery(reference));
                 YuanpayV3Client.SetPaid(reference);
                 f.Setup.InitThirdPartyPayment();
-                Shop.Until(() => Row().Status == 1);
+                Assert.True(Until(() => Row().Status == 1, 10000), "timed out");
             }
             finally
             {
@@ -209,14 +210,7 @@ namespace Tests
             MySqlORM.DB.Delete<ralnoTia.Entity.SystemSetting.SystemThirdPartyPayments>().Where(p => p.Key == key).ExecuteAffrows();
             MySqlORM.DB.Insert(new ralnoTia.Entity.SystemSetting.SystemThirdPartyPayments { Key = key, Title = "Liven", Status = 1,
                 Parameters = new JObject { ["branchId"] = "b1", ["passcode"] = "p1", ["testMode"] = "", ["apiUrl"] = api }.ToString() }).ExecuteAffrows();
-            HttpResponseMessage Call(HttpMethod m, object body = null)
-            {
-                var req = new HttpRequestMessage(m, ServerFixture.Api + "/v1/thirdpartypayments/livenpay");
-                req.Headers.TryAddWithoutValidation("Authorization", ServerFixture.Token("user", ServerFixture.UserId));
-                req.Headers.Add("paymentKey", key);
-                if (body != null) req.Content = new StringContent(JObject.FromObject(body).ToString());
-                return f.Http.Send(req);
-            }
+            HttpResponseMessage Call(HttpMethod m, object body = null) => f.Send(m, "/v1/thirdpartypayments/livenpay", body, headers: ("paymentKey", key));
             // The stand-in for the paid service answers unpaid; the route hands its answer on.
             var coupon = Call(Get);
             Assert.Equal(HttpStatusCode.OK, coupon.StatusCode);

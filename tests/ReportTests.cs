@@ -1,17 +1,13 @@
 using System;
-using System.Configuration;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
-using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
-using ralnoTia.Common;
 using ralnoTia.GlobalCache;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -22,46 +18,20 @@ namespace Tests
         // Own records, upserted by id through the back-office batch route: a menu item, a receipt
         // printer whose print queue is a folder, a station printing on it, a platform and a driver.
         private const int Item = 9601, Printer = 9601, Station = 9601, Platform = 9601, Driver = 9601;
-        private static readonly string Queue = Path.Combine(AppContext.BaseDirectory, "PrintQueues", "ReportPrinter");
+        private static readonly string Queue = PrintQueue("ReportPrinter");
 
         public ReportTests(ServerFixture fixture)
         {
             f = fixture;
             static JObject Row(string model, object data) => new JObject { ["model"] = "ralnoTia.Entity." + model, ["command"] = "ADD", ["data"] = JObject.FromObject(data) };
-            Call(f, HttpMethod.Patch, "/v1/batch/bbuffet", new JArray(
+            f.Json(HttpMethod.Patch, "/v1/batch/bbuffet", new JArray(
                 Row("Menus.MenuItems", new { Id = Item, Name = "Report Noodles", Price = 10, Status = 1 }),
                 Row("Setting.SettingPrinterLists", new { Id = Printer, Title = "Reports", PrinterName = "ReportPrinter", Type = 1, PaperSize = 80 }),
                 Row("Setting.SettingStationLists", new { Id = Station, Name = "Report station", ReceiptPrinter = Printer }),
                 Row("Common.PlatformLists", new { Id = Platform, Name = "Report Eats" }),
                 Row("User.DriverList", new { Id = Driver, Name = "Report Driver", Status = 1 })));
-            Call(f, HttpMethod.Post, "/v1/common/initcache");
+            f.Json(HttpMethod.Post, "/v1/common/initcache");
             Directory.CreateDirectory(Queue);
-        }
-
-        /// <summary>A request as the front end sends it, from the given station; the gzip body read back as JSON (or a JSON string).</summary>
-        internal static JToken Call(ServerFixture f, HttpMethod method, string path, object body = null, int station = 1)
-        {
-            var req = new HttpRequestMessage(method, ServerFixture.Api + path);
-            req.Headers.TryAddWithoutValidation("Authorization", ServerFixture.Token("user", ServerFixture.UserId));
-            req.Headers.TryAddWithoutValidation("StationID", station.ToString());
-            req.Headers.TryAddWithoutValidation("OperatorID", "1");
-            if (body != null)
-                req.Content = new StringContent(body is string s ? s : JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-            var res = f.Http.Send(req);
-            var stream = res.Content.ReadAsStream();
-            if (res.Content.Headers.ContentEncoding.Contains("gzip")) stream = new GZipStream(stream, CompressionMode.Decompress);
-            string text = new StreamReader(stream).ReadToEnd();
-            Assert.True(res.IsSuccessStatusCode, $"{method} {path}: {(int)res.StatusCode} {text}");
-            try { return text == "" ? null : JToken.Parse(text); } catch { return text; }
-        }
-
-        internal static void Sql(string sql, params object[] values)
-        {
-            using var c = new MySqlConnection(Encrypt.StringDecrypt(ConfigurationManager.ConnectionStrings["mysql"].ToString()));
-            c.Open();
-            var cmd = new MySqlCommand(sql, c);
-            for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
-            cmd.ExecuteNonQuery();
         }
 
         /// <summary>Places an order of Report Noodles lines (quantity, total, tax, status) through the order route, dated at noon of day.</summary>
@@ -73,7 +43,7 @@ namespace Tests
             o["Total"] = o.Value<decimal>("Subtotal") + o.Value<decimal>("Tax") + (o.Value<decimal?>("DeliveryFee") ?? 0);
             o["OperatorId"] = 1;
             var items = lines.Select(l => new { ItemId = Item, ItemName = "Report Noodles", Price = 10, Quantity = l.qty, Total = l.total, Tax = l.tax, Status = l.status });
-            ulong id = Call(f, HttpMethod.Post, "/v1/orders/orderlist", new { Order = o, Items = items })["Order"].Value<ulong>("Id");
+            ulong id = f.Json(HttpMethod.Post, "/v1/orders/orderlist", new { Order = o, Items = items })["Order"].Value<ulong>("Id");
             Redate(day, id);
             return id;
         }
@@ -81,7 +51,7 @@ namespace Tests
         /// <summary>A payment recorded without a terminal (amount includes the tip), dated with its order.</summary>
         private void Pay(DateTime day, ulong order, short method, decimal amount, decimal tips = 0)
         {
-            Call(f, HttpMethod.Post, "/v1/payments/orderpayment", new { OrderId = order, PaymentMethod = method, Paid = amount, Tips = tips, Total = amount, Type = 1, Status = 1 });
+            f.Json(HttpMethod.Post, "/v1/payments/orderpayment", new { OrderId = order, PaymentMethod = method, Paid = amount, Tips = tips, Total = amount, Type = 1, Status = 1 });
             Redate(day, order);
         }
 
@@ -90,9 +60,9 @@ namespace Tests
         private static void Redate(DateTime day, ulong order)
         {
             var at = day.AddHours(12);
-            Sql("UPDATE order_lists SET created_at = @p0 WHERE id = @p1", at, order);
-            Sql("UPDATE order_items SET created_at = @p0 WHERE order_id = @p1", at, order);
-            Sql("UPDATE order_payments SET created_at = @p0 WHERE order_id = @p1", at, order);
+            Exec("UPDATE order_lists SET created_at = @p0 WHERE id = @p1", at, order);
+            Exec("UPDATE order_items SET created_at = @p0 WHERE order_id = @p1", at, order);
+            Exec("UPDATE order_payments SET created_at = @p0 WHERE order_id = @p1", at, order);
         }
 
         private static string Range(DateTime day) => $"startDate={day:yyyy-MM-dd}&endDate={day:yyyy-MM-dd}";
@@ -107,7 +77,7 @@ namespace Tests
             Pay(day, a, 2, 22m);
             Pay(day, b, 1, 14m, tips: 3m);
 
-            var summary = Call(f, HttpMethod.Get, "/v1/reports/reportsummary/filter?" + Range(day));
+            var summary = f.Json(HttpMethod.Get, "/v1/reports/reportsummary/filter?" + Range(day));
             Assert.Equal(2, summary.Value<int>("orderCount"));
             Assert.Equal(1, summary.Value<int>("unpaidOrderCount"));
             Assert.Equal(30m, summary.Value<decimal>("subTotal"));
@@ -120,24 +90,24 @@ namespace Tests
             Assert.Equal(5.5m, summary.Value<decimal>("unpaid"));
             Assert.Equal(19m, summary.Value<decimal>("cashonhand")); // cash taken less the card tip paid out in cash
 
-            var payments = (JArray)Call(f, HttpMethod.Get, "/v1/reports/reportpayment/filter?" + Range(day));
+            var payments = (JArray)f.Json(HttpMethod.Get, "/v1/reports/reportpayment/filter?" + Range(day));
             Assert.Equal(new[] { b, a }, payments.Select(p => p["Order"].Value<ulong>("Id")));
             Assert.Equal(33m, payments.Sum(p => p.Value<decimal>("Paid")));
             Assert.Equal(36m, payments.Sum(p => p.Value<decimal>("ApprovedAmount")));
-            Assert.Single((JArray)Call(f, HttpMethod.Get, $"/v1/reports/reportpayment/filter?{Range(day)}&paymentMethod=1"));
+            Assert.Single((JArray)f.Json(HttpMethod.Get, $"/v1/reports/reportpayment/filter?{Range(day)}&paymentMethod=1"));
 
-            var top = Assert.Single((JArray)Call(f, HttpMethod.Get, "/v1/reports/reportitemtopsell/filter?" + Range(day)));
+            var top = Assert.Single((JArray)f.Json(HttpMethod.Get, "/v1/reports/reportitemtopsell/filter?" + Range(day)));
             Assert.Equal("Report Noodles", top.Value<string>("Name"));
             Assert.Equal(4, top.Value<int>("Quantity"));
             Assert.Equal(35m, top.Value<decimal>("Amount"));
 
-            var voided = Assert.Single((JArray)Call(f, HttpMethod.Get, "/v1/reports/reportvoiditem/filter?" + Range(day)));
+            var voided = Assert.Single((JArray)f.Json(HttpMethod.Get, "/v1/reports/reportvoiditem/filter?" + Range(day)));
             Assert.Equal(b, voided.Value<ulong>("OrderId"));
 
             SystemCache.UseOldReport = true; // the tray's switch to the old calculation gives the same sums
             try
             {
-                var old = Call(f, HttpMethod.Get, "/v1/reports/reportsummary/filter?" + Range(day));
+                var old = f.Json(HttpMethod.Get, "/v1/reports/reportsummary/filter?" + Range(day));
                 foreach (var p in ((JObject)summary).Properties())
                     Assert.True(JToken.DeepEquals(p.Value, old[p.Name]), $"{p.Name}: new {p.Value}, old {old[p.Name]}");
             }
@@ -147,15 +117,9 @@ namespace Tests
         /// <summary>Calls the route and returns the text of the one print job it queues on the station's receipt printer.</summary>
         private string Printed(HttpMethod method, string path, object body = null)
         {
-            var before = Directory.GetFiles(Queue, "*.prn");
-            Call(f, method, path, body, Station);
-            for (int i = 0; i < 100; i++, Thread.Sleep(50))
-            {
-                var added = Directory.GetFiles(Queue, "*.prn").Except(before).ToList();
-                if (added.Count > 0)
-                    return Encoding.Latin1.GetString(File.ReadAllBytes(Assert.Single(added)));
-            }
-            throw new Xunit.Sdk.XunitException($"{path} printed nothing");
+            var before = PrintJobs(Queue);
+            f.Json(method, path, body, station: Station);
+            return Encoding.Latin1.GetString(File.ReadAllBytes(Assert.Single(NewPrintJobs(Queue, before))));
         }
 
         [Fact] // J72

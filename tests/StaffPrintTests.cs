@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Printing;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Common;
@@ -16,6 +12,7 @@ using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.User;
 using Xunit;
+using static Tests.ServerFixture;
 
 namespace Tests
 {
@@ -38,7 +35,7 @@ namespace Tests
             lock (gate) if (station == 0) SetUpStation();
         }
 
-        private static string QueueDir => Path.Combine(LocalPrintServer.QueuesDirectory, Queue);
+        private static string QueueDir => PrintQueue(Queue);
 
         private void SetUpStation()
         {
@@ -61,52 +58,16 @@ namespace Tests
             var list = new JArray();
             for (int i = 0; i < pairs.Length; i += 2)
                 list.Add(new JObject { ["model"] = "ralnoTia.Entity." + pairs[i], ["data"] = JObject.FromObject(pairs[i + 1]).ToString(), ["command"] = "ADD" });
-            Json(new HttpMethod("PATCH"), "/v1/batch/bbuffet", list);
+            Json(HttpMethod.Patch, "/v1/batch/bbuffet", list);
         }
 
-        /// <summary>As the front end of this station sends it; token "" sends none.</summary>
-        private HttpResponseMessage Send(HttpMethod method, string path, object body = null, string token = null)
-        {
-            var req = new HttpRequestMessage(method, ServerFixture.Api + path);
-            if (token != "") req.Headers.TryAddWithoutValidation("Authorization", token ?? ServerFixture.Token("user", ServerFixture.UserId));
-            req.Headers.TryAddWithoutValidation("StationID", station.ToString());
-            req.Headers.TryAddWithoutValidation("OperatorID", "1");
-            if (body != null) req.Content = new StringContent(JToken.FromObject(body).ToString(), Encoding.UTF8, "application/json");
-            return f.Http.Send(req);
-        }
-
-        private JToken Json(HttpMethod method, string path, object body = null, string token = null)
-        {
-            var res = Send(method, path, body, token);
-            string text = CustomerTests.Text(res);
-            Assert.True(res.IsSuccessStatusCode, $"{method} {path}: {(int)res.StatusCode} {text}");
-            return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
-        }
-
-        private static HashSet<string> Jobs() => Directory.GetFiles(QueueDir, "*.prn").ToHashSet();
+        /// <summary>As the front end of this station sends it.</summary>
+        private JToken Json(HttpMethod method, string path, object body = null, string token = null) => f.Json(method, path, body, token, station);
 
         /// <summary>The bytes of the next job that lands in the queue after the jobs in before.</summary>
-        private static byte[] NextJob(HashSet<string> before)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                var file = Directory.GetFiles(QueueDir, "*.prn").Where(j => !before.Contains(j)).OrderBy(j => j).FirstOrDefault();
-                if (file != null) return File.ReadAllBytes(file);
-                Thread.Sleep(50);
-            }
-            throw new Xunit.Sdk.XunitException("nothing printed on " + Queue);
-        }
+        private static byte[] NextJob(string[] before) => File.ReadAllBytes(NewPrintJobs(QueueDir, before).OrderBy(j => j).First());
 
-        private static string Printed(HashSet<string> before) => Encoding.Latin1.GetString(NextJob(before));
-
-        private static T Poll<T>(Func<T> read, Func<T, bool> done)
-        {
-            T value = read();
-            for (int i = 0; i < 100 && !done(value); i++) { Thread.Sleep(50); value = read(); }
-            return value;
-        }
-
-        private static string Unique(string prefix) => prefix + DateTime.Now.Ticks % 100000000;
+        private static string Printed(string[] before) => Encoding.Latin1.GetString(NextJob(before));
 
         /// <summary>An order of this station with one item and, if paid, a cash payment; returns its id.</summary>
         private uint Order(string ticket, decimal total, bool paid)
@@ -121,7 +82,7 @@ namespace Tests
         [Fact] // J65
         public void ClockInAndOutByBadge()
         {
-            string badge = Unique("B");
+            string badge = UniqueDigits("B");
             Batch("User.UserList", new { Name = "Tcust Clerk", Barcode = badge, Status = 1 });
             uint user = MySqlORM.DB.Select<UserList>().Where(u => u.Barcode == badge).First().Id;
 
@@ -137,26 +98,29 @@ namespace Tests
 
             var list = Json(HttpMethod.Get, $"/v1/common/clockinout/1/10/filter?operatorId={user}");
             Assert.Equal(punch, (uint)list["List"].Single()["Id"]);
-            var before = Jobs();
+            var before = PrintJobs(QueueDir);
             Json(HttpMethod.Get, $"/v1/print/printclockinoutreport/filter?operatorId={user}");
             Assert.Contains("Tcust Clerk", Printed(before));
 
             // An unknown badge punches nobody.
-            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, "/v1/common/clockinout", new { Barcode = badge + "x" }, token: "").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/clockinout", new { Barcode = badge + "x" }, token: "", station: station).StatusCode);
         }
 
         [Fact] // J66
         public void CloseAShift()
         {
-            string ticket = Unique("S");
+            string ticket = UniqueDigits("S");
             uint order = Order(ticket, 12.34m, paid: true);
-            var before = Jobs();
+            var before = PrintJobs(QueueDir);
             Json(HttpMethod.Post, "/v1/print/printusershiftsummaryreport", new { ShiftId = 0, OperatorId = 0 });
 
-            var shift = Poll(() => MySqlORM.DB.Select<ShiftLists>().Where(s => s.StationId == station).First(), s => s != null);
+            ShiftLists shift = null;
+            Until(() => (shift = MySqlORM.DB.Select<ShiftLists>().Where(s => s.StationId == station).First()) != null);
             Assert.NotNull(shift);
             Assert.True(shift.Cash >= 12.34m);
-            Assert.Equal(shift.Id, Poll(() => MySqlORM.DB.Select<OrderPayments>().Where(p => p.OrderId == order).First().ShiftId, id => id != 0));
+            uint shiftId = 0;
+            Until(() => (shiftId = MySqlORM.DB.Select<OrderPayments>().Where(p => p.OrderId == order).First().ShiftId) != 0);
+            Assert.Equal(shift.Id, shiftId);
             Assert.Equal(shift.Id, MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == order).First().ShiftId);
             Assert.Contains("#" + ticket, Printed(before));
             Assert.Equal(shift.Id, (uint)Json(HttpMethod.Get, $"/v1/common/shiftlist/1/10/filter?stationId={station}")["List"].Single()["Id"]);
@@ -171,24 +135,24 @@ namespace Tests
 
             foreach (var path in new[] { "/v1/print/printcashpayout", "/v1/print/printsafedropreport" })
             {
-                var before = Jobs();
+                var before = PrintJobs(QueueDir);
                 Json(HttpMethod.Post, path, new { Id = id, OperatorId = "1" });
                 Assert.Contains("40.50", Printed(before));
             }
-            var jobs = Jobs();
+            var jobs = PrintJobs(QueueDir);
             Json(HttpMethod.Post, "/v1/print/printshiftsummaryreport", new { TransactionGroupId = group, StationId = station });
             Assert.Contains("40.50", Printed(jobs));
 
             // A drawer session needs its group id.
-            Assert.Equal(HttpStatusCode.BadRequest, Send(HttpMethod.Post, "/v1/print/printshiftsummaryreport", new { TransactionGroupId = 0 }).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/print/printshiftsummaryreport", new { TransactionGroupId = 0 }, station: station).StatusCode);
         }
 
         [Fact] // J68
         public void PrintAGuestCheck()
         {
-            string ticket = Unique("T");
+            string ticket = UniqueDigits("T");
             uint order = Order(ticket, 9.5m, paid: false);
-            var before = Jobs();
+            var before = PrintJobs(QueueDir);
             Json(HttpMethod.Post, "/v1/print/printreceipt", new { PaymentMethod = 0, PaymentType = 0, SplitId = 0, OrderId = order, PaymentId = 0 });
 
             string check = Printed(before);
@@ -201,7 +165,7 @@ namespace Tests
         [Fact] // J69
         public void OpenTheCashDrawer()
         {
-            var before = Jobs();
+            var before = PrintJobs(QueueDir);
             Json(HttpMethod.Get, "/v1/print/opencashdrawer");
             Assert.Equal(new byte[] { 0x1B, 0x70, 0, 25, 250 }, NextJob(before));
         }
@@ -211,7 +175,7 @@ namespace Tests
         {
             Assert.Contains(Queue, Json(HttpMethod.Get, "/v1/print/printerlist").Select(p => (string)p));
             Assert.Equal(SerialPort.GetPortNames(), Json(HttpMethod.Get, "/v1/common/comlist").Select(p => (string)p));
-            var before = Jobs();
+            var before = PrintJobs(QueueDir);
             Json(HttpMethod.Get, "/v1/print/printertest/" + Queue);
             Assert.Contains(Queue, Printed(before));
         }
