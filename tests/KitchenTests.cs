@@ -133,7 +133,7 @@ namespace Tests
                 }
                 Terminal = (int)Json(HttpMethod.Post, "/v1/setting/terminal", new
                 {
-                    Name = tag, Manufacturer = "PAX", Model = "A920", CommunicationType = "TCP", Ip = "10.0.0.9", Port = "10009", TimeOut = "60000",
+                    Name = tag, Manufacturer = "PAX", Model = "A920", CommunicationType = "TCP", Ip = "127.0.0.9", Port = "10009", TimeOut = "60000",
                     IsScreenPinpad = 0, PinpadSignature = 0, PinpadTipAdjustment = 0,
                 })["Id"];
                 Station = (uint)Json(HttpMethod.Post, "/v1/setting/station", new

@@ -60,7 +60,7 @@ namespace Tests
         {
             using var s = new Shop(f);
             var info = s.Json(Get, "/v1/payments/terminalpayment");
-            Assert.Equal("TCP 10.0.0.9:10009", (string)info["Terminal"]);
+            Assert.Equal("TCP 127.0.0.9:10009", (string)info["Terminal"]);
             Assert.False(string.IsNullOrEmpty((string)info["SerialNumber"]));
         }
 

@@ -49,13 +49,13 @@ namespace Tests
         [Fact] // J17
         public void RegisterCardTerminals()
         {
-            int id = (int)f.Json(HttpMethod.Post, "/v1/setting/terminal", new { Name = "T" + tag, CommunicationType = "TCP", Ip = "10.0.0.5", Port = "10009", TimeOut = "60", Manufacturer = "PAX", Model = "A920", MID = "M" + tag, IsScreenPinpad = 1 })["Id"];
+            int id = (int)f.Json(HttpMethod.Post, "/v1/setting/terminal", new { Name = "T" + tag, CommunicationType = "TCP", Ip = "127.0.0.5", Port = "10009", TimeOut = "60", Manufacturer = "PAX", Model = "A920", MID = "M" + tag, IsScreenPinpad = 1 })["Id"];
             var row = MySqlORM.DB.Select<SettingTerminalLists>().Where(t => t.Id == id).First();
-            Assert.Equal(("10.0.0.5", "PAX", "M" + tag, (sbyte?)1), (row.Ip, row.Manufacturer, row.MID, row.IsScreenPinpad));
+            Assert.Equal(("127.0.0.5", "PAX", "M" + tag, (sbyte?)1), (row.Ip, row.Manufacturer, row.MID, row.IsScreenPinpad));
 
-            f.Json(HttpMethod.Put, $"/v1/setting/terminal/{id}", new { Id = id, Name = "T" + tag, CommunicationType = "TCP", Ip = "10.0.0.6", Port = "10009" });
-            Assert.Equal("10.0.0.6", (string)f.Json(HttpMethod.Get, $"/v1/setting/terminal/{id}")["Ip"]);
-            Assert.Contains(SettingListCache.SettingTerminalLists, t => t.Id == id && t.Ip == "10.0.0.6");
+            f.Json(HttpMethod.Put, $"/v1/setting/terminal/{id}", new { Id = id, Name = "T" + tag, CommunicationType = "TCP", Ip = "127.0.0.6", Port = "10009" });
+            Assert.Equal("127.0.0.6", (string)f.Json(HttpMethod.Get, $"/v1/setting/terminal/{id}")["Ip"]);
+            Assert.Contains(SettingListCache.SettingTerminalLists, t => t.Id == id && t.Ip == "127.0.0.6");
 
             f.Json(HttpMethod.Delete, $"/v1/setting/terminal/{id}");
             Assert.False(MySqlORM.DB.Select<SettingTerminalLists>().Where(t => t.Id == id).Any());
