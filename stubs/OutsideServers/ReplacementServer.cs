@@ -1,6 +1,6 @@
 // Stand-in for the outside servers the program's clients call: the cloud sync API (cloud_base_url),
 // the online-order API (api_url), the daldeTro order API, Chowly (menu PUT and order poll), the
-// metrics collector's endpoint and the Liven payment API. One HttpListener on 127.0.0.1 keeps in
+// metrics collector (under the cloud API) and the Liven payment API. One HttpListener on 127.0.0.1 keeps in
 // memory what it is sent and answers in the shapes the clients parse.
 using System;
 using System.Collections.Generic;
@@ -82,7 +82,7 @@ namespace OutsideServers
 
     /// <summary>
     /// Serves under one prefix: /cloud (cloud API), /online/orders, /daldetro/orders,
-    /// /chowly/orders, /chowly/menu, /metrics and /liven. Settings gives the App.config values.
+    /// /chowly/orders, /chowly/menu and /liven. Settings gives the App.config values.
     /// </summary>
     public class ReplacementServer : IDisposable
     {
@@ -120,7 +120,8 @@ namespace OutsideServers
         /// <summary>The Liven stand-in answers unpaid unless a test sets this.</summary>
         public bool LivenPaid { get; set; }
 
-        /// <summary>App.config values that point the clients here (metrics_url and liven_api_url are read by no code yet).</summary>
+        /// <summary>App.config values that point the clients here (the metrics collector posts under cloud_base_url;
+        /// Liven takes the address from its provider parameters' apiUrl: Prefix + "liven/v3/").</summary>
         public Dictionary<string, string> Settings => new()
         {
             ["cloud_base_url"] = Prefix + "cloud",
@@ -128,8 +129,6 @@ namespace OutsideServers
             ["daldetro_api_url"] = Prefix + "daldetro/orders",
             ["chowly_api_url"] = Prefix + "chowly/orders",
             ["chowly_url"] = Prefix + "chowly/menu",
-            ["metrics_url"] = Prefix + "metrics",
-            ["liven_api_url"] = Prefix + "liven/v3/",
         };
 
         /// <summary>Adds an order in the shape of OnlineOrder.Value (orderId, order, orderParams, ...).</summary>
@@ -149,7 +148,7 @@ namespace OutsideServers
         /// <summary>
         /// Kept records by collection: cloud paths without the /cloud prefix in lower case
         /// ("neworder/orders", "giftcards/12/transactions", "syncorder", "loyalty/rule/apply"),
-        /// plus "chowly/menu", "metrics" and "liven/payments".
+        /// plus "chowly/menu" and "liven/payments".
         /// </summary>
         public Dictionary<string, List<JObject>> Store
         {
@@ -228,9 +227,6 @@ namespace OutsideServers
                     return (200, Reply("0", "success", null));
                 case "chowly":
                     return Feed(ChowlyOrders, got, seg, false);
-                case "metrics":
-                    Keep("metrics", new JObject { ["method"] = got.Method, ["path"] = got.Path, ["body"] = ParseOrText(got.Body) });
-                    return (200, Reply("0", "success", null));
                 case "liven":
                     return Liven(got, seg);
             }
