@@ -226,7 +226,7 @@ namespace Tests
             registry.RegisterSync<SystemVoidNotes, SystemEntityCloudModel, SystemEntityCloudClient<SystemVoidNotes>, SystemVoidNotesSyncService>();
             var manager = new SyncSchedulerManager(registry, new SyncSettings { PollingInterval = 1, BatchSize = 50 }, settings);
             string note = "Back sync " + Stamp();
-            long Status(string op) => Long("SELECT status FROM sync_record WHERE entity_type = 'SystemVoidNotes' AND entity_id = @p0 AND operation = " + op, Id());
+            long Status(string op) => Long("SELECT status FROM sync_record WHERE entity_type = 'SystemVoidNotes' AND entity_id = @p0 AND operation = @p1", Id(), op);
             string Id() => Scalar("SELECT id FROM system_void_notes WHERE note LIKE @p0", note + "%")?.ToString();
             try
             {

@@ -236,7 +236,7 @@ public class OrderLists: BaseEntity
     ///     外卖单/拼桌单支付总表
     /// </summary>
     [JsonProperty]
-    [Navigate(nameof(Entity.Order.OrderPayments.OrderId))]
+    [Navigate(nameof(OrderPayments.OrderId))]
     public OrderPayments OrderPayment { get; set; }
     /// <summary>
     ///     会员
@@ -248,7 +248,7 @@ public class OrderLists: BaseEntity
     ///     支付明细
     /// </summary>
     [JsonProperty]
-    [Navigate(nameof(Entity.Order.OrderPayments.OrderId))]
+    [Navigate(nameof(OrderPayments.OrderId))]
     public List<OrderPayments> Payments { get; set; }
     /// <summary>
     /// Filled by FreeSql navigation through OrderItems.OrderId, unlike Items, which is ignored by
@@ -264,29 +264,4 @@ public class OrderLists: BaseEntity
     [JsonProperty]
     [Navigate(nameof(LoyaltyPointsLogs.OrderId))]
     public List<LoyaltyPointsLogs> PointList { get; set; }
-    /// <summary>
-    /// Same rows as Payments, under the name Routes/V1/Print/PrintDriverReport.cs includes; kept
-    /// out of the JSON.
-    /// </summary>
-    [Navigate("OrderId")]
-    public List<OrderPayments> OrderPayments { get; set; }
-    /// <summary>
-    /// Not stored (the column is created_at, mapped by CreatedAt): only named in the query of
-    /// Routes/V1/Print/PrintDriverReport.cs. Kept out of the JSON.
-    /// </summary>
-    [Column(IsIgnore = true)]
-    public DateTime CreatedTime { get; set; }
-    /// <summary>
-    /// OrderNo, OrderStatus, PaymentMethod and IsLoyalty are not stored: only named in the query
-    /// of Routes/V1/Orders/LoyaltyOrderFilter.cs (the stored fields are Id, Status, LoyaltyId).
-    /// Kept out of the JSON.
-    /// </summary>
-    [Column(IsIgnore = true)]
-    public string OrderNo { get; set; }
-    [Column(IsIgnore = true)]
-    public short OrderStatus { get; set; }
-    [Column(IsIgnore = true)]
-    public short PaymentMethod { get; set; }
-    [Column(IsIgnore = true)]
-    public bool IsLoyalty { get; set; }
 }
