@@ -10,6 +10,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using ralnoTia;
 using ralnoTia.Common;
+using ralnoTia.Service;
 using Xunit;
 using static Tests.ServerFixture;
 
@@ -33,17 +34,29 @@ namespace Tests
         [DllImport("libc")] private static extern nint write(int fd, byte[] buffer, nint count);
         [DllImport("libc")] private static extern int close(int fd);
 
+        /// <summary>A pseudo-terminal pair: the master's descriptor, written as a device writes, and the path of the slave side, opened by the server as a COM port.</summary>
+        private static (int, string) PseudoTerminal()
+        {
+            int master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
+            Assert.True(master >= 0 && grantpt(master) == 0 && unlockpt(master) == 0, "no pseudo-terminal");
+            return (master, Marshal.PtrToStringAnsi(ptsname(master)));
+        }
+
         [Fact] // J73
         public void ItemIsWeighedOnTheSerialScale()
         {
+            // As shipped, appSettings weight_scale names a port that this machine lacks: the port's own error.
+            var missing = f.Send(HttpMethod.Get, "/v1/common/itemweightscale");
+            Assert.Contains(ConfigurationManager.AppSettings["weight_scale"], missing.Content.ReadAsStringAsync().Result);
+
             // The scale is a pseudo-terminal: the server opens its slave side as the COM port named by
-            // appSettings weight_scale, the test writes readings into the master side as a scale does.
-            int scale = posix_openpt(0x102); // O_RDWR | O_NOCTTY
-            Assert.True(scale >= 0 && grantpt(scale) == 0 && unlockpt(scale) == 0, "no pseudo-terminal");
+            // weight_scale, the test writes readings into the master side as a scale does.
+            var (scale, port) = PseudoTerminal();
             var settings = ConfigurationManager.AppSettings;
             var readOnly = typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance);
+            string shipped = settings["weight_scale"];
             readOnly.SetValue(settings, false);
-            settings["weight_scale"] = Marshal.PtrToStringAnsi(ptsname(scale));
+            settings["weight_scale"] = port;
             bool weighing = true;
             var feed = new Thread(() =>
             {
@@ -59,10 +72,28 @@ namespace Tests
             {
                 Volatile.Write(ref weighing, false);
                 feed.Join();
-                typeof(NameObjectCollectionBase).GetMethod("BaseRemove", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(string) }).Invoke(settings, new object[] { "weight_scale" });
+                settings["weight_scale"] = shipped;
                 readOnly.SetValue(settings, true);
                 close(scale);
             }
+        }
+
+        [Fact] // B8
+        public void CallerIdModemCallIsPushedAndSaved()
+        {
+            // The modem is a pseudo-terminal: the service opens its slave side as InitCallerID does for each
+            // listed port, and the test writes a call into the master side as the modem does. The service
+            // holds the port for the life of the process, so the modem stays connected.
+            var (modem, port) = PseudoTerminal();
+            string number = UniqueDigits("55");
+            using var ws = ConnectWebSocket();
+            new CallerIDService(port);
+            var call = Encoding.ASCII.GetBytes($"RING\r\nDATE=1214\r\nTIME=0930\r\nNMBR={number}\r\nNAME=Jane Caller\r\n");
+            write(modem, call, call.Length);
+
+            var pushed = JObject.Parse(Receive(ws, m => JObject.Parse(m).Value<int?>("Code") == 0 && m.Contains(number)))["Data"];
+            Assert.Equal(("Jane Caller", port), ((string)pushed["Name"], (string)pushed["Line"]));
+            Assert.True(Until(() => Count("SELECT COUNT(*) FROM call_history WHERE number = @p0 AND name = 'Jane Caller' AND line = @p1", number, port) == 1), "the call was not saved");
         }
 
         [Fact] // J74
