@@ -4,6 +4,7 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using PaxTerminal;
 using ralnoTia.Common;
+using ralnoTia.Entity.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.ThirdPartyPayments;
 using Xunit;
@@ -88,6 +89,47 @@ namespace Tests
             var order = s.Order(orderId);
             Assert.Equal(((sbyte)1, (sbyte)1, 2m), (order.Status, order.PaymentStatus, order.Tips));
             Assert.Equal(10m, (decimal)s.Json(Get, $"/v1/payments/orderpayment/{first}")["Paid"]);
+
+            // A gift card: an unknown card, or one short of the amount, is refused with nothing of the
+            // payment saved; a card that covers it pays and is lowered by the amount.
+            var (giftOrder, _) = s.NewOrder(20m, "Cake");
+            var gift = new JObject { ["OrderId"] = giftOrder, ["Type"] = 1, ["PaymentMethod"] = 3, ["CardNum"] = "NO-SUCH-CARD", ["Total"] = 20m, ["Paid"] = 20m, ["Tips"] = 2m, ["Status"] = 1 };
+            string card = UniqueDigits("GP");
+            s.Json(Post, "/v1/common/giftcard", new { Card = card, Amount = 15m });
+            foreach (var (number, refused) in new[] { ("NO-SUCH-CARD", "Gift Card Error!"), (card, "Gift Card Amount Error!") })
+            {
+                gift["CardNum"] = number;
+                var answer = s.Send(Post, "/v1/payments/orderpayment", gift);
+                Assert.Equal((HttpStatusCode.BadRequest, refused), (answer.StatusCode, answer.Content.ReadAsStringAsync().Result));
+            }
+            Assert.False(MySqlORM.DB.Select<OrderPayments>().Where(p => p.OrderId == giftOrder).Any());
+            Assert.Equal(0m, s.Order(giftOrder).Tips);
+            s.Json(Post, "/v1/common/giftcard", new { Card = card, Amount = 35m });
+            uint giftPaid = (uint)s.Json(Post, "/v1/payments/orderpayment", gift)["Id"];
+            Assert.Equal((18m, 2m, 20m), (Payment(giftPaid).Paid, Payment(giftPaid).Tips, Payment(giftPaid).ApprovedAmount));
+            Assert.Equal(30m, MySqlORM.DB.Select<GiftCards>().Where(g => g.Card == card).First().Amount);
+        }
+
+        [Fact] // J54: a card paid outside the terminal, and a payment by points
+        public void RecordACardPaidOutsideTheTerminal()
+        {
+            using var s = new Shop(f);
+            var (orderId, _) = s.NewOrder(20m, "Fish");
+            var res = s.Json(Post, $"/v1/payments/standalonepayment/{s.Station}", new { OrderId = orderId, Type = 1, PaymentMethod = 1, Total = 20m, Paid = 23m, Tips = 3.00m });
+            var payment = Payment((uint)res["ResponseModel"]["Id"]);
+            Assert.Equal((20m, 3m, 23m, (sbyte)1), (payment.Paid, payment.Tips, payment.ApprovedAmount, payment.Status));
+            Assert.Equal(3m, s.Order(orderId).Tips);
+            // Saved paid, it is taken into the batch of the payments made without a terminal.
+            uint batchId = (uint)s.Json(Put, "/v1/payments/batchterminal/0")["BatchId"];
+            Assert.Equal(batchId, Payment(payment.Id).BatchId);
+
+            // Paid by points: the points log is written and the member's points go down.
+            uint member = (uint)Exec("INSERT INTO loyalty_customers (name, phone, points, status) VALUES ('Pat Points', @p0, 500, 1)", UniqueDigits("56"));
+            var (pointsOrder, _) = s.NewOrder(5m, "Tea");
+            s.Json(Post, $"/v1/payments/standalonepayment/{s.Station}", new { OrderId = pointsOrder, Type = 1, PaymentMethod = 4, LoyaltyID = member, Points = 100m, Total = 5m, Paid = 5m });
+            var log = MySqlORM.DB.Select<LoyaltyPointsLogs>().Where(l => l.CustomerId == member).ToOne();
+            Assert.Equal(((uint?)pointsOrder, 100m, (sbyte)2), (log.OrderId, log.Point, log.Type));
+            Assert.Equal(400m, MySqlORM.DB.Select<LoyaltyCustomers>().Where(c => c.Id == member).ToOne().Points);
         }
 
         [Fact] // J55

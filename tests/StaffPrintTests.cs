@@ -43,12 +43,13 @@ namespace Tests
             Batch("Setting.SettingPrinterTemplates", new { Title = "tcust", Language = "1", Copies = 1 });
             uint template = MySqlORM.DB.Select<SettingPrinterTemplates>().Where(t => t.Title == "tcust").First().Id;
             Batch("Setting.SettingPrinterFormats", new { ParentId = template, Type = "text", Notes = "Ticket {TicketNum}", Fontsize = 10, Width = 1, Sort = 1, Status = 1 },
-                  "Setting.SettingPrinterFormats", new { ParentId = template, Type = "items", Fontsize = 10, Width = 1, Sort = 2, Status = 1 });
+                  "Setting.SettingPrinterFormats", new { ParentId = template, Type = "items", Fontsize = 10, Width = 1, Sort = 2, Status = 1 },
+                  "Setting.SettingPrinterFormats", new { ParentId = template, Type = "Payments", Notes = "Paid {Paid} card {CardNum}", Fontsize = 10, Width = 1, Sort = 3, Status = 1 });
             Batch("Setting.SettingPrinterLists", new { Title = "tcust", PrinterName = Queue, Type = 1, FormatId = template });
             uint printer = MySqlORM.DB.Select<SettingPrinterLists>().Where(p => p.PrinterName == Queue).First().Id;
             Batch("Setting.SettingCashDrawerLists", new { Printer = printer, Sort = 61 });
             uint drawer = MySqlORM.DB.Select<SettingCashDrawerLists>().Where(d => d.Printer == printer).First().Id;
-            Batch("Setting.SettingStationLists", new { Name = "tcust", ReceiptPrinter = printer, CashDrawer = drawer });
+            Batch("Setting.SettingStationLists", new { Name = "tcust", ReceiptPrinter = printer, CashDrawer = drawer, PaymentTemplate = template });
             station = MySqlORM.DB.Select<SettingStationLists>().Where(s => s.Name == "tcust").First().Id;
         }
 
@@ -160,6 +161,15 @@ namespace Tests
             Assert.Contains("Tcust Burger", check);
             Assert.Contains("9.50", check);
             Assert.Equal(1, MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == order).First().Print);
+
+            // An online order's payment receipt prints a line for each of its payments.
+            long online = Exec("INSERT INTO online_orders (payid, subtotal, total) VALUES ('tcust', 30, 30)");
+            Exec("INSERT INTO online_order_payments (order_id, type, status, payment_method, terminal, paid, card_num) VALUES (@p0, 1, 1, 2, -1, 12.5, '4111'), (@p0, 1, 1, 2, -1, 17.5, '4222')", online);
+            before = PrintJobs(QueueDir);
+            Json(HttpMethod.Post, "/v1/print/printonlinepaymentreceipt", new { PaymentMethod = 2, PaymentType = 1, SplitId = 0, OrderId = online, PaymentId = 0 });
+            string receipt = Printed(before);
+            Assert.Contains("Paid 12.50 card 4111", receipt);
+            Assert.Contains("Paid 17.50 card 4222", receipt);
         }
 
         [Fact] // J69

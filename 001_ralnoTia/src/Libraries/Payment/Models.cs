@@ -53,6 +53,7 @@ namespace Payment.Models
         public string ResponseCode { get; set; }
         public string ResponseMessage { get; set; }
         public ResponseData ResponseData { get; set; } = new ResponseData();
+        public uint Id { get; set; }
         public uint PaymentId { get; set; }
         public uint OrderId { get; set; }
         public int StationId { get; set; }

@@ -53,9 +53,10 @@ namespace Payment.Common.Pax
 {
     public static class PaxHelper
     {
-        /// <summary>A terminal amount in cents ("1250") as dollars (12.50); empty or unreadable gives 0.</summary>
+        /// <summary>A terminal amount in cents ("1250") as dollars (12.50); an amount already written with a
+        /// decimal point ("3.00") stays as it is; empty or unreadable gives 0.</summary>
         public static decimal commaAmount(string cents) =>
-            decimal.TryParse(cents, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal v) ? v / 100 : 0;
+            decimal.TryParse(cents, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal v) ? (cents.Contains('.') ? v : v / 100) : 0;
 
         /// <summary>The text of the first &lt;tag&gt; in the terminal's XML extras, or "".</summary>
         public static string findXMl(string tag, string xml)

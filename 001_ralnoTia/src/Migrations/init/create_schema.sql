@@ -565,6 +565,16 @@ CREATE TABLE IF NOT EXISTS `online_order_payments` (
   `payment_method` smallint NOT NULL DEFAULT 0,
   `terminal` int NOT NULL DEFAULT 0,
   `batch_id` int unsigned NOT NULL DEFAULT 0,
+  `tips` decimal(10,2) NOT NULL DEFAULT 0,
+  `total` decimal(10,2) NOT NULL DEFAULT 0,
+  `paid` decimal(10,2) NOT NULL DEFAULT 0,
+  `change` decimal(10,2) NOT NULL DEFAULT 0,
+  `approved_amount` decimal(10,2) NOT NULL DEFAULT 0,
+  `auth_code` varchar(45) NULL,
+  `ref_num` varchar(45) NULL,
+  `card_num` varchar(45) NULL,
+  `card_type` varchar(45) NULL,
+  `card_holder` varchar(45) NULL,
   PRIMARY KEY (`id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4 COLLATE=utf8mb4_unicode_ci;
 

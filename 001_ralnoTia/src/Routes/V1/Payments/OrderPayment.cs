@@ -159,7 +159,7 @@ namespace ralnoTia.Routes.V1.Payments
                             }
 
                             OrderPayments myEntity = new OrderPayments();
-                            DB.Transaction(async () =>
+                            DB.Transaction(() =>
                             {
                                 if (payment.Tips > 0 && payment.IsOnlineTips == 1)
                                 {
@@ -230,11 +230,11 @@ namespace ralnoTia.Routes.V1.Payments
                                                 ["filter"] = JsonConvert.SerializeObject(arg)
                                             };
                                             
-                                            var cloudResponse = await httpClient.GetCloudListAsync<Sync.Models.CloudGiftCardModel>(
+                                            var cloudResponse = httpClient.GetCloudListAsync<Sync.Models.CloudGiftCardModel>(
                                                 "giftcards", 
                                                 page: 1,
                                                 limit: 1,
-                                                queryParams: queryParams);
+                                                queryParams: queryParams).GetAwaiter().GetResult();
                                             
                                             if (cloudResponse?.Data?.List != null && cloudResponse.Data.List.Count > 0)
                                             {
@@ -375,11 +375,11 @@ namespace ralnoTia.Routes.V1.Payments
                                                 CloudId = isCloudOnly ? null : cardHistory.CloudId
                                             };
                                             
-                                            var transactionSyncResult = await historyCloudClient.SyncAsync(
+                                            var transactionSyncResult = historyCloudClient.SyncAsync(
                                                 isCloudOnly ? Guid.NewGuid().ToString() : cardHistory.Id.ToString(), // Generate a new ID for cloud-only transactions
                                                 transactionCloudModel, 
                                                 SyncOperation.Create,
-                                                cardIdempotencyKey);
+                                                cardIdempotencyKey).GetAwaiter().GetResult();
                                             
                                             // Update local record with cloud ID (if successful and not cloud-only)
                                             string transactionCloudId = transactionSyncResult.cloudId;
@@ -416,7 +416,7 @@ namespace ralnoTia.Routes.V1.Payments
                                 // Queue for sync if cloud sync is enabled
                                 if (cloudSettings != null && cloudSettings.CloudSyncEnabled)
                                 {
-                                    await _paymentSyncService.QueueForSync(myEntity, SyncOperation.Create);
+                                    _paymentSyncService.QueueForSync(myEntity, SyncOperation.Create).GetAwaiter().GetResult();
                                 }
 
                                 decimal price = orderPayment.ApprovedAmount;
@@ -442,8 +442,8 @@ namespace ralnoTia.Routes.V1.Payments
                                             Logger.Info($"Using cloud customer ID: {cloudCustomerId} for loyalty transaction");
                                         
                                             Logger.Info($"Looking up accountId for cloud customer with ID: {cloudCustomerId}");
-                                            var customerResponse = await httpClient.GetAsync<dynamic>(
-                                                $"loyalty/customer/{cloudCustomerId}");
+                                            var customerResponse = httpClient.GetAsync<dynamic>(
+                                                $"loyalty/customer/{cloudCustomerId}").GetAwaiter().GetResult();
                                             
                                             Logger.Info($"Cloud customer lookup response: {JsonConvert.SerializeObject(customerResponse)}");
                                             
@@ -471,8 +471,8 @@ namespace ralnoTia.Routes.V1.Payments
                                         {
                                             // Look up the cloud customer by phone number
                                             Logger.Info($"Looking up cloud customer by phone: {payment.Phone}");
-                                            var phoneResponse = await httpClient.GetAsync<dynamic>(
-                                                $"loyalty/customer/phone/{payment.Phone}");
+                                            var phoneResponse = httpClient.GetAsync<dynamic>(
+                                                $"loyalty/customer/phone/{payment.Phone}").GetAwaiter().GetResult();
 
                                             Logger.Info($"Cloud customer phone lookup response: {JsonConvert.SerializeObject(phoneResponse)}");
 
@@ -586,11 +586,11 @@ namespace ralnoTia.Routes.V1.Payments
                                                 loyaltyPointsLog.Id.ToString(),
                                                 SyncOperation.Create);
                                             
-                                            var syncResult = await _loyaltyTransactionCloudClient.SyncAsync(
+                                            var syncResult = _loyaltyTransactionCloudClient.SyncAsync(
                                                 loyaltyPointsLog.Id.ToString(),
                                                 transactionCloudModel,
                                                 SyncOperation.Create,
-                                                idempotencyKey);
+                                                idempotencyKey).GetAwaiter().GetResult();
                                             
                                             // Update local record with cloud ID if successful
                                             string cloudId = syncResult.cloudId;
@@ -676,11 +676,11 @@ namespace ralnoTia.Routes.V1.Payments
                                                     loyaltyPointsLog.Id.ToString(),
                                                     SyncOperation.Create);
                                                 
-                                                var syncResult = await _loyaltyTransactionCloudClient.SyncAsync(
+                                                var syncResult = _loyaltyTransactionCloudClient.SyncAsync(
                                                     loyaltyPointsLog.Id.ToString(),
                                                     transactionCloudModel,
                                                     SyncOperation.Create,
-                                                    idempotencyKey);
+                                                    idempotencyKey).GetAwaiter().GetResult();
                                                 
                                                 // Update local record with cloud ID if successful
                                                 string cloudId = syncResult.cloudId;

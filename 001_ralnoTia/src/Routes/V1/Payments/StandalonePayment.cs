@@ -40,6 +40,7 @@ namespace ralnoTia.Routes.V1.Payments
                 orderPayment.Terminal = myEntity.TerminalId;
                 orderPayment.OperatorId = myEntity.OperatorId;
                 orderPayment.PaymentMethod = 1;
+                orderPayment.Status = 1;
                 orderPayment.AuthCode = "000000";
                 orderPayment.RefNum = "";
                 orderPayment.CardNum = "0";
