@@ -105,8 +105,8 @@ namespace Tests
             Assert.False(MySqlORM.DB.Select<OrderPayments>().Where(p => p.OrderId == giftOrder).Any());
             Assert.Equal(0m, s.Order(giftOrder).Tips);
             s.Json(Post, "/v1/common/giftcard", new { Card = card, Amount = 35m });
-            uint giftPaid = (uint)s.Json(Post, "/v1/payments/orderpayment", gift)["Id"];
-            Assert.Equal((18m, 2m, 20m), (Payment(giftPaid).Paid, Payment(giftPaid).Tips, Payment(giftPaid).ApprovedAmount));
+            var giftPaid = Payment((uint)s.Json(Post, "/v1/payments/orderpayment", gift)["Id"]);
+            Assert.Equal((18m, 2m, 20m), (giftPaid.Paid, giftPaid.Tips, giftPaid.ApprovedAmount));
             Assert.Equal(30m, MySqlORM.DB.Select<GiftCards>().Where(g => g.Card == card).First().Amount);
         }
 
