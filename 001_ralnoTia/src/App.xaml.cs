@@ -170,6 +170,7 @@ namespace ralnoTia
             catch (Exception ex)
             {
                 Logger.Exception(ex);
+                Application.Current.Shutdown(1);
             }
         }
 
