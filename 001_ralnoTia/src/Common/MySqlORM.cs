@@ -136,6 +136,7 @@ namespace ralnoTia.Common
         /// </summary>
         private static void SyncOrder(CurdAfterEventArgs e)
         {
+            if (CSRedisORM.DB == null) return;
             // 仅处理OrderLists表的增删改
             if (e.EntityType.Name == "OrderLists")
             {
