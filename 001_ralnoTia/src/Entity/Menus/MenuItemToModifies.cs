@@ -63,7 +63,7 @@ namespace ralnoTia.Entity.Menus
 
         #region FreeSql data relationships
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(ModifyId))]
         public ModifyItems Modify { get; set; }
 
         [JsonProperty]
