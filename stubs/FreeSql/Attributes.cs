@@ -32,14 +32,17 @@ namespace FreeSql.DataAnnotations
     /// Navigation. On a list: bind is the child's property that holds this entity's key
     /// (TempPrimary names this entity's property instead of its primary key). On a single entity:
     /// bind is this entity's property that holds the target's key (TempPrimary names the target's
-    /// property instead of its primary key).
+    /// property instead of its primary key). ManyToMany names the link entity of a list that is
+    /// reached through it.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class NavigateAttribute : Attribute
     {
+        public NavigateAttribute() { }
         public NavigateAttribute(string bind) { Bind = bind; }
         public string Bind { get; set; }
         public string TempPrimary { get; set; }
+        public Type ManyToMany { get; set; }
     }
 }
 

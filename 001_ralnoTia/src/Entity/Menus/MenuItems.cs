@@ -258,7 +258,7 @@ namespace ralnoTia.Entity.Menus
         public List<ModifyItems> Modifies { get; set; }
 
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(ManyToMany = typeof(MenuItemToSections))]
         public List<MenuSections> Sections { get; set; }
 
         [JsonProperty]
