@@ -93,7 +93,7 @@ namespace ralnoTia.Entity.Menus
 
         #region FreeSql数据关联
         [JsonProperty]
-        [Navigate(nameof(Id))]
+        [Navigate(nameof(Id), TempPrimary = "SectionId")]
         public MenuItemToSections ITS { get; set; }
 
         [JsonProperty]
