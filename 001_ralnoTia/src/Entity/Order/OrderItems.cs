@@ -199,11 +199,11 @@ namespace ralnoTia.Entity.Order
         /// the same menu item gets the same printer rows.
         /// </summary>
         [Newtonsoft.Json.JsonProperty]
-        [Navigate("ItemId")]
+        [Navigate("ItemId", TempPrimary = "ItemId")]
         public List<MenuItemToPrinters> ITP { get; set; }
 
         [Newtonsoft.Json.JsonProperty]
-        [Navigate("OrderItemId")]
+        [Navigate("Id", TempPrimary = "OrderItemId")]
         public OrderSplitItemLists OrderSplitItemList { get; set; }
 
         /// <summary>
