@@ -62,8 +62,8 @@ namespace ralnoTia.Entity.SystemSetting
 
                 try
                 {
-                    // Text that parses as JSON null gives back null here, not an empty list.
-                    return JsonConvert.DeserializeObject<List<string>>(ConnectedComponentsJson);
+                    // Text that parses as JSON null also reads as an empty list.
+                    return JsonConvert.DeserializeObject<List<string>>(ConnectedComponentsJson) ?? new List<string>();
                 }
                 catch
                 {
