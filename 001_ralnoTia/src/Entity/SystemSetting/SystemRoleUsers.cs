@@ -34,7 +34,7 @@ namespace ralnoTia.Entity.SystemSetting
         /// <summary>
         /// Loaded by RoleId, so every user holding the same role gets the same permission list.
         /// </summary>
-        [NavigateAttribute("RoleId")]
+        [NavigateAttribute("RoleId", TempPrimary = "RoleId")]
         [JsonProperty]
         public List<SystemRolePermissions>? Permissions { get; set; }
     }
