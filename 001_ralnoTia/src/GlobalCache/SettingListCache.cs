@@ -217,11 +217,11 @@ namespace ralnoTia.GlobalCache
                 .OrderBy(s => s.Id)
                 .ToList();
             //更新metadata cache
-            SettingConfigOptions optionObj = SettingConfigOptions.Find(o => o.Title.ToLower() == "cdp".ToLower());
-            // Requires a config option titled "cdp" (case-insensitive); if it is absent, optionObj
-            // is null and this line throws. Only the exact lowercase text "true" turns the flag
+            SettingConfigOptions optionObj = SettingConfigOptions.Find(o => o.Title != null && o.Title.ToLower() == "cdp".ToLower());
+            // Looks for a config option titled "cdp" (case-insensitive); if it is absent, optionObj
+            // is null and the flag stays off. Only the exact lowercase text "true" turns the flag
             // on, so "True" leaves it off.
-            CommonCache.IsItemPriceWithCdp = optionObj.Option == "true" ? true : false;
+            CommonCache.IsItemPriceWithCdp = optionObj != null && optionObj.Option == "true" ? true : false;
            
         }
     }
