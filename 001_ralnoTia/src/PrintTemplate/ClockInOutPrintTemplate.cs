@@ -100,10 +100,10 @@ namespace ralnoTia.PrintTemplate
             instance.NewRow();
             instance.PrintDoubleLine(FontSize.secondary);
             instance.NewRow();
-            // Days truncates the span to whole days, so a range from 1st 18:00 to 3rd 09:00 gives
-            // 1 and the loop below lists only the 1st and 2nd, each carrying the start time of
-            // day; matching is by Date only, so that time does not filter entries.
-            var totalDays = clockList.EndDate.Subtract(clockList.StartDate).Days;
+            // Days counts calendar days between the two dates, so a range from 1st 18:00 to 3rd
+            // 09:00 gives 2 and the loop below lists the 1st to the 3rd, each carrying the start
+            // time of day; matching is by Date only, so that time does not filter entries.
+            var totalDays = clockList.EndDate.Date.Subtract(clockList.StartDate.Date).Days;
             List<DateTime> dates = new List<DateTime>();
             for (int i = 0; i <= totalDays; i++)
             {
