@@ -64,10 +64,10 @@ namespace ralnoTia.PrintTemplate
             #region Head
 
             // A TerminalId of zero or below skips the terminal line; a positive id not found in
-            // the cache throws on .Name and ends the print.
+            // the cache prints the line with an empty name.
             if (batch.Batch.TerminalId > 0)
             {
-                printerHelper.PrintText($"Terminal:{SettingListCache.SettingTerminalLists.Find(t => t.Id == batch.Batch.TerminalId).Name}", FontSize.ALL, StringAlignment.Near, leftIndex: 1, topIndex: 0, style: FontStyle.Regular);
+                printerHelper.PrintText($"Terminal:{SettingListCache.SettingTerminalLists.Find(t => t.Id == batch.Batch.TerminalId)?.Name}", FontSize.ALL, StringAlignment.Near, leftIndex: 1, topIndex: 0, style: FontStyle.Regular);
                 printerHelper.NewRow();
             }
             printerHelper.PrintTextNoWrap($"Settlement Date:{batch.Batch.CreatedAt.ToString("MM/dd/yyyy hh:mm tt")}", FontSize.ALL, StringAlignment.Near, leftIndex: 1, topIndex: 0, style: FontStyle.Regular);
