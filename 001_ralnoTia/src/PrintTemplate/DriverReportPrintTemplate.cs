@@ -67,9 +67,8 @@ namespace ralnoTia.PrintTemplate
             printerObj.PrintText($"Delivery Fee Report", FontSize._14, StringAlignment.Center, 1f, 0, FontStyle.Bold);
             printerObj.NewRow(50);
 
-            // If operators is null this throws and nothing prints; an empty list prints only the
-            // title and then finishes.
-            if (operators.Any())
+            // A null or empty operator list prints only the title and then finishes.
+            if (operators != null && operators.Any())
             {
                 printerObj.PrintText($"Start Date:{startDate.ToString("MM/dd/yyyy hh:mm tt")}", FontSize._10, StringAlignment.Near, 1, 0, FontStyle.Regular);
                 printerObj.NewRow();
