@@ -98,14 +98,14 @@ namespace ralnoTia.PrintTemplate
             var isShowCashOnHand = false;
             var isShowDeliveryFee = false;
             var isShowGratuity = false;
-            if (!string.IsNullOrEmpty(myParam.typeFilter))
+            if (!string.IsNullOrEmpty(myParam?.typeFilter))
             {
                 // Each '|'-separated segment must be a plain unsigned integer. An empty segment,
                 // such as a trailing '|', makes uint.Parse throw and stops the whole report. When
                 // typeFilter stays null, every order type is printed.
                 typeFilter = myParam.typeFilter.Split('|').Select(n => uint.Parse(n)).ToList();
             }
-            if (!string.IsNullOrEmpty(myParam.blockFilter))
+            if (!string.IsNullOrEmpty(myParam?.blockFilter))
             {
                 // When blockFilter stays null, every optional section prints. Once it is set, only
                 // the sections whose keys it contains print, for example "cash_on_hand",
@@ -216,25 +216,25 @@ namespace ralnoTia.PrintTemplate
                 devPrint.PrintText(string.Format("Station:{0}", Station.Name), FontSize.Regular, alignment: StringAlignment.Near);
                 devPrint.NewRow();
             }
-            if (!string.IsNullOrEmpty(myParam.startDate))
+            if (!string.IsNullOrEmpty(myParam?.startDate))
             {
                 startDate = DateTime.Parse(myParam.startDate);
                 devPrint.PrintText(string.Format("Start Date:{0}", startDate), FontSize.Regular, alignment: StringAlignment.Near);
                 devPrint.NewRow();
             }
-            if (!string.IsNullOrEmpty(myParam.endDate))
+            if (!string.IsNullOrEmpty(myParam?.endDate))
             {
                 endDate = DateTime.Parse(myParam.endDate);
                 devPrint.PrintText(string.Format("End Date:{0}", endDate), FontSize.Regular, alignment: StringAlignment.Near);
                 devPrint.NewRow();
             }
-            if (!string.IsNullOrEmpty(myParam.startTime))
+            if (!string.IsNullOrEmpty(myParam?.startTime))
             {
                 startTime = TimeSpan.Parse(myParam.startTime);
                 devPrint.PrintText(string.Format("Start Time:{0}", startTime), FontSize.Regular, alignment: StringAlignment.Near);
                 devPrint.NewRow();
             }
-            if (!string.IsNullOrEmpty(myParam.endTime))
+            if (!string.IsNullOrEmpty(myParam?.endTime))
             {
                 endTime = TimeSpan.Parse(myParam.endTime);
                 devPrint.PrintText(string.Format("End Time:{0}", endTime), FontSize.Regular, alignment: StringAlignment.Near);
