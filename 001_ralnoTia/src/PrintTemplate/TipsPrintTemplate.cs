@@ -232,9 +232,8 @@ namespace ralnoTia.PrintTemplate
             _print.NewRow();
 
             decimal _total = 0, _gratuity = 0;
-            // Gratuity is summed over every order in the list, including orders with no payment in
-            // paymentList.
-            _gratuity = orderList.Sum(a => a.Gratuity);
+            // Gratuity is summed over the orders that have at least one payment in paymentList.
+            _gratuity = orderList.Where(a => paymentList.Exists(p => p.OrderId == a.Id)).Sum(a => a.Gratuity);
 
             _total = paymentList.Sum(a => a.Tips);
             if (SettingConfigOptions != null && SettingConfigOptions.Status == (int)ConfigStatus.Option_ON)
