@@ -41,6 +41,7 @@ namespace ralnoTia.Routes.V1
                         if (!string.IsNullOrEmpty(myFile))
                         {
                             myResponse.WithCORS().AsFile(myRequest, myFile);
+                            return true;
                         }
                     }
                     catch { } finally { }
@@ -66,6 +67,7 @@ namespace ralnoTia.Routes.V1
                             if (!string.IsNullOrEmpty(myPage))
                             {
                                 myResponse.WithCORS().AsFile(myRequest, myPage);
+                                return true;
                             }
 
                         }
@@ -912,7 +914,7 @@ namespace ralnoTia.Routes.V1
                     category.Language = (CommonCache.LanguageList.Where(c => c.RefId == category.Id && c.FormSlug == (int)Enum.FormSlug.Types.ModifyCategory)).ToList();
                     MyCategory = category;
                     List<ModifyItems> modifies = MySqlORM.DB.Select<ModifyItems>().Where(m => m.CategoryId == MyCategory.Id).ToList();
-                    List<ModifyItems> myModifies = GetModifyItems(modifies);
+                    List<ModifyItems> myModifies = GetDBModifyItems(modifies);
                     if (myModifies.Any())
                     {
                         MyCategory.ModifyItemLists = myModifies;
