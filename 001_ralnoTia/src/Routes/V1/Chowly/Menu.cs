@@ -46,9 +46,8 @@ namespace ralnoTia.Routes.V1.Chowly
                             var chowlyMenu = new ChowlyMenu();
                             chowlyMenu.sections = new List<Section>();
                             // If no setting titled "cdp" exists (matched case-insensitively),
-                            // settingConfig stays null and reading its Option during the first
-                            // item throws, which turns into a 400.
-                            SettingConfigOptions settingConfig = SettingListCache.SettingConfigOptions.Find(o => o.Title.ToLower() == "cdp".ToLower());
+                            // settingConfig stays null and items are sent at their base price.
+                            SettingConfigOptions settingConfig = SettingListCache.SettingConfigOptions.Find(o => o.Title != null && o.Title.ToLower() == "cdp".ToLower());
 
                             // foreach
                             foreach (var group in MenuListCache.MenuGroups)
@@ -97,7 +96,7 @@ namespace ralnoTia.Routes.V1.Chowly
                                             // extra price is added to the base price. A price of
                                             // 10 with an extra price of 2 is sent as 12, otherwise
                                             // as 10. Pickup price always equals price.
-                                            item.price = item.pickup_price = settingConfig.Option == "true" ? (cItem.Price + cItem.ExtraPrice) : cItem.Price;
+                                            item.price = item.pickup_price = settingConfig?.Option == "true" ? (cItem.Price + cItem.ExtraPrice) : cItem.Price;
                                             item.currency_code = "USD";
                                             item.is_alcohol = false;
                                             item.tax_rate = 0;
@@ -153,9 +152,11 @@ namespace ralnoTia.Routes.V1.Chowly
                                                             var customizationOption = new CustomizationOption();
                                                             customizationOption.plu = $"OI-{chowlySectionOption.ItemId}";
                                                             // A missing menu item row leaves optionItem null and
-                                                            // makes the whole upload fail with a 400. Line 318
-                                                            // behaves the same for modifiers.
+                                                            // the option is left out. Modifiers are handled the
+                                                            // same way.
                                                             var optionItem = MySqlORM.DB.Select<MenuItems>().Where(s => s.Id == chowlySectionOption.ItemId).ToOne();
+                                                            if (optionItem == null)
+                                                                continue;
                                                             customizationOption.title = optionItem.Name;
                                                             // The option price comes from the section entry
                                                             // rather than from the item or modifier row, so the
@@ -179,6 +180,8 @@ namespace ralnoTia.Routes.V1.Chowly
                                                             var customizationOption = new CustomizationOption();
                                                             customizationOption.plu = $"OM-{chowlySectionOption.ItemId}";
                                                             var optionModiy = MySqlORM.DB.Select<ModifyItems>().Where(s => s.Id == chowlySectionOption.ItemId).ToOne();
+                                                            if (optionModiy == null)
+                                                                continue;
                                                             customizationOption.title = optionModiy.Name;
                                                             customizationOption.price = (decimal)chowlySectionOption.Price;
                                                             customizationOption.pickup_price = (decimal)chowlySectionOption.Price;
