@@ -105,6 +105,12 @@ namespace Tests
 
             // An unknown badge punches nobody.
             Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/clockinout", new { Barcode = badge + "x" }, token: "", station: station).StatusCode);
+
+            // An open clock-in that was deleted: the clock-out is refused once, then the clerk can clock in again.
+            uint open = (uint)Json(HttpMethod.Post, "/v1/common/clockinout", new { Barcode = badge }, token: "")["ClockList"]["Id"];
+            Json(HttpMethod.Delete, $"/v1/common/clockinout/{open}");
+            Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/clockinout", new { Barcode = badge }, token: "", station: station).StatusCode);
+            Assert.NotEqual(open, (uint)Json(HttpMethod.Post, "/v1/common/clockinout", new { Barcode = badge }, token: "")["ClockList"]["Id"]);
         }
 
         [Fact] // J66

@@ -200,6 +200,11 @@ namespace ralnoTia.Routes.V1.Common
               {
                 // Clock Out
                 items = MySqlORM.DB.Select<ClockInOutList>().Where(c => (c.Id == user.Punch)).First();
+                if (items == null)
+                {
+                  MySqlORM.DB.Update<UserList>().Set(u => u.Punch, 0u).Where(u => u.Id == user.Id).ExecuteAffrows();
+                  throw new InvalidOperationException("Clock In Record Not Found!");
+                }
                 items.ClockOut = DateTime.Now;
                 MySqlORM.DB.Update<ClockInOutList>().Set(c => c.ClockOut, items.ClockOut)
                   .Where(c => c.Id == user.Punch).ExecuteAffrows();
