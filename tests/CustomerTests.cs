@@ -34,7 +34,7 @@ namespace Tests
             string card = UniqueDigits("GC");
             WithCloud("giftcard", () =>
             {
-                f.Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 50m, Name = "Gift Buyer" });
+                f.Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 50m, Name = "Gift Buyer " + card });
                 f.Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = 25m });
             });
 
@@ -48,6 +48,12 @@ namespace Tests
             Assert.Equal(cloud["id"].ToString(), row.CloudId);
             Assert.Equal(75m, (decimal)cloud["balance"]);
             Assert.Equal(new[] { 50m, 25m }, f.Outside.Kept($"giftcards/{row.CloudId}/transactions").Select(t => (decimal)t["amount"]));
+            // Listed by name while sync is on, only that card comes back, not every card in the cloud.
+            WithCloud("giftcard", () =>
+            {
+                f.Json(HttpMethod.Post, "/v1/common/giftcard", new { Card = card + "9", Amount = 5m, Name = "Other Buyer" });
+                Assert.Equal(card, (string)f.Json(HttpMethod.Get, $"/v1/common/giftcard/1/100/filter?name=Gift%20Buyer%20{card}")["List"].Single()["Card"]);
+            });
 
             // A negative amount is refused and changes nothing.
             Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = -5m }).StatusCode);

@@ -135,12 +135,11 @@ namespace ralnoTia.Routes.V1.Common
                     var getAll = query.ToList();
 
                     // Log local response
-                    string localResponseLog = JsonConvert.SerializeObject(getAll);
-                    Logger.Info($"LOCAL GIFT CARD LIST RESPONSE: {localResponseLog}");
+                    Logger.Info($"LOCAL GIFT CARD LIST RESPONSE: {getAll.Count} records");
 
 
                     // Try to get data from cloud if sync is enabled
-                    if (isCloudSyncEnabled)
+                    if (isCloudSyncEnabled && myParam.Keys.All(k => k == "startdate" || k == "enddate" || k == "card"))
                     {
                         try
                         {
@@ -196,8 +195,7 @@ namespace ralnoTia.Routes.V1.Common
                             var cloudResponse = await cloudHttpClient.GetCloudListAsync<CloudGiftCardModel>("giftcards", page, perPage, cloudParams);
 
                             // Log raw cloud response
-                            string cloudResponseLog = JsonConvert.SerializeObject(cloudResponse);
-                            Logger.Info($"CLOUD GIFT CARD RAW RESPONSE: {cloudResponseLog}");
+                            Logger.Info($"CLOUD GIFT CARD RAW RESPONSE: {cloudResponse?.Data?.List?.Count ?? 0} records");
 
                             // Transform cloud data to match local format
                             if (cloudResponse?.Data?.List != null)
@@ -251,12 +249,10 @@ namespace ralnoTia.Routes.V1.Common
                                 cloudData.Amount = cloudResponse.Data.List.Sum(t => t.Balance);
 
                                 // Log mapped cloud data
-                                string cloudMappedLog = JsonConvert.SerializeObject(mappedCards);
-                                Logger.Info($"CLOUD GIFT CARD MAPPED LIST: {cloudMappedLog}");
+                                Logger.Info($"CLOUD GIFT CARD MAPPED LIST: {mappedCards.Count} records");
 
                                 // Log final formatted cloud data
-                                string cloudFormattedLog = JsonConvert.SerializeObject(cloudData);
-                                Logger.Info($"CLOUD FORMATTED DATA FOR FRONTEND: {cloudFormattedLog}");
+                                Logger.Info($"CLOUD FORMATTED DATA FOR FRONTEND: {cloudData.Count} records");
 
                                 string cloudJson = SerializeData(cloudData);
                                 myResponse.WithContentType("application/json").WithCORS().WithCode(System.Net.HttpStatusCode.OK);
@@ -279,8 +275,7 @@ namespace ralnoTia.Routes.V1.Common
                     AllData.Amount = MySqlORM.DB.Select<GiftCards>().Sum(t => t.Amount);
 
                     // Log final local formatted data
-                    string localFormattedLog = JsonConvert.SerializeObject(AllData);
-                    Logger.Info($"LOCAL FORMATTED DATA FOR FRONTEND: {localFormattedLog}");
+                    Logger.Info($"LOCAL FORMATTED DATA FOR FRONTEND: {AllData.Count} records");
 
                     string json = SerializeData(AllData);
                     myResponse.WithContentType("application/json").WithCORS().WithCode(System.Net.HttpStatusCode.OK);
@@ -507,10 +502,10 @@ namespace ralnoTia.Routes.V1.Common
                         else
                         {
                             //更新储值卡
-                            cardBalance = cardInfo.Amount + giftCard.Amount;
-                            MySqlORM.DB.Update<GiftCards>().Where(g => g.Id == cardInfo.Id).Set(g => g.Amount == cardBalance).Set(g => g.CloudId == cardInfo.CloudId).ExecuteAffrows();
+                            MySqlORM.DB.Update<GiftCards>().Where(g => g.Id == cardInfo.Id).Set(g => g.Amount + giftCard.Amount).Set(g => g.CloudId == cardInfo.CloudId).ExecuteAffrows();
 
                             myEntity = MySqlORM.DB.Select<GiftCards>().Where(g => g.Id == cardInfo.Id).First();
+                            cardBalance = myEntity.Amount;
 
                             if (giftCard.Amount != 0)
                             {
@@ -626,7 +621,7 @@ namespace ralnoTia.Routes.V1.Common
                     var dt = reader.ReadToEnd();
 
                     // Log the incoming data for debugging
-                    Logger.Info($"Incoming gift card PUT JSON: {dt}");
+                    Logger.Info($"Incoming gift card PUT JSON: {dt.Length} characters");
 
                     GiftCardModel giftCard;
 
@@ -844,7 +839,10 @@ namespace ralnoTia.Routes.V1.Common
                         MySqlORM.DB.Transaction(() =>
                         {
                             // Save the gift card
-                            MySqlORM.DB.GetGuidRepository<GiftCards>().InsertOrUpdate(myEntity);
+                            MySqlORM.DB.Update<GiftCards>().Where(g => g.Id == cardInfo.Id).Set(g => g.Amount + giftCard.GiftCard.Amount).ExecuteAffrows();
+                            myEntity = MySqlORM.DB.Select<GiftCards>().Where(g => g.Id == cardInfo.Id).First();
+                            cardBalance = myEntity.Amount;
+                            cardHistory.Balance = cardBalance;
 
                             // Save history record
                             MySqlORM.DB.GetRepository<GiftCardHistories>().Insert(cardHistory);
