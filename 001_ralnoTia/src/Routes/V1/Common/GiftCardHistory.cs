@@ -120,7 +120,7 @@ namespace ralnoTia.Routes.V1.Common
                 finally { Profiler.Print(); }
             }, HttpMethods.Method.POST.ToString());
 
-            SimpleHttp.Route.Add(route + "{id}", (myRequest, myResponse, data) =>
+            SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
             {
                 try
                 {
