@@ -87,9 +87,8 @@ namespace ralnoTia.Routes.V1.Menus
 
 
                     string json = SerializeData(myCategory);
-                    string _Response = SerializeData(json);
-                    myResponse.WithCORS().WithCode(HttpStatusCode.OK);
-                    GZipResponse(_Response, myRequest, myResponse);
+                    myResponse.WithContentType("application/json").WithCORS().WithCode(HttpStatusCode.OK);
+                    GZipResponse(json, myRequest, myResponse);
 
                 }
                 catch (Exception ex)
