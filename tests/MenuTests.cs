@@ -78,6 +78,12 @@ namespace Tests
             Assert.Equal(i, (uint)f.Json(HttpMethod.Get, "/v1/menus/dbitem/bycagegory/" + c).Single()["Id"]);
             Assert.Contains(f.Json(HttpMethod.Get, "/v1/cache/cachecategorylist"), x => (uint)x["Id"] == c);
             Assert.Equal(c, (uint)f.Json(HttpMethod.Put, "/v1/menus/query/categoriesfromitem", new[] { i }).Single()["CategoryId"]);
+
+            // One category is read with its items, and all of its item links are listed.
+            Assert.Equal(i, (uint)f.Json(HttpMethod.Get, "/v1/menus/category/" + c)["Items"].Single()["Id"]);
+            uint second = Item(Unique("I"), 5m);
+            Batch(Add("Menus.MenuCategoriesToItems", new { CategoryId = c, ItemId = second, Sort = 2 }));
+            Assert.Equal(new[] { i, second }, f.Json(HttpMethod.Get, "/v1/menus/menucategorytoitem/" + c).Select(x => (uint)x["ItemId"]).OrderBy(x => x));
         }
 
         [Fact] // J4

@@ -50,7 +50,7 @@ namespace ralnoTia.Routes.V1.Menus
             {
                 try
                 {
-                    var items = GlobalCache.MenuListCache.MenuCategoriesToItems.Find(ul => ul.CategoryId == ulong.Parse(data["id"]));
+                    var items = GlobalCache.MenuListCache.MenuCategoriesToItems.Where(ul => ul.CategoryId == ulong.Parse(data["id"])).ToList();
                     // Serialize the data
                     var jsonResponse = SerializeData(items);
 
