@@ -131,6 +131,10 @@ namespace Tests
             Assert.Equal(new[] { "1 Main St", "2 Side Rd" }, got["Address"].Select(a => (string)a["Street"]).OrderBy(s => s));
             var found = f.Json(HttpMethod.Get, $"/v1/orders/customer/1/10/filter?phone={phone}");
             Assert.Equal(id, (uint)found["List"].Single()["Id"]);
+            // Listed by phone, only this customer's addresses come back.
+            f.Json(HttpMethod.Post, "/v1/orders/customaddress", new { Pid = 0, Street = "3 Nobody Ln", City = "Ogdenville" });
+            var addresses = f.Json(HttpMethod.Get, $"/v1/orders/customaddress/1/100/filter?phone={phone}");
+            Assert.Equal(new[] { id, id }, addresses["List"].Select(a => (uint)a["Pid"]));
 
             f.Json(HttpMethod.Delete, $"/v1/orders/customer/{id}");
             Assert.False(MySqlORM.DB.Select<Customers>().Where(c => c.Id == id).Any());

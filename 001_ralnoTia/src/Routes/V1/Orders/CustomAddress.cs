@@ -72,6 +72,11 @@ namespace ralnoTia.Routes.V1.Orders
                     queryObj.Add("Filters", jArray);
                     var filer = JsonConvert.DeserializeObject<FreeSql.Internal.Model.DynamicFilterInfo>($"{queryObj}");
                     var order = DB.Select<Entity.Order.CustomerAddress>();
+                    if (!string.IsNullOrEmpty(phone))
+                    {
+                        var customerIds = DB.Select<Entity.Order.Customers>().Where(c => c.Phone.StartsWith(phone) || c.Phone.EndsWith(phone)).ToList(c => c.Id);
+                        order.Where(d => customerIds.Contains(d.Pid));
+                    }
                     if (dateFlag)
                     {
                         order.Where(d => d.CreatedAt.Between(startDate, endDate));
