@@ -193,7 +193,7 @@ namespace ralnoTia.Routes.V1.Orders
                             if (cloudPhoneResponse == null)
                             {
                                 Logger.Info($"No response from phone lookup for: {Phone}");
-                                return;
+                                throw new InvalidOperationException($"No response from phone lookup for: {Phone}");
                             }
                             
                             Logger.Info($"Phone lookup response: {Newtonsoft.Json.JsonConvert.SerializeObject(cloudPhoneResponse)}");
@@ -949,7 +949,7 @@ namespace ralnoTia.Routes.V1.Orders
                             }
                             
                             // Check cloud database for duplicate phone number if not a cloud-only update
-                            if (!string.IsNullOrEmpty(items.Phone) && isCloudSyncEnabled && !isCloudOnly)
+                            if (!string.IsNullOrEmpty(items.Phone) && isCloudSyncEnabled && !isCloudOnly && myEntity == null)
                             {
                                 try
                                 {
@@ -1000,7 +1000,7 @@ namespace ralnoTia.Routes.V1.Orders
                             
                             // IMPORTANT: Only save locally if this is not a cloud-only update
                             // This prevents creating duplicates when the cloud API already handled it
-                            if (!isCloudOnly)
+                            if (!isCloudOnly && myEntity == null)
                             {
                                 // Save to local database
                                 using (var tran = MySqlORM.DB.CreateUnitOfWork())
@@ -1020,7 +1020,7 @@ namespace ralnoTia.Routes.V1.Orders
                                     }
                                 }
                             }
-                            else
+                            else if (myEntity == null)
                             {
                                 // For cloud-only updates, use the items object as our response without local creation
                                 Logger.Info($"Using cloud-only record without local insertion");
@@ -1098,6 +1098,7 @@ namespace ralnoTia.Routes.V1.Orders
                                     // IMPORTANT: ALWAYS PREVENT DUPLICATE CONSTRAINT ERRORS
                                     // If this looks like a Create operation but there's already a phone number in the cloud
                                     // that doesn't match our CloudId, we'd get a duplicate constraint error
+                                    bool accountCreated = false;
                                     if (operation == SyncOperation.Create && string.IsNullOrEmpty(myEntity.CloudId))
                                     {
                                         // Try to use the loyalty account endpoint which can handle both account and customer creation
@@ -1138,6 +1139,7 @@ namespace ralnoTia.Routes.V1.Orders
                                                 
                                             // Update entity object
                                             myEntity.CloudId = accountCloudId;
+                                            accountCreated = true;
                                             Logger.Info($"Stored loyalty account ID {accountCloudId} in CloudId field");
                                         }
                                         else
@@ -1203,11 +1205,16 @@ namespace ralnoTia.Routes.V1.Orders
                                         Logger.Info($"Setting cloud model Id to CloudId: {cloudModel.Id}");
                                     }
                                     
-                                    var (success, newCloudId) = await _customerCloudClient.SyncAsync(
-                                        entityIdForSync, 
-                                        cloudModel,
-                                        operation
-                                    );
+                                    bool success = accountCreated;
+                                    string newCloudId = myEntity.CloudId;
+                                    if (!accountCreated)
+                                    {
+                                        (success, newCloudId) = await _customerCloudClient.SyncAsync(
+                                            entityIdForSync, 
+                                            cloudModel,
+                                            operation
+                                        );
+                                    }
                                     
                                     if (success && !string.IsNullOrEmpty(newCloudId))
                                     {
@@ -1664,14 +1671,24 @@ namespace ralnoTia.Routes.V1.Orders
                                     }
                                     else if (!success)
                                     {
-                                        // Log the failure but continue processing
+                                        // Log the failure; cloud-only records have no other copy, so report it
                                         Logger.Error($"Cloud sync failed for operation {operation} with entity ID {entityIdForSync}");
+                                        if (isCloudOnly)
+                                        {
+                                            myResponse.WithContentType("application/json");
+                                            myResponse.WithCORS();
+                                            myResponse.WithCode(HttpStatusCode.BadRequest);
+                                            GZipResponse("Failed to update customer in the cloud database", myRequest, myResponse);
+                                            return;
+                                        }
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     Logger.Exception(ex);
                                     Logger.Error($"Cloud sync failed for loyalty customer: {ex.Message}");
+                                    // cloud-only records have no other copy, so report it
+                                    if (isCloudOnly) throw;
                                 }
                             }
                             
