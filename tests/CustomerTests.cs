@@ -101,6 +101,7 @@ namespace Tests
                 Assert.Equal(rule["id"].ToString(), MySqlORM.DB.Select<LoyaltyRules>().Where(r => r.Id == pointId).First().CloudId);
                 var reward = f.Outside.Kept("loyalty/reward").Last(r => (string)r["merchantId"] == "m-tcust");
                 Assert.Equal((100, 5m), ((int)reward["pointCost"], (decimal)reward["creditAmount"]));
+                Assert.True((DateTime)reward["endDate"] > DateTime.UtcNow, "the reward has already ended");
                 Assert.Equal(reward["id"].ToString(), MySqlORM.DB.Select<LoyaltyRules>().Where(r => r.Id == redeemId).First().CloudId);
             }
             finally

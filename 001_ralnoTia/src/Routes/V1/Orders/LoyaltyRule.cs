@@ -194,7 +194,7 @@ namespace ralnoTia.Routes.V1.Orders
                                                 CreditAmount = decimal.Parse(cashValue),
                                                 Status = items.Status == 1 ? 1 : 0, // Map Active status
                                                 StartDate = DateTime.UtcNow,
-                                                EndDate = new DateTime(2025, 12, 31, 23, 59, 59, DateTimeKind.Utc), // Fixed end date
+                                                EndDate = new DateTime(DateTime.MaxValue.Year, 12, 31, 23, 59, 59, DateTimeKind.Utc), // No end date
                                                 MaxRedemptionsPerCustomer = 0 // No limit
                                             };
 
