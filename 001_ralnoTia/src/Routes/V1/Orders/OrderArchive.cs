@@ -34,13 +34,13 @@ namespace ralnoTia.Routes.V1.Orders
                                 DB.Update<OrderLists>()
                                   .Set(o => o.IsArchive == 1)
                                   .Where(o => o.CreatedAt <= DateTime.Parse(stringJSON))
-                                  .ExecuteAffrowsAsync();
+                                  .ExecuteAffrows();
 
                                 // 执行 OrderPayments 更新
                                 DB.Update<OrderPayments>()
                                   .Set(o => o.IsArchive == 1)
                                   .Where(o => o.CreatedAt <= DateTime.Parse(stringJSON))
-                                  .ExecuteAffrowsAsync();
+                                  .ExecuteAffrows();
 
                                 var data1 = SerializeData(1);
                                 response.WithContentType("application/json");
@@ -71,13 +71,13 @@ namespace ralnoTia.Routes.V1.Orders
                                 DB.Update<OrderLists>()
                                 .Set(o => o.IsArchive == 0)
                                    .Where(o => o.CreatedAt >= DateTime.Parse(stringJSON))
-                                   .ExecuteAffrowsAsync();
+                                   .ExecuteAffrows();
 
                                 // 执行 OrderPayments 更新
                                 DB.Update<OrderPayments>()
                                   .Set(o => o.IsArchive == 0)
                                   .Where(o => o.CreatedAt >= DateTime.Parse(stringJSON))
-                                  .ExecuteAffrowsAsync();
+                                  .ExecuteAffrows();
 
                                 var data1 = SerializeData(1);
                                 response.WithContentType("application/json");
