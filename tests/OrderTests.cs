@@ -119,6 +119,10 @@ namespace Tests
             Assert.Equal(new[] { id }, f.Json(Get, $"/v1/orders/orderlist/filter?CustomerId={customer}").Select(o => (uint)o["Id"]));
             Assert.True((bool)f.Json(Get, $"/v1/orders/orderfilters/filter?orderType=2&status=0&customerId={customer}"));
             Assert.False((bool)f.Json(Get, $"/v1/orders/orderfilters/filter?orderType=1|3&customerId={customer}"));
+            // Narrowed by how the order was paid.
+            Exec("INSERT INTO order_payments (order_id, payment_method) VALUES (@p0, 1)", id);
+            Assert.True((bool)f.Json(Get, $"/v1/orders/orderfilters/filter?paymentMethod=1&customerId={customer}"));
+            Assert.False((bool)f.Json(Get, $"/v1/orders/orderfilters/filter?paymentMethod=2|3&customerId={customer}"));
             var history = f.Json(Get, $"/v1/orders/orderhistory/1/10/filter?customerId={customer}");
             Assert.Equal(1, (int)history["Count"]);
             Assert.Equal(id, (uint)history["List"][0]["Id"]);

@@ -87,6 +87,11 @@ namespace ralnoTia.Routes.V1.Orders
                         {
                             orders.Where(o => sendStatus.Contains((short)o.SendStatus));
                         }
+                        if (paymentMethod != null)
+                        {
+                            var paidOrderIds = DB.Select<OrderPayments>().Where(p => paymentMethod.Contains(p.PaymentMethod)).ToList(p => p.OrderId);
+                            orders.Where(o => paidOrderIds.Contains(o.Id));
+                        }
                         if (filters.Filters.Count > 0)
                         {
                             orders.WhereDynamicFilter(filters);
