@@ -100,6 +100,7 @@ namespace ralnoTia.Routes.V1.Orders
                         {
                             var body = reader.ReadToEnd();
                             OrderItemAdditionals item = JsonConvert.DeserializeObject<OrderItemAdditionals>(body);
+                            item.Id = UInt32.Parse(data["id"]);
                             var response = MySqlORM.DB.GetGuidRepository<OrderItemAdditionals>().InsertOrUpdate(item);
                             var result = SerializeData(response);
 
