@@ -73,6 +73,11 @@ namespace Tests
             var reopened = MySqlORM.DB.Select<OrderKds>().Where(k => k.Id == kdsId).ToOne();
             Assert.Equal((sbyte)0, reopened.Status);
             Assert.Equal((sbyte)1, reopened.IsCallback);
+            Assert.Contains(s.Json(HttpMethod.Get, $"/v1/orders/orderkdsdisplay/kds/{s.Kds}/0/0/0/0"), t => (uint)t["OrderId"] == orderId);
+
+            // A deleted ticket leaves the screen.
+            s.Json(HttpMethod.Put, $"/v1/orders/orderkdsdisplay/{kdsId}/delete", new { });
+            Assert.DoesNotContain(s.Json(HttpMethod.Get, $"/v1/orders/orderkdsdisplay/kds/{s.Kds}/0/0/0/0"), t => (uint)t["OrderId"] == orderId);
         }
 
         [Fact] // J51

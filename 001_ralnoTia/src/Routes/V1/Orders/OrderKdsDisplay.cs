@@ -79,6 +79,7 @@ namespace ralnoTia.Routes.V1.Orders
                         .OrderBy(p=>p.Priority)
                         .Where(p=>p.Packer==packer)
                         .Where(p => p.Status == status)
+                        .Where(p => p.IsDeleted == isDeleted)
                         ;
                     if (orderId != 0)
                     { 
@@ -102,7 +103,7 @@ namespace ralnoTia.Routes.V1.Orders
                         {                        
                             orderitem.Language = CommonCache.LanguageList.Where(c=> c.RefId == orderitem.ItemId).Where(c=> c.FormSlug == 3).ToList();
 
-                            List<uint> PrinterLists = orderitem.PrinterId.Split(',').Select(s => uint.Parse(s)).ToList();
+                            List<uint> PrinterLists = (orderitem.PrinterId ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => uint.Parse(s)).ToList();
                             if (PrinterLists.Contains(printerId))
                             {
                                 orderitem.Additionals = orderitem.Additionals.Where(a =>
@@ -204,7 +205,7 @@ namespace ralnoTia.Routes.V1.Orders
                         {  
                             orderitem.Language = CommonCache.LanguageList.Where(c=> c.RefId == orderitem.ItemId).Where(c=> c.FormSlug == 3).ToList();
 
-                            List<uint> PrinterLists = orderitem.PrinterId.Split(',').Select(s => uint.Parse(s)).ToList();
+                            List<uint> PrinterLists = (orderitem.PrinterId ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => uint.Parse(s)).ToList();
                             if (PrinterLists.Contains(printerId))
                             {
                                 orderitem.Additionals = orderitem.Additionals.Where(a =>
@@ -334,11 +335,11 @@ namespace ralnoTia.Routes.V1.Orders
                             {
                                 OrderKds thisOrder = MySqlORM.DB.Select<OrderKds>()
                                     .Where(o => o.Status == 0)
-                                    .OrderByDescending(o => o.Priority).First();
+                                    .OrderBy(o => o.Priority).First();
                                 if(thisOrder != null)
                                 {
                                     MySqlORM.DB.Update<OrderKds>()
-                                        .Set(o => o.Priority == thisOrder.Priority + 1)
+                                        .Set(o => o.Priority == thisOrder.Priority - 1)
                                         .Where(o => o.Id == kdsId).ExecuteAffrows();
                                 }
                                
