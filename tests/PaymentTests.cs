@@ -123,6 +123,12 @@ namespace Tests
             uint batchId = (uint)s.Json(Put, "/v1/payments/batchterminal/0")["BatchId"];
             Assert.Equal(batchId, Payment(payment.Id).BatchId);
 
+            // Tips the order already took online are set again, not added twice.
+            var (tipped, _) = s.NewOrder(20m, "Soup");
+            Exec("UPDATE order_lists SET tips = 3 WHERE id = @p0", tipped);
+            s.Json(Post, $"/v1/payments/standalonepayment/{s.Station}", new { OrderId = tipped, Type = 1, PaymentMethod = 1, Total = 20m, Paid = 23m, Tips = 3.00m, IsOnlineTips = 1 });
+            Assert.Equal(3m, s.Order(tipped).Tips);
+
             // Paid by points: the points log is written and the member's points go down.
             uint member = (uint)Exec("INSERT INTO loyalty_customers (name, phone, points, status) VALUES ('Pat Points', @p0, 500, 1)", UniqueDigits("56"));
             var (pointsOrder, _) = s.NewOrder(5m, "Tea");

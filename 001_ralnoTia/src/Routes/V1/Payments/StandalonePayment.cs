@@ -166,6 +166,7 @@ namespace ralnoTia.Routes.V1.Payments
                             Paid = payment.Paid - payment.Tips,
                             Change = payment.Change,
                             SplitId = payment.SplitId,
+                            IsOnlineTips = payment.IsOnlineTips,
                             ExtralType = payment.ExtralType
                         };
                         myOrderPaymentEntity.Station = int.Parse(stationID);
