@@ -172,6 +172,15 @@ namespace Tests
             Assert.Equal((20m, "wrong card", (sbyte)1), (row.ApprovedAmount, row.Notes, row.Status));
             Assert.Equal(row.Id, (uint)voided["Id"]);
             Assert.Equal(((sbyte)0, (sbyte)0), (s.Order(orderId).Status, s.Order(orderId).PaymentStatus));
+
+            // A points payment that this route does not void keeps the member's points spent.
+            uint member = (uint)Exec("INSERT INTO loyalty_customers (name, phone, points, status) VALUES ('Val Void', @p0, 500, 1)", UniqueDigits("57"));
+            var (pointsOrder, _) = s.NewOrder(5m, "Tea");
+            s.Json(Post, "/v1/payments/orderpayment", new { OrderId = pointsOrder, Type = 1, PaymentMethod = 4, LoyaltyID = member, Points = 100m, Total = 5m, Paid = 5m, Status = 1 });
+            Assert.Equal(400m, MySqlORM.DB.Select<LoyaltyCustomers>().Where(c => c.Id == member).ToOne().Points);
+            uint points = System.Convert.ToUInt32(Scalar("SELECT id FROM order_payments WHERE order_id = @p0", pointsOrder));
+            s.Json(Get, "/v1/payments/voidpayment", new { Id = points, Terminal = s.Terminal });
+            Assert.Equal(400m, MySqlORM.DB.Select<LoyaltyCustomers>().Where(c => c.Id == member).ToOne().Points);
         }
 
         [Fact] // J57

@@ -160,7 +160,8 @@ namespace ralnoTia.Routes.V1.Payments
                                 }
                             }
 
-                            ReturnLoyalty(orderPayment);
+                            if (payment != null && payment.Status == 1)
+                                ReturnLoyalty(orderPayment);
 
                             myResponse.WithContentType("application/json")
                                       .WithCORS()
@@ -271,7 +272,8 @@ namespace ralnoTia.Routes.V1.Payments
                                 }
                             }
 
-                            ReturnLoyalty(orderPayment);
+                            if (payment != null && payment.Status == 1)
+                                ReturnLoyalty(orderPayment);
 
                             myResponse.WithContentType("application/json")
                                       .WithCORS()
