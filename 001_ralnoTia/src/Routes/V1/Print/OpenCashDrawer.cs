@@ -90,7 +90,7 @@ namespace ralnoTia.Routes.V1.Print
                         }
 
 
-                    });
+                    }).GetAwaiter().GetResult();
 
 
 
