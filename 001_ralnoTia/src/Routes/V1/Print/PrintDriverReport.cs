@@ -81,15 +81,15 @@ namespace ralnoTia.Routes.V1.Print
                                     if (!string.IsNullOrEmpty(reportDriverModel.StartDate) && !string.IsNullOrEmpty(reportDriverModel.EndDate))
                                     {
                                         startDate = DateTime.Parse(startDate.ToShortDateString() + " " + startTime.ToString());
-                                        if (string.IsNullOrEmpty(reportDriverModel.EndDate))
+                                        if (!string.IsNullOrEmpty(reportDriverModel.EndDate))
                                         {
                                             if (TimeSpan.Parse("00:00:00") == endTime)
                                             {
-                                                endDate = DateTime.Parse(startDate.ToShortDateString() + " " + endTime.ToString());
+                                                endDate = DateTime.Parse(endDate.ToShortDateString() + " " + endTime.ToString()).AddDays(1).AddSeconds(-1);
                                             }
                                             else
                                             {
-                                                endDate = DateTime.Parse(startDate.ToShortDateString() + " " + endTime.ToString());
+                                                endDate = DateTime.Parse(endDate.ToShortDateString() + " " + endTime.ToString());
                                             }
 
                                         }
