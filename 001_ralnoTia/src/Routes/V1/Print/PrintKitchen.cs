@@ -34,6 +34,7 @@ namespace ralnoTia.Routes.V1.Print
                                 var stationID = myRequest.Headers.Get("StationID");
                                 bool downloadLabels = false;
                                 bool downloadChecklist = false;
+                                bool printFailed = false;
                                 DateTime scheduledTime = DateTime.Now;
                                 ralnoTia.Models.OrderListModel order = new ralnoTia.Models.OrderListModel();
                                 ralnoTia.Entity.Order.OrderLists myOrder = ralnoTia.Common.MySqlORM.DB.Select<ralnoTia.Entity.Order.OrderLists>()
@@ -432,7 +433,7 @@ namespace ralnoTia.Routes.V1.Print
                                         orderUpdate.ExecuteAffrows();
                                     }
                                 }
-                                catch { }
+                                catch { printFailed = true; }
                                 #endregion
                                 var update = ralnoTia.Common.MySqlORM.DB.Update<ralnoTia.Entity.Order.OrderItems>().Set(o => o.Status == 1);
                                 if (int.Parse(data["printOption"]) == 1)
@@ -450,7 +451,8 @@ namespace ralnoTia.Routes.V1.Print
                                 }
                                 update.Where(o => o.OrderId == myOrder.Id);
                                 update.Where(item => item.Status == 0);
-                                update.ExecuteAffrows();
+                                if (!printFailed)
+                                    update.ExecuteAffrows();
 
                                 List<ralnoTia.Entity.Order.OrderItems> allItem = ralnoTia.Common.MySqlORM.DB.Select<ralnoTia.Entity.Order.OrderItems>().Where(item => item.OrderId == myOrder.Id)
                                 .Where(item => item.Status != -1).ToList();
