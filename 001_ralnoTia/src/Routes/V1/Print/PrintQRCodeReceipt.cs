@@ -25,7 +25,6 @@ namespace ralnoTia.Routes.V1.Print
     {
 
         private string route;
-        private string paymentKey;
 
         public PrintQRCodeReceipt()
         {
@@ -38,7 +37,7 @@ namespace ralnoTia.Routes.V1.Print
                     {
                         using (StreamReader stmReader = new StreamReader(stream, myRequest.ContentEncoding))
                         {
-                            paymentKey = myRequest.Headers.Get("paymentKey");
+                            string paymentKey = myRequest.Headers.Get("paymentKey");
 
                             string body = stmReader.ReadToEnd();
                             JObject J = JsonConvert.DeserializeObject<JObject>(body);
