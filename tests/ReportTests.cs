@@ -146,6 +146,10 @@ namespace Tests
             string detail = Printed(HttpMethod.Get, "/v1/print/printdetailreport/filter?" + Range(day));
             Assert.Contains("Detail Report", detail);
             Line(detail, "03/06 12:00", "$44.00", "$6.00", "$50.00");
+            // Narrowed to the server, the same rows and totals print.
+            string server = Convert.ToString(Scalar("SELECT operator_id FROM order_payments WHERE order_id = @p0", p));
+            Line(Printed(HttpMethod.Get, "/v1/print/printdetailreport/filter?" + Range(day) + "&operatorIds=" + server), "03/06 12:00", "$44.00", "$6.00", "$50.00");
+            Line(Printed(HttpMethod.Post, "/v1/print/printsummaryreport", new { range.startDate, range.endDate, operatorIds = "1" }), "Net Sales", "$40.00");
 
             string platform = Printed(HttpMethod.Get, "/v1/print/printplatformreport/filter?" + Range(day));
             Assert.Contains("Report Eats", platform);

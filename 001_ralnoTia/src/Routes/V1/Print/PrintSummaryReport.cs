@@ -122,8 +122,8 @@ namespace ralnoTia.Routes.V1.Print
                                 {
                                     JObject item = new JObject
                                 {
-                                    { "Field", "Server.Name"},
-                                    { "Operator", "Eq"},
+                                    { "Field", "OperatorId"},
+                                    { "Operator", "Any"},
                                     { "Value", param.Value.ToString()}
                                 };
 
