@@ -207,7 +207,11 @@ namespace ralnoTia.Routes.V1.Print
 
 												// When the option is missing, order.Items keeps
 												// whatever was set last. That is the void items if a
-												// kitchen printer matched, and otherwise null.
+												// kitchen printer matched, and otherwise the void items too.
+												if (order.Items == null)
+												{
+													order.Items = myVoidItems;
+												}
 												SettingConfigOptions Packerincrement = SettingListCache.SettingConfigOptions.Find(t => t.Title.ToLower() == "packerItemIncrement".ToLower());
 												if (Packerincrement != null)
 												{
