@@ -86,6 +86,7 @@ namespace ralnoTia.Routes.V1.Promotions
                             // body.
                             var data2 = MySqlORM.DB.GetGuidRepository<PromotionSpecialHour>().InsertOrUpdate(myOrder);
                             var value = SerializeData(data2);
+                            InitCacheList.InitSetting();
                             myResponse.WithContentType("application/json")
                                       .WithCORS()
                                       .WithCode(HttpStatusCode.OK);
