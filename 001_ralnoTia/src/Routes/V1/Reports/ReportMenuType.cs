@@ -86,6 +86,7 @@ namespace ralnoTia.Routes.V1.Reports
                     var dynamicFilter = JsonConvert.DeserializeObject<DynamicFilterInfo>(newJson.ToString());
                     var MyOrderQuery = MySqlORM.DB.Select<OrderLists>();
                     MyOrderQuery.Where(d => d.CreatedAt.Between(startDate, endDate));
+                    if (arrayJson.Count > 0) MyOrderQuery.WhereDynamicFilter(dynamicFilter);
                     var MyOrderLists = MyOrderQuery.IncludeMany(a => a.Payments).IncludeMany(a => a.OrderItemList).ToList();
 
                     // Include Order Items by Menu Type
@@ -115,7 +116,7 @@ namespace ralnoTia.Routes.V1.Reports
 
                             var vv = myMenuType.Value.Where(m => catIDs.Contains(m.ItemId) && m.MenuType == myMenuType.Key.Id).Sum(m => m.Total);
                             if (vv == 0) continue;
-                            data2.Add(category.Name, vv);
+                            data2[category.Name] = (data2.TryGetValue(category.Name, out var sum) ? (decimal)sum : 0) + vv;
                         }
                     }
 
