@@ -250,8 +250,8 @@ namespace ralnoTia.Routes.V1.Reports
                     // Online order
                     if (!ignoreList.Contains(6) && order.OrderType == 8)
                     {
-                        onlinePaymentTotal += order.Payments.Where(p => p.PaymentMethod == 6).Sum(o => o.Paid);
-                        onlinePaymentTipsTotal += order.Payments.Where(p => p.PaymentMethod == 6).Sum(o => o.Tips);
+                        onlinePaymentTotal += order.Payments.Where(p => p.Status != -1 && p.PaymentMethod == 6).Sum(o => o.Paid);
+                        onlinePaymentTipsTotal += order.Payments.Where(p => p.Status != -1 && p.PaymentMethod == 6).Sum(o => o.Tips);
                     }
                 }
 
