@@ -107,6 +107,7 @@ namespace ralnoTia.Routes.V1.Setting
                         {
                             var json = reader.ReadToEnd();
                             var Mer = JsonConvert.DeserializeObject<SettingTerminalLists>(json);
+                            Mer.Id = int.Parse(data["id"]);
                             var res = MySqlORM.DB.GetGuidRepository<SettingTerminalLists>().InsertOrUpdate(Mer);
                             string resultBody = SerializeData(res);
                             InitCacheList.InitSetting();
