@@ -233,7 +233,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                                                     CreditAmount = decimal.Parse(cashValue),
                                                     Status = rule.Status == 1 ? 1 : 0,
                                                     StartDate = DateTime.UtcNow,
-                                                    EndDate = new DateTime(2025, 12, 31, 23, 59, 59, DateTimeKind.Utc),
+                                                    EndDate = new DateTime(DateTime.MaxValue.Year, 12, 31, 23, 59, 59, DateTimeKind.Utc),
                                                     MaxRedemptionsPerCustomer = 0
                                                 };
 
