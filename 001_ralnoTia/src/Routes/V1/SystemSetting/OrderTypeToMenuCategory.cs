@@ -117,7 +117,17 @@ namespace ralnoTia.Routes.V1.SystemSetting
                             }
 
                             List<uint> result = eCategory.Except(ids).ToList();
+                            var removedEntities = MySqlORM.DB.Select<SystemOrderTypeToMenuCategory>().Where(e => result.Contains(e.Id)).ToList();
                             MySqlORM.DB.Delete<SystemOrderTypeToMenuCategory>(result).ExecuteAffrows();
+
+                            // Queue removed mappings for sync if enabled
+                            if (cloudSettings != null && cloudSettings.CloudSyncEnabled)
+                            {
+                                foreach (var removed in removedEntities)
+                                {
+                                    await _syncService.QueueForSync(removed, SyncOperation.Delete);
+                                }
+                            }
 
                             string json = SerializeData(myEntities);
                             InitCacheList.InitSetting();
