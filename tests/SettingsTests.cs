@@ -201,11 +201,13 @@ namespace Tests
 
             int user = new Random().Next(100000, 900000);
             f.Json(HttpMethod.Post, "/v1/systemsetting/userpermissions", new { UserId = user, PermissionId = pid });
-            Assert.Equal((int)pid, (int)f.Json(HttpMethod.Get, $"/v1/systemsetting/userpermissions/{user}")["PermissionId"]);
+            f.Json(HttpMethod.Post, "/v1/systemsetting/userpermissions", new { UserId = user, PermissionId = pid + 1 });
+            // Every grant of the user is listed.
+            Assert.Equal(new[] { (int)pid, (int)pid + 1 }, f.Json(HttpMethod.Get, $"/v1/systemsetting/userpermissions/{user}").Select(g => (int)g["PermissionId"]).OrderBy(p => p));
 
-            // Revoking the grant removes that user's row.
+            // Revoking a grant removes that row only.
             Assert.Equal(1, (int)f.Json(HttpMethod.Delete, $"/v1/systemsetting/userpermissions/{user}/{pid}"));
-            Assert.False(MySqlORM.DB.Select<SystemUserPermissions>().Where(g => g.UserId == user).Any());
+            Assert.Equal((int)pid + 1, MySqlORM.DB.Select<SystemUserPermissions>().Where(g => g.UserId == user).ToList().Single().PermissionId);
 
             f.Json(HttpMethod.Delete, $"/v1/systemsetting/permissions/{pid}");
             Assert.False(MySqlORM.DB.Select<SystemPermissions>().Where(p => p.Id == pid).Any());

@@ -45,7 +45,7 @@ namespace ralnoTia.Routes.V1.SystemSetting
                     var result = ralnoTia.Common.MySqlORM.DB
                             .Select<Entity.SystemSetting.SystemUserPermissions>()
                             .Where(ul => ul.UserId == uint.Parse(data["id"]))
-                                .ToOne();
+                                .ToList();
                     string json = SerializeData(result);
                     myResponse.WithCORS();
                     myResponse.WithCode(HttpStatusCode.OK);
