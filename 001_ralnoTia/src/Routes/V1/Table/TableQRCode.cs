@@ -67,7 +67,8 @@ namespace ralnoTia.Routes.V1.Table
 
                                 QRCode qrcode = new QRCode(qrCodeData);
                                 Bitmap qrCodeImage = qrcode.GetGraphic(20);
-                                string path = Path.Combine(folderPath, table.Id.ToString() + table.Name + ".jpg");
+                                string safeName = string.Join("_", (table.Name ?? string.Empty).Split(Path.GetInvalidFileNameChars()));
+                                string path = Path.Combine(folderPath, table.Id.ToString() + safeName + ".jpg");
                                 qrCodeImage.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
                             }
                             var resultData = SerializeData(zoneTableLists);
