@@ -18,7 +18,6 @@ namespace ralnoTia.Routes.V1.ThirdPartyPayments
     public class LivenPay : BaseRoute
     {
         private string route;
-        private string paymentKey;
         public LivenPay()
         {
             route = GetRoutePath(this);
@@ -27,7 +26,7 @@ namespace ralnoTia.Routes.V1.ThirdPartyPayments
             {
                 try
                 {
-                    paymentKey = myRequest.Headers.Get("paymentKey");
+                    string paymentKey = myRequest.Headers.Get("paymentKey");
                     ThirdPartyPay pay = new ThirdPartyPay(paymentKey);
                     var result = pay.GetResult("liven");
                     string orderList = SerializeData(result);
@@ -54,7 +53,7 @@ namespace ralnoTia.Routes.V1.ThirdPartyPayments
                         using (StreamReader input = new StreamReader(bodyStream, myRequest.ContentEncoding))
                         {
 
-                            paymentKey = myRequest.Headers.Get("paymentKey");
+                            string paymentKey = myRequest.Headers.Get("paymentKey");
                             string bodyStr = input.ReadToEnd();
                             LivenPayModel livenPay = JsonConvert.DeserializeObject<LivenPayModel>(bodyStr);
                             ThirdPartyPay thirdParty = new ThirdPartyPay(paymentKey);
