@@ -28,6 +28,8 @@ namespace ralnoTia.Service
         /// <param name="db_update_fileNameObj"></param>
         private void Run(object db_update_fileNameObj)
         {
+            do
+            {
             try
             {
                 try
@@ -82,6 +84,8 @@ namespace ralnoTia.Service
                 //休眠10小时
                 Thread.Sleep(TimeSpan.FromHours(10));
             }
+            }
+            while (string.IsNullOrEmpty(db_update_fileNameObj as string));
         }
 
 
