@@ -131,8 +131,8 @@ namespace ralnoTia.Service
                     {
                         // Get the content of the script
                         string scriptContent = GetScriptContent(scriptName);
-                        // Failing statements inside the script are only logged as warnings, so the
-                        // script is usually still recorded as executed.
+                        // Statements failing with a non-critical error code are only logged as
+                        // warnings; any other failing statement aborts the script.
                         ExecuteScriptContent(connection, scriptContent, fileName);
 
                         // Record successful execution
@@ -141,8 +141,8 @@ namespace ralnoTia.Service
                     }
                     catch (MySqlException ex)
                     {
-                        // Reached for failures outside the per-statement handler, such as the
-                        // record insert itself.
+                        // Reached for statements failing with other error codes, and for failures
+                        // such as the record insert itself.
                         HandleScriptExecutionError(ex, connection, fileName);
                     }
                     catch (Exception ex)
@@ -180,6 +180,10 @@ namespace ralnoTia.Service
                     {
                         LogWarning("Error executing command in script " + scriptName + ": " + mEx.Message);
                         LogWarning("Problematic command: " + trimmed);
+                        if (!new[] { 1050, 1054, 1060, 1061, 1062 }.Contains(mEx.Number))
+                        {
+                            throw;
+                        }
                     }
                 }
             }
