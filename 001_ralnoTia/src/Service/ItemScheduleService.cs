@@ -60,6 +60,8 @@ namespace ralnoTia.Service
                 List<OrderScheduled> orders = MySqlORM.DB.Select<OrderScheduled>().Where(o => o.Status == 0).ToList();
                 foreach (OrderScheduled order in orders)
                 {
+                    try
+                    {
                     // Only items that are due and unsent trigger printing. Otherwise the order is
                     // left for a later pass.
                     List<OrderItems> MyItems = await MySqlORM.DB.Select<OrderItems>().Where(i => i.OrderId == order.OrderId).Where(i => i.ScheduledSend == 1).Where(i => i.ScheduledTime <= currentTime).Where(i => i.Status == 0).ToListAsync();
@@ -78,6 +80,10 @@ namespace ralnoTia.Service
                             await MySqlORM.DB.Delete<OrderScheduled>().Where(o => o.OrderId == order.OrderId).ExecuteAffrowsAsync();
                         }
                     }
+                    }
+                    catch
+                    {
+                    }
                 }
             }
             catch
@@ -95,6 +101,11 @@ namespace ralnoTia.Service
             // Loads the order header again by id. The caller's OrderScheduled only carries the id,
             // and the items on it are replaced by this method's own query.
             OrderLists myOrder = MySqlORM.DB.Select<OrderLists>().Where(ul => ul.Id == OrderId.OrderId).ToOne();
+            if (myOrder == null)
+            {
+                MySqlORM.DB.Delete<OrderScheduled>().Where(o => o.OrderId == OrderId.OrderId).ExecuteAffrows();
+                return;
+            }
             order.Order = myOrder;
             List<OrderItems> MyItems = MySqlORM.DB.Select<OrderItems>()
                 .Where(item => item.ScheduledSend == 1)
@@ -104,6 +115,7 @@ namespace ralnoTia.Service
                 .OrderBy(s => s.Sort)
                 .IncludeMany(item => item.Additionals.Where(additonal => additonal.ParentId == item.Id)).ToList();
             order.Items = MyItems;
+            List<OrderItems> dueItems = MyItems;
 
             // Return before touching any printer or flag when nothing is due. An item can be sent
             // by another path between the two queries, and this check stops an empty ticket and an
@@ -168,6 +180,7 @@ namespace ralnoTia.Service
                 List<SettingPrinterLists> kds = SettingListCache.SettingPrinterLists.FindAll(p => p.COMType == 4);
                 var printerIds = kds.Select(c => c.Id).ToList();
                 bool isOpen = false;
+                bool wasClosed = false;
                 if (kds != null && kds.Any())
                 {
                     // Reuses a ticket with Status 1 for this order if there is one. It is set back
@@ -191,6 +204,7 @@ namespace ralnoTia.Service
                     }
                     else
                     {
+                        wasClosed = true;
                         kdsOrder.Status = 0;
                     }
                     var kds_model = MySqlORM.DB.GetRepository<OrderKds>().InsertOrUpdate(kdsOrder);
@@ -290,7 +304,7 @@ namespace ralnoTia.Service
                         }
                         else
                         {
-                            if (kds_model.Status == 1)
+                            if (wasClosed)
                             {
                                 MySqlORM.DB.Update<OrderKds>().Set(k => k.Status == 0).Set(k => k.IsCallback == 1).Set(k => k.StartAt == DateTime.Now).Set(k => k.EndAt == null).Where(o => o.Id == kds_model.Id).ExecuteAffrows();
                             }
@@ -376,6 +390,10 @@ namespace ralnoTia.Service
                             .OrderBy(s => s.Sort)
                             .IncludeMany(item => item.Additionals.Where(additonal => additonal.ParentId == item.Id)).ToList();
                             order.Items = MyItems;
+                        }
+                        else
+                        {
+                            order.Items = dueItems;
                         }
                         if (types != null && types.Length > 0)
                         {
