@@ -269,14 +269,15 @@ namespace Tests
                 Thread.Sleep(1500);
                 Assert.Equal(after, runs);
                 Assert.Null(Discover(2));
+                // Started again, as InitServerDiscovery does, it answers again.
+                StartDiscovery();
+                Assert.NotNull(Discover(20));
             }
             finally
             {
                 MainWindow.SyncOrderscheduler?.Dispose();
                 MainWindow.OrderschedulerToKitchen?.Dispose();
                 MainWindow.SyncOrderscheduler = MainWindow.OrderschedulerToKitchen = null;
-                // A stopped discovery service cannot start again: let the next test make a new one.
-                typeof(ServerDiscoveryService).GetProperty("Instance").SetValue(null, null);
             }
         }
     }

@@ -49,7 +49,7 @@ namespace ralnoTia.Service
 
         private ServerDiscoveryService()
         {
-            // Created once, so after Stop cancels it a later start would see cancellation at once.
+            // Replaced on each start, so a cancellation from Stop does not carry over.
             cancellationTokenSource = new CancellationTokenSource();
         }
 
@@ -59,6 +59,7 @@ namespace ralnoTia.Service
 
             try
             {
+                cancellationTokenSource = new CancellationTokenSource();
                 udpClient = new UdpClient();
                 udpClient.EnableBroadcast = true;
                 
