@@ -196,7 +196,11 @@ namespace Tests
             var order = MySqlORM.DB.GetRepository<OrderLists>().InsertOrUpdate(new OrderLists { TicketNum = ticket, OrderType = 1, StationId = 1, OperatorId = 1 });
             string id = order.Id.ToString();
             Assert.True(CSRedisORM.DB.SIsMember("OrderLists", id));
-            // Payment pushes wait a minute after each batch: keep the payment set aside for this run.
+            // Payment pushes wait a minute after each batch, and a run holds the service's lock all that
+            // time (the cloud sync scheduler may have started one): wait for it, and keep the payment
+            // set aside for this test's runs.
+            var running = (SemaphoreSlim)typeof(SyncLocalOrdersService).GetField("semaphore", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(Until(() => running.CurrentCount == 1, 70000), "another run still holds the lock");
             string[] payments = CSRedisORM.DB.SMembers("OrderPayments");
             CSRedisORM.DB.Del("OrderPayments");
             try

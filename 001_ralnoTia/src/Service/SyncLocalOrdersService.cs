@@ -144,9 +144,8 @@ namespace ralnoTia.Service
                         paymentSyncModel.Notes = payment.Notes;
                         paymentSyncModel.OrderId = payment.OrderId.ToString();
                         paymentSyncModel.TransType = (sbyte)payment.PaymentMethod;
-                        // .Value throws when OperatorId is null, and that aborts the whole payment
-                        // sync.
-                        paymentSyncModel.OperatorId = (int)payment.OperatorId.Value;
+                        // A null OperatorId is sent as the default value.
+                        paymentSyncModel.OperatorId = (int)payment.OperatorId.GetValueOrDefault();
                         // Operator name is looked up per payment, so one query is issued for each
                         // row in the batch.
                         paymentSyncModel.OperatorName = MySqlORM.DB.Select<UserList>().Where(o=>o.Id == payment.OperatorId).First()?.Name;
