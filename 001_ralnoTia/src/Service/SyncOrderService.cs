@@ -224,11 +224,8 @@ namespace ralnoTia.Service
 
                                         // Parse schedule time if available (for scheduled orders)
                                         scheduleTime = null;
-                                        // OrderParams is dereferenced here without the null check
-                                        // used in the log lines above. A null OrderParams throws
-                                        // out of the loop, so the remaining orders in this batch
-                                        // are skipped.
-                                        if (!string.IsNullOrEmpty(order.OrderParams.ScheduleTime))
+                                        // A null OrderParams is treated as having no schedule time.
+                                        if (!string.IsNullOrEmpty(order.OrderParams?.ScheduleTime))
                                         {
                                             if (DateTime.TryParse(order.OrderParams.ScheduleTime, out var sTime))
                                             {
@@ -504,16 +501,15 @@ namespace ralnoTia.Service
                 OnlineOrder.Platform = 0;
                 OnlineOrder.OrderType = OrderType;
                 OnlineOrder.Subtotal = Order.Subtotal;
-                // CustomFees is dereferenced without a null check, so an order with no custom fees
-                // throws and rolls back.
-                OnlineOrder.ServiceFee = Order.CustomFees.Total;
+                // An order with no custom fees gets a service fee of 0.
+                OnlineOrder.ServiceFee = Order.CustomFees?.Total ?? 0;
                 OnlineOrder.DeliveryFee = Order.DeliveryFees;
                 OnlineOrder.Tax = Order.Tax;  // Pass tax to Order table
                 OnlineOrder.Tips = Order.Tips;
                 OnlineOrder.Cdp = Order.Cdp;  // Pass CDP (Customer Donation Program) to Order table
 
                 // Set Estimate based on ScheduleTime
-                if (string.IsNullOrEmpty(Order.OrderParams.ScheduleTime))
+                if (string.IsNullOrEmpty(Order.OrderParams?.ScheduleTime))
                 {
                     OnlineOrder.Estimate = "ASAP";
                 }
@@ -528,7 +524,7 @@ namespace ralnoTia.Service
                 // and CDP 1.00 give 44.00.
                 OnlineOrder.Total = Order.Total - Order.Tips - Order.Cdp;
                 OnlineOrder.OrderDiscount = Order.Order.Discount;
-                if (!string.IsNullOrEmpty(Order.OrderParams.Name))
+                if (!string.IsNullOrEmpty(Order.OrderParams?.Name))
                 {
                     OnlineOrder.Notes += Order.OrderParams.Name + ", ";
                 }
@@ -546,13 +542,19 @@ namespace ralnoTia.Service
                 if (!string.IsNullOrEmpty(Order.Order.DeliveryAddress))
                 {
                     var Address = new Models.JsonObject.DeliveryAddress();
-                    // Expects "street,optional,city,state,zip". When there are 4 parts, the
-                    // optional part is missing and an empty one is put in at index 1. With fewer
-                    // than 4 parts, or exactly 5 that are already complete, the indexing below
-                    // either throws or works as is.
+                    // Expects "street,optional,city,state,zip". Extra leading parts are joined
+                    // back into the street. With fewer than 5 parts, the optional part is missing
+                    // and an empty one is put in at index 1, and missing trailing parts stay empty.
                     List<string> strValue = Order.Order.DeliveryAddress.Split(',').ToList();
-                    if (strValue.Count() == 4)
+                    while (strValue.Count > 5)
+                    {
+                        strValue[0] += "," + strValue[1];
+                        strValue.RemoveAt(1);
+                    }
+                    if (strValue.Count() < 5)
                         strValue.Insert(1, "");
+                    while (strValue.Count < 5)
+                        strValue.Add("");
                     Address.Id = 0;
                     Address.Street = strValue[0];
                     Address.Optional = strValue[1];
@@ -746,8 +748,8 @@ namespace ralnoTia.Service
         /// <summary>
         /// Prints and dispatches an order on the thread pool. Only items with ScheduledSend = 0
         /// take part. Items with Status 0 have not been sent yet and go to the kitchen, labels, KDS
-        /// and displays. At the end, every Status 0 item is marked as sent, and SendStatus is set
-        /// again.
+        /// and displays. At the end, unless printing failed, every Status 0 item is marked as sent,
+        /// and SendStatus is set again.
         /// </summary>
         private void AutoPrintOrder(uint orderId, string orderNumber = "")
         {
@@ -762,6 +764,7 @@ namespace ralnoTia.Service
                 var operatorId = uint.Parse(OnlineOrderSettingCache.OperatorId);
                 var isPrintChecklist = false;
                 var isPrintPackage = false;
+                var printFailed = false;
 
                 var order = new OrderListModel();
                 // myOrder is used without a null check. If the row is missing, the task throws.
@@ -1207,13 +1210,18 @@ namespace ralnoTia.Service
                         myorderReset.ExecuteAffrows();
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    Logger.Exception($"Online order auto print error for order {orderId}: {ex.Message}");
+                    printFailed = true;
+                }
 
                 //所有打印执行完成，切换打印状态
                 var pendingItems = MySqlORM.DB.Update<OrderItems>().Set(o => o.Status == 1);
                 pendingItems.Where(o => o.OrderId == myOrder.Id);
                 pendingItems.Where(item => item.Status == 0);
-                pendingItems.ExecuteAffrows();
+                if (!printFailed)
+                    pendingItems.ExecuteAffrows();
 
                 //更新菜品发送状态
                 var last = MySqlORM.DB.Select<OrderItems>().Where(o => o.OrderId == myOrder.Id).Where(o => o.Status != -1).ToList();
