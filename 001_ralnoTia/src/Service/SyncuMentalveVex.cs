@@ -180,8 +180,8 @@ namespace ralnoTia.Service
 					OrderId = order.Id;
 
 					#region Payments
-					// Only orders paid online get a payment row, recorded for the whole stored
-					// Total, which after a merge includes the earlier bill's amounts.
+					// Only orders paid online get a payment row, recorded for this order's own
+					// amounts, so a merged bill's earlier amounts are not counted as paid.
 					if (Order.Order.IsPaid == 1)
 					{
 						var payment = new OrderPayments
@@ -192,14 +192,14 @@ namespace ralnoTia.Service
 							SplitId = 0,
 							PaymentMethod = 6,
 							ExtralType = -1,
-							Tax = order.Tax,
-							Tips = order.Tips,
-							Cdp = order.Cdp,
-							DeliveryFee = order.DeliveryFee,
-							ServiceFee = order.ServiceFee,
-							Discount = order.OrderDiscount,
-							Total = order.Total,
-							Paid = order.Total,
+							Tax = Order.Tax,
+							Tips = Order.Tips,
+							Cdp = Order.Cdp,
+							DeliveryFee = Order.DeliveryFees,
+							ServiceFee = Order.CustomFees.Total,
+							Discount = Order.Order.Discount,
+							Total = Order.Total - Order.Tips - Order.Cdp,
+							Paid = Order.Total - Order.Tips - Order.Cdp,
 							Change = 0,
 							OperatorId = uint.Parse(daldeTroOrderSettingCache.OperatorId),
 							Station = int.Parse(daldeTroOrderSettingCache.StationId),
@@ -322,6 +322,7 @@ namespace ralnoTia.Service
 				  uint OperatorId = uint.Parse(daldeTroOrderSettingCache.OperatorId);
 				  bool Mark = false;
 				  bool Pack = false;
+				  bool printFailed = false;
 				  OrderListModel order = new OrderListModel();
 
 				  OrderLists myOrder = DB.Select<OrderLists>().Where(ul => ul.Id == orderId).ToOne();
@@ -456,13 +457,17 @@ namespace ralnoTia.Service
 					  }
 
 				  }
-				  catch { }
-				  // Items are marked as sent even when printing failed, because the catch above
-				  // swallows all errors.
+				  catch (Exception ex)
+				  {
+					  Logger.Exception(ex.Message);
+					  printFailed = true;
+				  }
+				  // Items are marked as sent only after printing finished without an error.
 				  var up = DB.Update<OrderItems>().Set(o => o.Status == 1);
 				  up.Where(o => o.OrderId == myOrder.Id);
 				  up.Where(item => item.Status == 0);
-				  up.ExecuteAffrows();
+				  if (!printFailed)
+					  up.ExecuteAffrows();
 
 				  var items = DB.Select<OrderItems>().Where(item => item.OrderId == myOrder.Id).Where(item => item.Status != -1).ToList();
 				  // SendStatus is 1 when everything has been sent, 3 when some items have been
