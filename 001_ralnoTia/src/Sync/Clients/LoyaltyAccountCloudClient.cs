@@ -28,11 +28,11 @@ namespace ralnoTia.Sync.Clients
                 var BaseUrl = System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"];
                 var url = $"{BaseUrl}/loyalty/account";
                 
-                // Only Update appends an id; Delete uses the bare collection URL.
-                if (operation == SyncOperation.Update)
+                // Update and Delete append an id; Create uses the bare collection URL.
+                if (operation == SyncOperation.Update || operation == SyncOperation.Delete)
                 {
                     // Use model.Id if available, otherwise fall back to entityId
-                    var idForUrl = model.Id ?? entityId;
+                    var idForUrl = model?.Id ?? entityId;
                     url += $"/{idForUrl}";
                 }
 
