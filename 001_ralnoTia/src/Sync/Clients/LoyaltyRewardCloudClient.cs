@@ -28,9 +28,8 @@ namespace ralnoTia.Sync.Clients
                 var BaseUrl = System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"];
                 var url = $"{BaseUrl}/loyalty/reward";
                 
-                // Only Update appends an id, so Delete targets the collection URL with no record
-                // id.
-                if (operation == SyncOperation.Update)
+                // Update and Delete append the record id to the URL.
+                if (operation == SyncOperation.Update || operation == SyncOperation.Delete)
                 {
                     // Use model.Id if available, otherwise fall back to entityId
                     var idForUrl = model.Id ?? entityId;
