@@ -28,12 +28,11 @@ namespace ralnoTia.Sync.Clients
                 var BaseUrl = System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"];
                 var url = $"{BaseUrl}/loyalty/rule";
                 
-                // Only Update appends an id. Delete goes to the bare collection URL with no id and
-                // no body.
-                if (operation == SyncOperation.Update)
+                // Update and Delete append an id. Delete sends no body.
+                if (operation == SyncOperation.Update || operation == SyncOperation.Delete)
                 {
                     // Use model.Id if available, otherwise fall back to entityId
-                    var idForUrl = model.Id ?? entityId;
+                    var idForUrl = model?.Id ?? entityId;
                     url += $"/{idForUrl}";
                 }
 
