@@ -103,10 +103,10 @@ namespace ralnoTia.Sync.Clients
                 // Add content for create and update operations
                 if (operation != SyncOperation.Delete)
                 {
-                    // The whole model is serialised and written to the log, so every field,
-                    // token-bearing ones included, lands in the log.
+                    // The whole model is serialised as the request body; only the URL goes to
+                    // the log.
                     string jsonContent = JsonConvert.SerializeObject(model);
-                    Logger.Info($"API Request to {url}: {jsonContent}");
+                    Logger.Info($"API Request to {url}");
                     request.Content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
                 }
 
