@@ -184,7 +184,7 @@ namespace ralnoTia.ThirdPartyPayments
         }
         public void ThirdPartyPayTranQuery()
         {
-            if (PaymentsAPI == null) return;
+            if (PaymentsAPI == null || ThirdPartyPayObj == null) return;
             // The flag is set after Start, so the thread runs briefly as a foreground thread that
             // could hold the process open.
             ThreadStart childref = new ThreadStart(ThreadThirdPartyPayTranQuery);
