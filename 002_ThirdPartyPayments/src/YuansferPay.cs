@@ -166,6 +166,9 @@ namespace ThirdPartyPayments
 
         public void GetQRCode(uint orderNo, uint paymentId, decimal amount)
         {
+            ResponseResult = null;
+            QRCodeURL = null;
+            ReferenceId = null;
             try
             {
                 // Builds a fresh instance from Params so this object's amount and tip state never
@@ -184,20 +187,27 @@ namespace ThirdPartyPayments
                 ResponseResult = Obj.GetResult(orderNo);
                 if (!string.IsNullOrEmpty(ResponseResult))
                 {
-                    // A response missing any of these four keys throws, and the empty catch below
-                    // swallows it, leaving the fields already set in place.
+                    // A response missing any of these four keys throws before any field is
+                    // assigned, and the catch below clears the response result.
                     JObject jObj = (JObject)JsonConvert.DeserializeObject(ResponseResult);
-                    QRCodeURL = jObj["qrcodeUrl"].ToString();
-                    ReferenceId = jObj["recordNo"].ToString();
-                    Tips = jObj["tip"].ToString();
-                    SaleAmount = jObj["saleAmount"].ToString();
+                    string qrcodeUrl = jObj["qrcodeUrl"].ToString();
+                    string recordNo = jObj["recordNo"].ToString();
+                    string tip = jObj["tip"].ToString();
+                    string saleAmount = jObj["saleAmount"].ToString();
+                    QRCodeURL = qrcodeUrl;
+                    ReferenceId = recordNo;
+                    Tips = tip;
+                    SaleAmount = saleAmount;
                 }
                 else
                 {
                     return;
                 }
             }
-            catch { }
+            catch
+            {
+                ResponseResult = null;
+            }
         }
 
         public string GetQRCodeURL()
@@ -226,19 +236,19 @@ namespace ThirdPartyPayments
         }
 
         /// <summary>
-        /// Sends a cancel request, not a query, so the check also cancels the record. It returns
-        /// true when the record reports "expired" or when the call returns any non-success code.
+        /// Sends a query request, so the record is left untouched. It returns true only when the
+        /// record reports "expired"; a non-success code returns false.
         /// </summary>
         public bool CheckInvalidTransaction(string _reference)
         {
             if (string.IsNullOrEmpty(_reference))
                 return false;
-            MixedCancelRequest request = new MixedCancelRequest();
+            MixedQueryRequest request = new MixedQueryRequest();
             request.recordNo = _reference;
-            MixedCancelResponse response = YuanClient.execute<MixedCancelResponse>(request);
+            MixedQueryResponse response = YuanClient.execute<MixedQueryResponse>(request);
             if (response.retCode == "000100")
             {
-                JObject resultJson = response.result;
+                JObject resultJson = JObject.Parse(response.result.ToString());
                 if (resultJson["recordStatus"] != null && resultJson["recordStatus"].ToString() == "expired")
                 {
                     return true;
@@ -246,7 +256,7 @@ namespace ThirdPartyPayments
             }
             else
             {
-                return true;
+                return false;
             }
             return false;
         }
