@@ -565,9 +565,8 @@ namespace ralnoTia.Routes.V1.Reports
 
                     using (var ___ = Profiler.Step("report.calc_cdptips"))
                     {
-                        // Find returns null when no CDP setting exists, and reading Value then
-                        // throws, turning the whole report into a 400.
-                        var cdpRate = GlobalCache.SettingListCache.SettingConfigOptions.Find(o => o.Title.ToLower() == "CDP".ToLower()).Value;
+                        // With no CDP setting there is no rate, and no CDP tips are added.
+                        var cdpRate = GlobalCache.SettingListCache.SettingConfigOptions.Find(o => o.Title != null && o.Title.ToLower() == "CDP".ToLower())?.Value;
                         if (!string.IsNullOrEmpty(cdpRate))
                         {
                             var tipsCdp = collectPayments
