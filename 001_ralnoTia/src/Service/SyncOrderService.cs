@@ -1006,7 +1006,7 @@ namespace ralnoTia.Service
                                         .Where(o => o.Id == newKds.Id)
                                         .ExecuteAffrows();
                                 }
-                                else if (newKds.Status == 1)
+                                else if (!isCreateKds)
                                 {
                                     MySqlORM.DB.Update<OrderKds>()
                                         .Set(k => k.Status == 0)

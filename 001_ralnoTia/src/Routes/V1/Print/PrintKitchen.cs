@@ -239,7 +239,7 @@ namespace ralnoTia.Routes.V1.Print
                                                 }
                                                 else
                                                 {
-                                                    if (receipt.Status == 1)
+                                                    if (!request)
                                                     {
                                                         ralnoTia.Common.MySqlORM.DB.Update<ralnoTia.Entity.Order.OrderKds>()
                                                         .Set(k => k.Status == 0).Set(k => k.IsCallback == 1).Set(k => k.StartAt == DateTime.Now).Set(k => k.EndAt == null).Where(o => o.Id == receipt.Id).ExecuteAffrows();
