@@ -109,7 +109,7 @@ namespace ralnoTia.Service
 				OnlineOrder.OrderType = 1;
 
 				OnlineOrder.Subtotal = Order.Subtotal;
-				OnlineOrder.ServiceFee = Order.CustomFees.Total;
+				OnlineOrder.ServiceFee = Order.CustomFees?.Total ?? 0;
 				OnlineOrder.DeliveryFee = Order.DeliveryFees;
 				OnlineOrder.Tax = Order.Tax;
 				OnlineOrder.Tips = Order.Tips;
@@ -154,7 +154,7 @@ namespace ralnoTia.Service
 					{
 						OnlineOrder.Id = lastOrder.Id;
 						OnlineOrder.Subtotal = lastOrder.Subtotal + Order.Subtotal;
-						OnlineOrder.ServiceFee = lastOrder.ServiceFee + Order.CustomFees.Total;
+						OnlineOrder.ServiceFee = lastOrder.ServiceFee + (Order.CustomFees?.Total ?? 0);
 						OnlineOrder.DeliveryFee = lastOrder.DeliveryFee + Order.DeliveryFees;
 						OnlineOrder.Tax = lastOrder.Tax + Order.Tax;
 						OnlineOrder.Tips = lastOrder.Tips + Order.Tips;
@@ -196,7 +196,7 @@ namespace ralnoTia.Service
 							Tips = Order.Tips,
 							Cdp = Order.Cdp,
 							DeliveryFee = Order.DeliveryFees,
-							ServiceFee = Order.CustomFees.Total,
+							ServiceFee = Order.CustomFees?.Total ?? 0,
 							Discount = Order.Order.Discount,
 							Total = Order.Total - Order.Tips - Order.Cdp,
 							Paid = Order.Total - Order.Tips - Order.Cdp,
