@@ -248,7 +248,7 @@ namespace ThirdPartyPayments
             MixedQueryResponse response = YuanClient.execute<MixedQueryResponse>(request);
             if (response.retCode == "000100")
             {
-                JObject resultJson = JObject.Parse(response.result.ToString());
+                JObject resultJson = response.result;
                 if (resultJson["recordStatus"] != null && resultJson["recordStatus"].ToString() == "expired")
                 {
                     return true;
