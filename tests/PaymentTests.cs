@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -108,6 +109,14 @@ namespace Tests
             var giftPaid = Payment((uint)s.Json(Post, "/v1/payments/orderpayment", gift)["Id"]);
             Assert.Equal((18m, 2m, 20m), (giftPaid.Paid, giftPaid.Tips, giftPaid.ApprovedAmount));
             Assert.Equal(30m, MySqlORM.DB.Select<GiftCards>().Where(g => g.Card == card).First().Amount);
+            var used = MySqlORM.DB.Select<GiftCardHistories>().Where(h => h.Card == card && h.OrderId == giftOrder).ToOne();
+            Assert.Equal(((uint?)giftPaid.Id, used.Id.ToString()), (used.PaymentId, giftPaid.RefNum));
+
+            // The payment that completes a split marks the split paid.
+            var (splitOrder, _) = s.NewOrder(10m, "Pie");
+            long split = Exec("INSERT INTO order_split_lists (order_id, amount) VALUES (@p0, 10)", splitOrder);
+            s.Json(Post, "/v1/payments/orderpayment", new { OrderId = splitOrder, SplitId = split, Type = 1, PaymentMethod = 2, Total = 10m, Paid = 10m, Status = 1 });
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT status FROM order_split_lists WHERE id=@p0", split)));
         }
 
         [Fact] // J54: a card paid outside the terminal, and a payment by points

@@ -174,6 +174,8 @@ namespace ralnoTia.Routes.V1.Payments
                                         .ExecuteAffrows();
                                 }
 
+                                myEntity = DB.GetGuidRepository<OrderPayments>().Insert(orderPayment);
+
                                 if (payment.SplitId != 0)
                                 {
                                     decimal splitAmount = DB.Select<OrderSplitLists>(payment.SplitId).ToOne(a => a.Amount);
@@ -350,6 +352,7 @@ namespace ralnoTia.Routes.V1.Payments
                                         // For cloud-only cards, no local card or history record is written
                                         orderPayment.RefNum = Guid.NewGuid().ToString();
                                     }
+                                    DB.Update<OrderPayments>(orderPayment.Id).Set(p => p.RefNum, orderPayment.RefNum).ExecuteAffrows();
                                     
                                     // Perform cloud transaction if enabled
                                     if (cloudSettings != null && cloudSettings.CloudSyncEnabled && 
@@ -411,8 +414,6 @@ namespace ralnoTia.Routes.V1.Payments
                                     }
                                 }
                                 
-                                myEntity = DB.GetGuidRepository<OrderPayments>().Insert(orderPayment);
-
                                 // Queue for sync if cloud sync is enabled
                                 if (cloudSettings != null && cloudSettings.CloudSyncEnabled)
                                 {
