@@ -8,6 +8,7 @@ using Newtonsoft.Json.Linq;
 using ralnoTia.Common;
 using ralnoTia.Entity.Order;
 using ralnoTia.Entity.Setting;
+using ralnoTia.GlobalCache;
 using Xunit;
 using static Tests.ServerFixture;
 
@@ -40,6 +41,13 @@ namespace Tests
             Assert.Equal((sbyte)0, kds.Status);
             var kdsItems = MySqlORM.DB.Select<OrderKdsItems>().Where(k => k.KdsId == kds.Id).ToList();
             Assert.Equal(itemIds.OrderBy(i => i), kdsItems.Select(k => k.OrderItemId).OrderBy(i => i));
+
+            // A kitchen printer whose template is gone prints no ticket, and the items stay unsent.
+            var (unsent, _) = s.NewOrder(5m, "Tofu");
+            SettingListCache.SettingPrinterLists.Single(p => p.Id == s.Kitchen).FormatId = 0;
+            s.Send(HttpMethod.Post, $"/v1/print/printkitchen/{unsent}/0", "[]");
+            Assert.False(Until(() => s.Order(unsent).SendStatus != 0, 3000), "the items were marked sent");
+            Assert.All(MySqlORM.DB.Select<OrderItems>().Where(i => i.OrderId == unsent).ToList(), i => Assert.Equal(0, i.Status));
         }
 
         [Fact] // J50

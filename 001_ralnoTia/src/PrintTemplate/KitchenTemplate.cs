@@ -51,8 +51,10 @@ namespace ralnoTia.PrintTemplate
                     PrintKitchenReceipt(order);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                // The caller learns that the ticket did not print, and leaves the items unsent.
+                throw new InvalidOperationException(ex.Message, ex);
             }
         }
 
@@ -77,7 +79,7 @@ namespace ralnoTia.PrintTemplate
                 printerObj.Copies(short.Parse(styleFormats.Copies + ""));
             }
             // Language must be comma-separated integers, for example "1,2"; a bad value throws and
-            // the ticket is silently dropped.
+            // the ticket is not printed.
             int[] lanArray = styleFormats.Language.Split(',').Select(int.Parse).ToArray();
 
             if (reSend)
