@@ -64,6 +64,11 @@ namespace Tests
             Assert.Equal(2, Convert.ToInt32(Scalar("SELECT order_type FROM order_kds WHERE id=@p0", kds)));
             Assert.Equal("B2", Scalar("SELECT `table` FROM order_kds WHERE id=@p0", kds));
 
+            // An update that takes every line off gives their stock back.
+            f.Json(Post, "/v1/orders/orderlist", new JObject { ["Order"] = order, ["Items"] = new JArray() });
+            Assert.Null(Scalar("SELECT id FROM order_items WHERE id=@p0", itemId));
+            Assert.True(Until(() => Convert.ToInt32(Scalar("SELECT quantity FROM menu_items WHERE id=@p0", menuItem)) == 10), "stock not restored");
+
             Assert.Equal(1, (int)f.Json(Delete, "/v1/orders/orderlist/" + id));
             Assert.Null(Scalar("SELECT id FROM order_lists WHERE id=@p0", id));
             Assert.False(CSRedisORM.DB.SIsMember("OrderLists", id));
@@ -169,14 +174,26 @@ namespace Tests
             Assert.Equal(id, (uint)f.Json(Get, $"/v1/orders/orderlocker/{id}/st1")["Id"]);
             Assert.Equal(JTokenType.Null, f.Json(Get, $"/v1/orders/orderlocker/{id}/st2").Type);
             Assert.Equal("st1", (string)f.Json(Get, $"/v1/orders/orderlocker/{id}")["Locked"]);
-            Assert.Equal(id, (uint)f.Json(Get, $"/v1/orders/orderlocker/1/10/filter?customerid={customer}")["List"].Single()["Id"]);
+            Place(f, new JObject { ["OrderType"] = 1, ["CustomerId"] = customer }); // neither locked nor selected
+            var locked = f.Json(Get, $"/v1/orders/orderlocker/1/10/filter?customerid={customer}");
+            Assert.Equal((id, 1), ((uint)locked["List"].Single()["Id"], (int)locked["Count"]));
+            Assert.Equal(-1, (int)f.Json(Put, $"/v1/orders/orderlocker/{id}/st2/0")); // another station can't release it
+            Assert.Equal("st1", Scalar("SELECT locked FROM order_lists WHERE id=@p0", id));
             Assert.Equal(1, (int)f.Json(Put, $"/v1/orders/orderlocker/{id}/st1/0"));
             Assert.Equal("0", Scalar("SELECT locked FROM order_lists WHERE id=@p0", id));
+
+            // Released by the station's code alone, the update names no order id, and no id 0 goes to the sync set.
+            f.Json(Put, $"/v1/orders/orderlocker/{id}/st1/1");
+            CSRedisORM.DB.SRem("OrderLists", 0);
+            f.Json(Put, "/v1/orders/orderlocker/0/st1/0");
+            Assert.Equal("0", Scalar("SELECT locked FROM order_lists WHERE id=@p0", id));
+            Assert.False(CSRedisORM.DB.SIsMember("OrderLists", 0));
 
             Assert.Equal(1, (int)f.Json(HttpMethod.Patch, $"/v1/orders/orderselect/{id}/1"));
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT selected FROM order_lists WHERE id=@p0", id)));
             Assert.Equal(id, (uint)f.Json(Get, $"/v1/orders/orderselect/{id}/1")["Id"]);
-            Assert.Equal(id, (uint)f.Json(Get, $"/v1/orders/orderselect/1/10/filter?customerid={customer}")["List"].Single()["Id"]);
+            var selected = f.Json(Get, $"/v1/orders/orderselect/1/10/filter?customerid={customer}");
+            Assert.Equal((id, 1), ((uint)selected["List"].Single()["Id"], (int)selected["Count"]));
         }
 
         [Fact] // J41

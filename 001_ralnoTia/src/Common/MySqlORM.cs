@@ -142,8 +142,10 @@ namespace ralnoTia.Common
             {
                 // 获取有效ID（增删改场景）
                 var orderId = e.CurdType == CurdType.Insert
-                    ? e.ExecuteResult                  // 插入直接取返回值
+                    ? new[] { e.ExecuteResult }      // 插入直接取返回值
                     : ExtractIdFromSql(e.Sql);        // 修改/删除从SQL解析
+                // A command filtered by other columns names no id, so there is nothing to sync.
+                if (orderId.Length == 0) return;
 
                 // 操作Redis集合（以Set存储订单ID）
                 switch (e.CurdType)
@@ -168,8 +170,10 @@ namespace ralnoTia.Common
             {
                 // 获取有效ID（增删改场景）
                 var orderPaymentId = e.CurdType == CurdType.Insert
-                    ? e.ExecuteResult                  // 插入直接取返回值
+                    ? new[] { e.ExecuteResult }      // 插入直接取返回值
                     : ExtractIdFromSql(e.Sql);        // 修改/删除从SQL解析
+                // A command filtered by other columns names no id, so there is nothing to sync.
+                if (orderPaymentId.Length == 0) return;
 
                 // 操作Redis集合（以Set存储支付ID）
                 switch (e.CurdType)
@@ -190,16 +194,13 @@ namespace ralnoTia.Common
             }
         }
         // 使用正则表达式提取 id
-        private static ulong ExtractIdFromSql(string sql)
+        private static object[] ExtractIdFromSql(string sql)
         {
-            // 匹配 `id` = 数字
-            var pattern = @"`id`\s*\=\s*(\d+)";
-            var match = System.Text.RegularExpressions.Regex.Match(sql, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            if (match.Success)
-            {
-                return ulong.Parse(match.Groups[1].Value);
-            }
-            return 0;
+            // 匹配 `id` = 数字 或 `id` IN (数字, ...)
+            var pattern = @"`id`\s*(?:\=\s*(\d+)|IN\s*\(([\d,\s]+)\))";
+            return System.Text.RegularExpressions.Regex.Matches(sql, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase)
+                .SelectMany(m => (m.Groups[1].Value + m.Groups[2].Value).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                .Select(id => (object)ulong.Parse(id)).ToArray();
         }
     }
 }

@@ -273,13 +273,13 @@ namespace ralnoTia.Routes.V1.Orders
                                 throw new InvalidOperationException("Order Locked!");
                             }
                             
+                            itemsList = MySqlORM.DB.Select<OrderItems>()
+                              .Where(m => m.OrderId == items.Order.Id)
+                              .ToList();
+
                             //补漏
                             if (items.Items != null && items.Items.Any())
                             {
-                                itemsList = MySqlORM.DB.Select<OrderItems>()
-                                  .Where(m => m.OrderId == items.Order.Id)
-                                  .ToList();
-
                                 List<uint> myDBItems = itemsList.Select(e => e.Id).ToList();
                                 List<uint> myOrderItems = items.Items.Select(i => i.Id).ToList();
                                 

@@ -77,12 +77,12 @@ namespace ralnoTia.Routes.V1.Orders
                     }
                     if (filterInfo.Filters.Count > 0)
                         selected.WhereDynamicFilter(filterInfo);
+                    selected.Where(o => o.Locked != "0");
                     var count = 0L;
                     selected.Count(out count);
                     if (int.Parse(data["perpage"]) > 0)
                         selected.Page(int.Parse(data["page"]), int.Parse(data["perpage"]));
 
-                    selected.Where(o => o.Locked != "0");
                     selected.OrderByDescending(c => c.Id);
                     var rows = selected.ToList();
 
@@ -196,6 +196,10 @@ namespace ralnoTia.Routes.V1.Orders
                                 if (orginCode == "0")
                                 {
                                     r = 0;
+                                }
+                                else if (orginCode != code)
+                                {
+                                    r = -1;
                                 }
                                 else if (orginCode != "0")
                                 {

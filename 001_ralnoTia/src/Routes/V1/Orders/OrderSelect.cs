@@ -81,12 +81,12 @@ namespace ralnoTia.Routes.V1.Orders
                     {
                         Select.WhereDynamicFilter(dynamicFilters);
                     }
+                    Select.Where(o => o.Selected == 1);
                     Select.Count(out var tsCount);
                     if (int.Parse(data["perpage"]) > 0)
                     {
                         Select.Page(int.Parse(data["page"]), int.Parse(data["perpage"]));
                     }
-                    Select.Where(o => o.Selected == 1);
                     Select.OrderByDescending(c => c.Id);
                     var ret = Select.ToList();
                     var retData = new ListPageModel();
