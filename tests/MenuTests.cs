@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json.Linq;
+using ralnoTia.GlobalCache;
 using Xunit;
 using static Tests.ServerFixture;
 
@@ -207,6 +208,7 @@ namespace Tests
                 Assert.Equal(1, (int)f.Json(HttpMethod.Get, "/v1/menus/query/itemcdpprice/125"));
                 Assert.Equal(10m, Convert.ToDecimal(Scalar("SELECT extra_price FROM menu_items WHERE id=@p0", item)));
                 Assert.Equal(15m, Convert.ToDecimal(Scalar("SELECT extra_price FROM menu_item_variants WHERE item_id=@p0", item)));
+                Assert.Equal((10m, 15m), (MenuListCache.MenuItems.Single(i => i.Id == item).ExtraPrice, MenuListCache.MenuItemVariants.Single(v => v.ItemId == item).ExtraPrice));
             }
             finally
             {

@@ -37,6 +37,7 @@ namespace ralnoTia.Routes.V1.Menus.Query
                     MySqlORM.DB.Update<MenuItemVariants>()
                                 .Set(p => p.ExtraPrice == p.Price * rate)
                                 .Where(i => i.Id > 0).ExecuteAffrows();
+                    InitCacheList.InitMenus();
 
                     //列表序列化
                     string mySerializeData = SerializeData(1);
