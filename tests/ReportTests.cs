@@ -159,6 +159,8 @@ namespace Tests
             Assert.Contains("Operator:Report Driver", driver);
             Line(driver, "03/06 12:00", d.ToString(), "$5.00");
             Line(driver, "DLVY", "$5.00");
+            // Narrowed to card payments, the unpaid delivery is left out.
+            Assert.DoesNotContain("03/06 12:00", Printed(HttpMethod.Post, "/v1/print/printdriverreport", new { StartDate = range.startDate, EndDate = range.endDate, OperatorId = Driver.ToString(), PaymentMethod = "1" }));
         }
     }
 }

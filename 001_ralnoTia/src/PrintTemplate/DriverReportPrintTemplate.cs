@@ -9,6 +9,7 @@ using ralnoTia.Entity.Setting;
 using ralnoTia.Entity.User;
 using ralnoTia.Extensions;
 using ralnoTia.GlobalCache;
+using uServe.Utils;
 
 namespace ralnoTia.PrintTemplate
 {
@@ -24,28 +25,27 @@ namespace ralnoTia.PrintTemplate
 
         readonly List<ulong> operators = null;
         /// <summary>
-        /// startDate and endDate are read with .Value, so passing null for either throws here,
-        /// before the try in InitialOrder can catch it.
+        /// A missing startDate or endDate prints as today's range, as the route's defaults.
         /// </summary>
         public DriverReportPrintTemplate(List<OrderLists> orderList, SettingPrinterLists _printer, List<ulong> operators = null, DateTime? startDate = null, DateTime? endDate = null)
         {
             printer = _printer;
             this.operators = operators;
-            this.startDate = startDate.Value;
-            this.endDate = endDate.Value;
+            this.startDate = startDate ?? DateTime.Now.Date;
+            this.endDate = endDate ?? DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             InitialOrder(orderList);
         }
 
         private void InitialOrder(List<OrderLists> orderList)
         {
-            // Any failure while printing is swallowed, so the caller gets no signal that the
-            // report did not print.
+            // Any failure while printing is logged; the caller's background task has no one to tell.
             try
             {
                 PrintReceipt(orderList);
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Exception(ex);
             }
         }
 
@@ -61,7 +61,7 @@ namespace ralnoTia.PrintTemplate
             if (ConfigurationManager.AppSettings["PrinterContentWarpFix"] != null)
                 printerObj.ContentWarpFix = float.Parse(ConfigurationManager.AppSettings["PrinterContentWarpFix"]);
             // The customFont app setting must exist and parse as a bool, or this throws and the
-            // whole report is silently dropped.
+            // whole report is dropped.
             printerObj.SetCustomFonts(bool.Parse(ConfigurationManager.AppSettings["customFont"]));
 
             printerObj.PrintText($"Delivery Fee Report", FontSize._14, StringAlignment.Center, 1f, 0, FontStyle.Bold);

@@ -104,6 +104,8 @@ namespace ralnoTia.Routes.V1.Print
                                 .Where(s => s.CreatedAt.Between(startDate, endDate))
                                 .OrderByDescending(s => s.Id)
                                 .IncludeMany(o => o.Payments, then => then.Where(p => p.Status == 1)).ToList();
+                                if (paymentMethod != null)
+                                    ordersList = ordersList.FindAll(o => o.Payments.Any(p => paymentMethod.Contains(p.PaymentMethod)));
 
                                 List<ulong> operators = new List<ulong>();
 
