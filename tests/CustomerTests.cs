@@ -58,6 +58,11 @@ namespace Tests
             // A negative amount is refused and changes nothing.
             Assert.Equal(HttpStatusCode.BadRequest, f.Send(HttpMethod.Post, "/v1/common/giftcard", new { Card = card, Amount = -5m }).StatusCode);
             Assert.Equal(75m, (decimal)f.Json(HttpMethod.Get, $"/v1/common/giftcard/{row.Id}")["Amount"]);
+
+            // A gift card kind for sale is created with a body on the base route, then listed.
+            string title = Unique("GL");
+            uint kind = (uint)f.Json(HttpMethod.Post, "/v1/common/giftcardlist", new { Title = title, Amount = 50m, Price = 45m })["Id"];
+            Assert.Equal(title, (string)f.Json(HttpMethod.Get, "/v1/common/giftcardlist").Single(g => (uint)g["Id"] == kind)["Title"]);
         }
 
         [Fact] // J62

@@ -34,7 +34,7 @@ namespace ralnoTia.Routes.V1.Common
                     myResponse.WithCode(HttpStatusCode.BadRequest);
                     GZipResponse(ex.Message, myRequest, myResponse);
                 }
-            }, HttpMethods.Method.POST.ToString());
+            }, HttpMethods.Method.GET.ToString());
 
             SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
             {
@@ -85,7 +85,7 @@ namespace ralnoTia.Routes.V1.Common
                     myResponse.WithCode(HttpStatusCode.BadRequest);
                     GZipResponse(ex.Message, myRequest, myResponse);
                 }
-            }, HttpMethods.Method.GET.ToString());
+            }, HttpMethods.Method.POST.ToString());
 
 
             SimpleHttp.Route.Add(route + "/{id}", (myRequest, myResponse, data) =>
