@@ -9,6 +9,7 @@ using ralnoTia.Extensions;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
 using PrintCore;
+using uServe.Utils;
 
 namespace ralnoTia.PrintTemplate
 {
@@ -26,8 +27,8 @@ namespace ralnoTia.PrintTemplate
         }
 
         /// <summary>
-        /// Any exception thrown while printing is swallowed here, so a failed print leaves no trace
-        /// and the constructor still returns normally.
+        /// Any exception thrown while printing is logged here, and the constructor still returns
+        /// normally: it runs on the caller's background task, where nothing else would see it.
         /// </summary>
         private void InitialOrder(PaymentBatchModel batch)
         {
@@ -35,8 +36,9 @@ namespace ralnoTia.PrintTemplate
             {
                 PrintReceipt(batch);
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Exception(ex);
             }
         }
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ralnoTia.GlobalCache;
 using ralnoTia.Models;
+using uServe.Utils;
 
 namespace ralnoTia.PrintTemplate
 {
@@ -24,7 +25,7 @@ namespace ralnoTia.PrintTemplate
         {
             try
             {
-                // If no template matches, styleFormats is null, and the swallowed exception means
+                // If no template matches, styleFormats is null, and the logged exception means
                 // nothing prints.
                 styleFormats = SettingListCache.SettingPrinterTemplates.Find(t => t.Id == printer.FormatId);//获取打印格式样式
                 if (styleFormats.Separate == 0)
@@ -48,10 +49,9 @@ namespace ralnoTia.PrintTemplate
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
-                
+                Logger.Exception(ex);
             }
         }
         private void PrintReceipt(OrderListModel order)

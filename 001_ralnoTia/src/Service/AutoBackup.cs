@@ -4,6 +4,7 @@ using System.Configuration;
 using System.IO;
 using System.Threading;
 using ralnoTia.Common;
+using uServe.Utils;
 
 namespace ralnoTia.Service
 {
@@ -68,15 +69,14 @@ namespace ralnoTia.Service
                                 // 导出 .sql 文件
 
                                 mb.ExportToFile(filePath);
-                                // Every error is swallowed, so a failed backup leaves no trace.
                                 conn.Close();
                             }
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    Logger.Exception(ex);
                 }
             }
             finally
