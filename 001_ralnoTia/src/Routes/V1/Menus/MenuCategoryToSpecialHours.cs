@@ -79,9 +79,9 @@ namespace ralnoTia.Routes.V1.Menus
                             var json = reader.ReadToEnd();
                             var items = JsonConvert.DeserializeObject<MenuCategoryToSpecialHourModel>(json);
 
-                            MySqlORM.DB.Delete<MenuCategoryToSpecialHour>().Where(i => i.SpecialHourId == items.SpecialHourId).ExecuteAffrows();
                             MySqlORM.DB.Transaction(() =>
                             {
+                                MySqlORM.DB.Delete<MenuCategoryToSpecialHour>().Where(i => i.SpecialHourId == items.SpecialHourId).ExecuteAffrows();
                                 if (items.SpecialHours != null && items.SpecialHours.Any())
                                 {
                                     foreach (var item in items.SpecialHours)
