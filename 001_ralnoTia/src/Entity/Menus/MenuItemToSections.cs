@@ -81,15 +81,15 @@ namespace ralnoTia.Entity.Menus
         public MenuSections Section { get; set; }
 
         [JsonProperty]
-        [Navigate(nameof(SectionId))]
+        [Navigate(nameof(MenuSections.Id), TempPrimary = nameof(SectionId))]
         public List<MenuSections> SectionLists { get; set; }
 
         [JsonProperty]
-        [Navigate(nameof(SectionId))]
+        [Navigate(nameof(SectionId), TempPrimary = nameof(SectionId))]
         public List<MenuSectionItems> SectionItemLists { get; set; }
 
         [JsonProperty]
-        [Navigate(nameof(SectionId))]
+        [Navigate(nameof(SectionId), TempPrimary = nameof(SectionId))]
         public List<MenuSectionModifies> SectionModifyLists { get; set; }
     }
 }
