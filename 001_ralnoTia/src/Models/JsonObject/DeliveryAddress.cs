@@ -17,11 +17,8 @@ namespace ralnoTia.Models.JsonObject
         public string Optional { get; set; }
         public string OrderNotes { get; set; }
         public string PrivateNotes { get; set; }
-        /// <summary>
-        /// int, so only whole numbers can be stored.
-        /// </summary>
-        public int lat { get; set; }
-        public int lng { get; set; }
+        public double lat { get; set; }
+        public double lng { get; set; }
         public decimal DeliveryFee { get; set; }
     }
 }
