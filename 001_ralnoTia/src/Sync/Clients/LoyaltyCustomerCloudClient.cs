@@ -38,14 +38,13 @@ namespace ralnoTia.Sync.Clients
                 var BaseUrl = System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"];
                 var url = $"{BaseUrl}/loyalty/customer";
                 
-                // Only Update gets an id in the path. Delete takes the else branch and is logged
-                // as CREATE, although it sends DELETE to the collection URL.
-                if (operation == SyncOperation.Update)
+                // Update and Delete get an id in the path.
+                if (operation == SyncOperation.Update || operation == SyncOperation.Delete)
                 {
                     // Use model.Id if available, otherwise fall back to entityId
-                    var idForUrl = model.Id ?? entityId;
+                    var idForUrl = model?.Id ?? entityId;
                     url += $"/{idForUrl}";
-		    uServe.Utils.Logger.Info($"UPDATE operation - URL: {url}, ID: {idForUrl}");
+		    uServe.Utils.Logger.Info($"{operation.ToString().ToUpper()} operation - URL: {url}, ID: {idForUrl}");
                 }
                 else
                 {
