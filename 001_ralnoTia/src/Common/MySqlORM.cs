@@ -152,16 +152,16 @@ namespace ralnoTia.Common
                 {
                     case CurdType.Insert:
                         CSRedisORM.DB.SAdd("OrderLists", orderId); // 添加到集合
-                        System.Diagnostics.Debug.WriteLine($"Inserted {e.EntityType.Name} with ID {orderId}");
+                        System.Diagnostics.Debug.WriteLine($"Inserted {e.EntityType.Name} with ID {string.Join(",", orderId)}");
                         break;
                     case CurdType.Update:
                         // SAdd ignores duplicates, so an update leaves exactly one entry per id.
                         CSRedisORM.DB.SAdd("OrderLists", orderId); // 确保ID存在（覆盖）
-                        System.Diagnostics.Debug.WriteLine($"Update {e.EntityType.Name} with ID {orderId}");
+                        System.Diagnostics.Debug.WriteLine($"Update {e.EntityType.Name} with ID {string.Join(",", orderId)}");
                         break;
                     case CurdType.Delete:
                         CSRedisORM.DB.SRem("OrderLists", orderId); // 从集合移除
-                        System.Diagnostics.Debug.WriteLine($"Delete {e.EntityType.Name} with ID {orderId}");
+                        System.Diagnostics.Debug.WriteLine($"Delete {e.EntityType.Name} with ID {string.Join(",", orderId)}");
                         break;
                 }
             }
@@ -180,15 +180,15 @@ namespace ralnoTia.Common
                 {
                     case CurdType.Insert:
                         CSRedisORM.DB.SAdd("OrderPayments", orderPaymentId); // 添加到集合
-                        System.Diagnostics.Debug.WriteLine($"Inserted {e.EntityType.Name} with ID {orderPaymentId}");
+                        System.Diagnostics.Debug.WriteLine($"Inserted {e.EntityType.Name} with ID {string.Join(",", orderPaymentId)}");
                         break;
                     case CurdType.Update:
                         CSRedisORM.DB.SAdd("OrderPayments", orderPaymentId); // 确保ID存在（覆盖）
-                        System.Diagnostics.Debug.WriteLine($"Update {e.EntityType.Name} with ID {orderPaymentId}");
+                        System.Diagnostics.Debug.WriteLine($"Update {e.EntityType.Name} with ID {string.Join(",", orderPaymentId)}");
                         break;
                     case CurdType.Delete:
                         CSRedisORM.DB.SRem("OrderPayments", orderPaymentId); // 从集合移除
-                        System.Diagnostics.Debug.WriteLine($"Delete {e.EntityType.Name} with ID {orderPaymentId}");
+                        System.Diagnostics.Debug.WriteLine($"Delete {e.EntityType.Name} with ID {string.Join(",", orderPaymentId)}");
                         break;
                 }
             }
