@@ -142,9 +142,9 @@ namespace ralnoTia.Common
             {
                 // 获取有效ID（增删改场景）
                 var orderId = e.CurdType == CurdType.Insert
-                    ? new[] { e.ExecuteResult }      // 插入直接取返回值
+                    ? InsertedIds(e.ExecuteResult)   // 插入取新增的ID
                     : ExtractIdFromSql(e.Sql);        // 修改/删除从SQL解析
-                // A command filtered by other columns names no id, so there is nothing to sync.
+                // A command filtered by other columns, or an insert answering a row count, names no id.
                 if (orderId.Length == 0) return;
 
                 // 操作Redis集合（以Set存储订单ID）
@@ -170,9 +170,9 @@ namespace ralnoTia.Common
             {
                 // 获取有效ID（增删改场景）
                 var orderPaymentId = e.CurdType == CurdType.Insert
-                    ? new[] { e.ExecuteResult }      // 插入直接取返回值
+                    ? InsertedIds(e.ExecuteResult)   // 插入取新增的ID
                     : ExtractIdFromSql(e.Sql);        // 修改/删除从SQL解析
-                // A command filtered by other columns names no id, so there is nothing to sync.
+                // A command filtered by other columns, or an insert answering a row count, names no id.
                 if (orderPaymentId.Length == 0) return;
 
                 // 操作Redis集合（以Set存储支付ID）
@@ -193,6 +193,16 @@ namespace ralnoTia.Common
                 }
             }
         }
+        /// <summary>
+        /// The new ids of an insert: ExecuteIdentity answers the id and ExecuteInserted the rows. An
+        /// affected-row count names no id.
+        /// </summary>
+        private static object[] InsertedIds(object result) => result switch
+        {
+            long id => new object[] { id },
+            IEnumerable<Entity.Sync.BaseEntity> rows => rows.Select(r => (object)r.Id).ToArray(),
+            _ => new object[0]
+        };
         // 使用正则表达式提取 id
         private static object[] ExtractIdFromSql(string sql)
         {
