@@ -79,6 +79,9 @@ namespace Tests
             Assert.Equal(("Ann", "Lee"), ((string)account["customerFirstName"], (string)account["customerLastName"]));
             Assert.Equal(account["id"].ToString(), row.CloudId);
             Assert.Equal(phone, (string)f.Json(HttpMethod.Get, $"/v1/orders/loyaltycustomer/{(uint)member["Id"]}")["Phone"]);
+            // Listed by a date range while sync is on, a member in the cloud outside that range doesn't come back.
+            f.Http.PostAsync(System.Configuration.ConfigurationManager.AppSettings["cloud_base_url"] + "/loyalty/customer", new StringContent(new JObject { ["phone"] = UniqueDigits("58") }.ToString())).Result.EnsureSuccessStatusCode();
+            WithCloud("loyalty", () => Assert.Empty(f.Json(HttpMethod.Get, "/v1/orders/loyaltycustomer/1/100/filter?startDate=2000-01-01&endDate=2000-01-01")["List"]));
 
             // A second member with the same phone is refused.
             var again = f.Send(HttpMethod.Post, "/v1/orders/loyaltycustomer", new { Name = "Other", Phone = phone, Status = 1 });

@@ -383,8 +383,9 @@ namespace ralnoTia.Routes.V1.Orders
                         }
                     }
 
-                    // Cloud sync logic (skip if we already handled direct phone lookup)
-                    if (isCloudSyncEnabled)
+                    // Cloud sync logic (skip if we already handled direct phone lookup). The cloud
+                    // query only carries the phone, so other filters are answered from local data.
+                    if (isCloudSyncEnabled && !searchDate && dyfilter.Filters.Count == 0)
                     {
                         try
                         {
