@@ -89,9 +89,12 @@ namespace ralnoTia.Sync.Clients
                 // An empty body on success is accepted and reported as "Not provided".
                 if (!string.IsNullOrEmpty(responseContent))
                 {
-                    // A response code in the body is not checked here, unlike the account and
-                    // customer clients.
                     LoyaltyRewardCloudResponse cloudResponse = JsonConvert.DeserializeObject<LoyaltyRewardCloudResponse>(responseContent);
+                    if (cloudResponse?.Code != null && cloudResponse.Code != "0")
+                    {
+                        uServe.Utils.Logger.Error($"API returned success HTTP status but error code in body: {cloudResponse.Code}, Message: {cloudResponse.Message}");
+                        throw new Exception($"API returned error code {cloudResponse.Code}: {cloudResponse.Message}");
+                    }
                     if (cloudResponse?.Data?.Id != null)
                     {
                         cloudId = cloudResponse.Data.Id;
@@ -109,7 +112,7 @@ namespace ralnoTia.Sync.Clients
     }
 
     /// <summary>
-    /// Shape of the reward response body; only Data.Id is used.
+    /// Shape of the reward response body; Code "0" or null means success, and Data.Id is the cloud id.
     /// </summary>
     public class LoyaltyRewardCloudResponse
     {
