@@ -410,6 +410,8 @@ namespace ralnoTia.Routes.V1.Payments
                                         {
                                             Logger.Exception(ex);
                                             Logger.Error($"Cloud sync failed for gift card transaction: {ex.Message}");
+                                            // A cloud-only card has no local balance to lower, so the payment fails with it.
+                                            if (isCloudOnly) throw;
                                         }
                                     }
                                 }
